@@ -1,5 +1,6 @@
 using BepInEx;
 using BepInEx.Configuration;
+using BepInEx.Logging;
 using Jotunn.Managers;
 using Jotunn.Utils;
 using HarmonyLib;
@@ -35,9 +36,13 @@ namespace SkillsReworked.Bootstrap
 
         public static Skills.SkillType LevelSkillType { get; private set; }
 
+        /// <summary>The plug-in's log, for code without a plug-in instance; set first in Awake.</summary>
+        public static ManualLogSource Log { get; private set; }
+
         private void Awake()
         {
             _instance = this;
+            Log = Logger;
             ModConfig.BindAll(Config);
             LocalizationRegistrar.Register();
             Localization.OnLanguageChange += OnLanguageChanged;

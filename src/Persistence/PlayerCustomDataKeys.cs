@@ -23,5 +23,10 @@ namespace SkillsReworked.Persistence
         /// Prefix only; attribute entries append their own suffix.
         /// </summary>
         public const string AttributePrefix = "SkillsReworked.Attribute.";
+
+        /// <summary>
+        /// Prefix only; the boss's defeat key is appended once its boss XP multiplier was paid.
+        /// </summary>
+        public const string BossXpPaidPrefix = "SkillsReworked.BossXpPaid.";
     }
 }

@@ -36,8 +36,8 @@ namespace SkillsReworked.Integration.Groups
             if (!localPlayer.m_nview || !localPlayer.m_nview.IsOwner())
                 return;
 
-            var radius = ModConfig.GroupShareRadius;
-            var factor = Mathf.Clamp01(ModConfig.GroupShareFactor);
+            var radius = ModConfig.PartyShareRadius;
+            var factor = Mathf.Clamp01(ModConfig.PartyShareFactor);
             if (radius <= 0f || factor <= 0f) return;
 
             // Sent to everybody; each receiver applies its own range and group checks in
@@ -60,10 +60,10 @@ namespace SkillsReworked.Integration.Groups
             var localName = localPlayer.GetPlayerName();
             if (localName == killerName) return;
 
-            var radius = ModConfig.GroupShareRadius;
+            var radius = ModConfig.PartyShareRadius;
             if (radius <= 0f) return;
 
-            var factor = ModConfig.GroupShareFactor;
+            var factor = ModConfig.PartyShareFactor;
             factor = Mathf.Clamp01(factor);
             if (factor <= 0f) return;
 

@@ -8,6 +8,7 @@
 namespace SkillsReworked.Systems.Common;
 
 using System.Collections.Generic;
+using SkillsReworked.Systems.Costs;
 
 /// <summary>Represents the outcome of one feature action. UI code formats and displays
 /// notifications, but the decision that produced the result lives outside UI.</summary>
@@ -86,7 +87,7 @@ internal readonly struct ItemPrice
     {
         // Null means the cost can be paid. A failure result carries the formatted shortage
         // message.
-        return IsFree || M2Core.Content.ItemCosts.Has(player.GetInventory(), _prefabName, _amount)
+        return IsFree || ItemCostService.HasRequiredItems(player, _prefabName, _amount)
             ? null
             : FlowExecutionResult.Failed().AddNotification(MessageHud.MessageType.Center, Format(needKey));
     }
@@ -94,7 +95,7 @@ internal readonly struct ItemPrice
     public void Pay(Player player, FlowExecutionResult result, string costKey)
     {
         // The cost message is added only when the items were actually taken.
-        if (!IsFree && M2Core.Content.ItemCosts.TryTake(player.GetInventory(), _prefabName, _amount))
+        if (!IsFree && ItemCostService.TryConsumeItems(player, _prefabName, _amount))
         {
             result.AddNotification(MessageHud.MessageType.TopLeft, Format(costKey));
         }
@@ -103,6 +104,6 @@ internal readonly struct ItemPrice
     private string Format(string key)
     {
         // Localized text gets the amount as {0} and the item's display name as {1}.
-        return string.Format(Localization.instance.Localize(key), _amount, M2Core.Content.ItemCosts.DisplayName(_prefabName));
+        return string.Format(Localization.instance.Localize(key), _amount, ItemCostService.GetItemDisplayName(_prefabName));
     }
 }

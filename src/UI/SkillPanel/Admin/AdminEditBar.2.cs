@@ -1,4 +1,3 @@
-using SkillsReworked.Runtime;
 using SkillsReworked.Systems.Attributes;
 using SkillsReworked.UI;
 using SkillsReworked.UI.Dialogs;

@@ -1,0 +1,32 @@
+// Stand-in for BepInEx.Logging: log sources and the central log that hands each line to listeners.
+using System;
+
+namespace BepInEx.Logging
+{
+    public enum LogLevel { Debug, Info, Warning, Error }
+
+    public static class Logger
+    {
+        // Raised for every line with (level, source name, message).
+        public static event Action<LogLevel, string, string> MessageLogged;
+
+        internal static void Write(LogLevel level, string source, object data)
+        {
+            string message = data?.ToString() ?? "null";
+            if (level != LogLevel.Debug) System.Console.WriteLine($"[{level}:{source}] {message}");
+            MessageLogged?.Invoke(level, source, message);
+        }
+    }
+
+    public class ManualLogSource
+    {
+        public ManualLogSource(string sourceName) => SourceName = sourceName;
+
+        public string SourceName { get; }
+
+        public void LogDebug(object data) => Logger.Write(LogLevel.Debug, SourceName, data);
+        public void LogInfo(object data) => Logger.Write(LogLevel.Info, SourceName, data);
+        public void LogWarning(object data) => Logger.Write(LogLevel.Warning, SourceName, data);
+        public void LogError(object data) => Logger.Write(LogLevel.Error, SourceName, data);
+    }
+}

@@ -1,0 +1,58 @@
+// The plug-in and the game's world, started once for all tests as the host example starts them
+// (Harmony patches and the game's statics are process-wide, so the tests run one at a time).
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx.Configuration;
+using Host;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SkillsReworked.Tests
+{
+    internal static class TestWorld
+    {
+        private static GameWorld _world;
+
+        public static GameWorld World
+        {
+            get
+            {
+                if (_world != null) return _world;
+                _world = new GameWorld();
+                _world.LoadPlugin(Path.Combine(Path.GetTempPath(), "SkillsReworkedTests-" + Guid.NewGuid().ToString("N")));
+                _world.StartWorld();
+                return _world;
+            }
+        }
+
+        public static ConfigFile Config => World.Plugin.Config;
+
+        public static ConfigEntryBase Entry(string section, string key) =>
+            Config.First(e => e.Key.Section == section && e.Key.Key == key).Value;
+
+        /// <summary>Changes a setting for one test; disposing puts the old value back.</summary>
+        public static IDisposable Setting(string section, string key, string value)
+        {
+            ConfigEntryBase entry = Entry(section, key);
+            string old = entry.GetSerializedValue();
+            entry.SetSerializedValue(value);
+            return new Restore(() => entry.SetSerializedValue(old));
+        }
+
+        /// <summary>A new character: every other player leaves and a fresh local player spawns.</summary>
+        public static Player NewCharacter(string name = "Tester")
+        {
+            foreach (Player player in Player.GetAllPlayers().ToList()) UnityEngine.Object.Destroy(player.gameObject);
+            Groups.API.Members.Clear();
+            return World.SpawnLocalPlayer(name);
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            private readonly Action _action;
+            public Restore(Action action) => _action = action;
+            public void Dispose() => _action();
+        }
+    }
+}
