@@ -24,7 +24,6 @@ public class Character : MonoBehaviour
 {
     public enum Faction { Players, AnimalsVeg, ForestMonsters, Undead, Demon, MountainMonsters, SeaMonsters, PlainsMonsters, Boss, MistlandsMonsters, Dverger }
 
-    public static readonly List<Character> s_characters = new List<Character>();
     public string m_name = "";
     public Faction m_faction = Faction.ForestMonsters;
     public bool m_boss;
@@ -39,10 +38,10 @@ public class Character : MonoBehaviour
     public virtual void Awake()
     {
         m_nview = GetComponent<ZNetView>();
-        s_characters.Add(this);
+        m_nview.Register<HitData>("RPC_Damage", RPC_Damage);
     }
 
-    protected virtual void OnDestroy() => s_characters.Remove(this);
+    protected virtual void OnDestroy() { }
 
     public virtual bool IsPlayer() => false;
     public bool IsTamed() => m_tamed;

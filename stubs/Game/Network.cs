@@ -90,11 +90,7 @@ public class ZNetView : MonoBehaviour
         long sender = ZNet.GetUID();
         var args = new object[] { sender }.Concat(parameters).ToArray();
         foreach (long peer in ZNet.instance.GetPeers(targetID))
-            ZNet.instance.RunAsPeer(peer, () =>
-            {
-                if (m_functions.TryGetValue(method, out Delegate f)) f.DynamicInvoke(args);
-                else GetType().GetMethod(method)?.Invoke(this, args);
-            });
+            if (m_functions.TryGetValue(method, out Delegate f)) ZNet.instance.RunAsPeer(peer, () => f.DynamicInvoke(args));
     }
 }
 

@@ -58,7 +58,7 @@ namespace Host
 
         public Player SpawnLocalPlayer(string playerName, ZPackage profile = null)
         {
-            Player player = NewPlayer(playerName, Vector3.zero, ZNet.GetUID());
+            Player player = NewPlayer(playerName, default, ZNet.GetUID());
             if (profile != null) player.Load(profile);
             player.OnSpawned();
             Tick();

@@ -21,10 +21,10 @@ public static class Time
 }
 
 public enum KeyCode { None = 0 }
-public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, MiddleCenter = 4 }
 public enum HorizontalWrapMode { Wrap, Overflow }
 public enum VerticalWrapMode { Truncate, Overflow }
-public enum FilterMode { Point, Bilinear }
+public enum FilterMode { Bilinear = 1 }
 public enum TextureFormat { RGBA32 = 4 }
 
 public class Texture2D : Object

@@ -16,8 +16,6 @@ public sealed class GameObject : Object
     bool _active = true;
     internal bool dying;
 
-    public GameObject() : this("New Game Object") { }
-
     public GameObject(string name, params Type[] components)
     {
         this.name = name;
@@ -63,7 +61,6 @@ public sealed class GameObject : Object
     }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-    public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
 
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -116,7 +113,6 @@ public class Component : Object
     public override string name { get => go.name; set => go.name = value; }
 
     public T GetComponent<T>() => go.GetComponent<T>();
-    public Component GetComponent(Type type) => go.GetComponent(type);
     public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
 
@@ -142,7 +138,9 @@ public class Behaviour : Component
     internal void Refresh()
     {
         if (destroyed) return;
-        if (!awoken && go.activeInHierarchy)
+        bool active = go.activeInHierarchy;
+        if (!active && this is MonoBehaviour m) m.StopAllCoroutines(); // deactivation stops coroutines, disabling does not
+        if (!awoken && active)
         {
             awoken = true;
             Send("Awake");
@@ -151,7 +149,6 @@ public class Behaviour : Component
         bool on = awoken && Running;
         if (on == notifiedOn) return;
         notifiedOn = on;
-        if (!on && this is MonoBehaviour m && !go.activeInHierarchy) m.StopAllCoroutines();
         Send(on ? "OnEnable" : "OnDisable");
     }
 
@@ -207,22 +204,20 @@ public class MonoBehaviour : Behaviour
         coroutines.Remove(routine);
     }
 
-    public void StopAllCoroutines()
+    internal void StopAllCoroutines()
     {
         foreach (var c in coroutines) c.done = true;
         coroutines.Clear();
     }
 }
 
-public class YieldInstruction { }
-
-public sealed class WaitForSeconds : YieldInstruction
+public sealed class WaitForSeconds
 {
     internal readonly float seconds;
     public WaitForSeconds(float seconds) { this.seconds = seconds; }
 }
 
-public sealed class Coroutine : YieldInstruction
+public sealed class Coroutine
 {
     internal static readonly List<Coroutine> s_all = new();
     readonly MonoBehaviour _owner;
@@ -287,8 +282,7 @@ public static class EngineLoop
     public static void Reset()
     {
         foreach (var go in GameObject.s_live.ToArray())
-            if (!go.destroyed && go.tr._parent == null) Object.Destroy(go);
-        foreach (var go in GameObject.s_live.ToArray()) Object.Destroy(go);
+            if (go.tr._parent == null) Object.Destroy(go);
         GameObject.s_live.Clear();
         Coroutine.s_all.Clear();
     }

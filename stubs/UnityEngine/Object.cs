@@ -4,21 +4,19 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine.Events;
 
 namespace UnityEngine;
 
-public enum FindObjectsSortMode { None, InstanceID }
+public enum FindObjectsSortMode { None }
 
 public class Object
 {
-    static int s_nextId;
-    int _id = ++s_nextId;
     string _name;
     internal bool destroyed;
 
     public virtual string name { get => _name; set => _name = value; }
-    public int GetInstanceID() => _id;
     public override string ToString() => name + " (" + GetType().Name + ")";
 
     internal static bool Alive(Object o) => !ReferenceEquals(o, null) && !o.destroyed;
@@ -30,7 +28,7 @@ public class Object
     }
     public static bool operator !=(Object a, Object b) => !(a == b);
     public override bool Equals(object o) => o is Object x ? this == x : o == null && !Alive(this);
-    public override int GetHashCode() => _id;
+    public override int GetHashCode() => RuntimeHelpers.GetHashCode(this);
 
     public static void Destroy(Object obj)
     {
@@ -47,10 +45,10 @@ public class Object
         var found = new List<T>();
         foreach (var go in GameObject.s_live.ToArray())
         {
+            if (!go.activeInHierarchy) continue;
             if (go is T g) found.Add(g);
-            if (go.activeInHierarchy) found.AddRange(go.components.OfType<T>().Where(c => !(c is Behaviour b) || b.enabled));
+            found.AddRange(go.components.OfType<T>());
         }
-        if (sortMode == FindObjectsSortMode.InstanceID) found.Sort((a, b) => a._id.CompareTo(b._id));
         return found.ToArray();
     }
 
@@ -58,14 +56,7 @@ public class Object
     public static T Instantiate<T>(T original, Transform parent = null, bool worldPositionStays = false) where T : Object
     {
         if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-        GameObject src = original is GameObject g ? g : original is Component c ? c.gameObject : null;
-        if (src == null)
-        {
-            var copy = (Object)original.MemberwiseClone();
-            copy._id = ++s_nextId;
-            copy.name = original.name + " (Clone)";
-            return (T)copy;
-        }
+        GameObject src = original as GameObject ?? ((Component)(Object)original).gameObject;
         var map = new Dictionary<Object, Object>();
         var root = CloneTree(src, map);
         foreach (var pair in map.ToArray()) if (pair.Value is Component comp) Remap(comp, map);
@@ -77,14 +68,12 @@ public class Object
     static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
     {
         var go = (GameObject)src.MemberwiseClone();
-        go._id = ++s_nextId;
         go.components = new List<Component>();
         map[src] = go;
         GameObject.s_live.Add(go);
         foreach (var c in src.components)
         {
             var copy = (Component)c.MemberwiseClone();
-            copy._id = ++s_nextId;
             copy.go = go;
             copy.ResetLifecycle();
             map[c] = copy;
@@ -138,7 +127,7 @@ public class Object
                 foreach (var x in l) nl.Add(RemapValue(x, map));
                 return nl;
         }
-        if (v.GetType().IsValueType && FieldsOf(v.GetType()).Length > 0 && v.GetType().Namespace?.StartsWith("UnityEngine") == true)
+        if (v.GetType().IsValueType && FieldsOf(v.GetType()).Length > 0)
         {
             Remap(v, map); // v is a boxed copy of the struct
             return v;

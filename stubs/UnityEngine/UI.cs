@@ -17,7 +17,7 @@ public abstract class Graphic : UIBehaviour
 
 public class Image : Graphic
 {
-    public enum Type { Simple, Sliced, Tiled, Filled }
+    public enum Type { Simple, Sliced }
 
     public Sprite sprite { get; set; }
     public Type type { get; set; }
@@ -54,13 +54,11 @@ public class Text : Graphic
 
 public struct Navigation
 {
-    public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+    public enum Mode { Automatic = 3, Explicit = 4 }
 
     public Mode mode { get; set; }
     public Selectable selectOnUp { get; set; }
     public Selectable selectOnDown { get; set; }
-    public Selectable selectOnLeft { get; set; }
-    public Selectable selectOnRight { get; set; }
 }
 
 public struct ColorBlock
@@ -89,7 +87,7 @@ public class Button : Selectable
 
 public class InputField : Selectable
 {
-    public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
+    public enum LineType { SingleLine }
     public enum ContentType { Standard = 0, IntegerNumber = 2 }
     public class OnChangeEvent : UnityEvent<string> { }
     public class SubmitEvent : UnityEvent<string> { }
@@ -127,7 +125,6 @@ public class InputField : Selectable
 public class Outline : UIBehaviour
 {
     public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-    public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
 }
 
 public class ScrollRect : UIBehaviour

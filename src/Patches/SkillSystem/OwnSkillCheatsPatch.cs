@@ -23,8 +23,8 @@ namespace SkillsReworked.Patches.SkillSystem
     [HarmonyPatch]
     public static class OwnSkillCheatsPatch
     {
-        // Priority(800): runs ahead of other prefixes on this method, so calls with
-        // our identifiers are handled here.
+        // Priority(800): runs ahead of prefixes at the default priority, so calls with
+        // our identifiers are handled here (only the signature prefixes, at 900, come first).
         [HarmonyPatch(typeof(Skills), nameof(Skills.CheatRaiseSkill))]
         [HarmonyPrefix]
         [HarmonyPriority(800)]
@@ -103,7 +103,7 @@ namespace SkillsReworked.Patches.SkillSystem
             // pairs.
             command.m_tabOptionsFetcher = () => OwnSkillNames.TabOptions(
                 original(),
-                OwnSkills.All.Select(e => (e.Identifier, OwnSkills.ShownName(e.Type))));
+                OwnSkills.All.Select(e => (e.Identifier, e.NameToken)));
         }
     }
 }

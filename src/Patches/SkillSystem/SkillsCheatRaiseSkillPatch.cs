@@ -15,7 +15,10 @@ namespace SkillsReworked.Patches.SkillSystem
     [HarmonyPatch(typeof(Skills), nameof(Skills.CheatRaiseSkill))]
     public static class SkillsCheatRaiseSkillPatch
     {
+        // Runs before OwnSkillCheatsPatch (800), so the signature is taken before any change even
+        // where a prefix that returns false does not stop the later ones.
         [HarmonyPrefix]
+        [HarmonyPriority(900)]
         private static void Prefix(Skills __instance, out long __state)
         {
             __state = AttributeApplyService.GetAttributeSignature(__instance);

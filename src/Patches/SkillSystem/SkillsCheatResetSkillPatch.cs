@@ -14,7 +14,10 @@ namespace SkillsReworked.Patches.SkillSystem
     [HarmonyPatch(typeof(Skills), nameof(Skills.CheatResetSkill))]
     public static class SkillsCheatResetSkillPatch
     {
+        // Runs before OwnSkillCheatsPatch (800), so the signature is taken before any change even
+        // where a prefix that returns false does not stop the later ones.
         [HarmonyPrefix]
+        [HarmonyPriority(900)]
         private static void Prefix(Skills __instance, out long __state)
         {
             // The snapshot is taken before the reset so the postfix can tell whether attribute
