@@ -259,6 +259,11 @@ namespace SkillsReworked.Tests
 
             me.GetSkills().CheatRaiseSkill("M2CharacterLevel", 5f); // the console's raiseskill
             Assert.StartsWith("Level 16 ", BarText());
+            string before = BarText();
+            for (int i = 0; i < 50; i++) me.RaiseSkill(Skills.SkillType.Pickaxes);
+            Assert.NotEqual(before, BarText());
+            me.GetSkills().CheatResetSkill("M2CharacterLevel");
+            Assert.Equal("Level 0  0%", BarText());
 
             using (TestWorld.Setting(Hud, "Show XP bar", "false"))
             {
