@@ -63,10 +63,28 @@ public class ZInput
 
 public class UIInputHint : MonoBehaviour { }
 
+// A focus group: while a gamepad is used, the open group of highest priority holds the selection
+// (its default element first); the D-pad moves it along the buttons' navigation and A presses it.
 public class UIGroupHandler : MonoBehaviour
 {
+    private static readonly List<UIGroupHandler> s_open = new List<UIGroupHandler>();
     public int m_groupPriority;
     public GameObject m_defaultElement;
+    private Selectable m_selected;
+
+    private void OnEnable() => s_open.Add(this);
+    private void OnDisable() => s_open.Remove(this);
+
+    private void Update()
+    {
+        if (!ZInput.IsGamepadActive() || s_open.Exists(g => g.m_groupPriority > m_groupPriority)) return;
+        if (m_selected == null && m_defaultElement != null) m_selected = m_defaultElement.GetComponent<Selectable>();
+        if (m_selected == null) return;
+        Navigation nav = m_selected.navigation;
+        if (ZInput.GetButtonDown("JoyDPadUp") && nav.selectOnUp != null) m_selected = nav.selectOnUp;
+        else if (ZInput.GetButtonDown("JoyDPadDown") && nav.selectOnDown != null) m_selected = nav.selectOnDown;
+        else if (ZInput.GetButtonDown("JoyButtonA") && m_selected is Button button && button.IsInteractable()) button.onClick.Invoke();
+    }
 }
 
 // Clicks its button when its gamepad input goes down, and shows its hint while a gamepad is used.

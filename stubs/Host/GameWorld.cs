@@ -53,7 +53,23 @@ namespace Host
             main.AddComponent<Console>();
             new GameObject("hud").AddComponent<Hud>();
             new GameObject("InventoryGui", typeof(RectTransform)).AddComponent<InventoryGui>();
+            // Leaving the world brings the player back to the login, where the saved character joins again.
+            Game.LoggedOut += save => Relog(save);
             return SpawnLocalPlayer(playerName);
+        }
+
+        // A character saved with these skill levels and unique keys (and no custom data) joins in place of the local player.
+        public Player Join(string playerName, IList<(Skills.SkillType Skill, float Level)> skills, IList<string> uniqueKeys = null)
+        {
+            uniqueKeys ??= new List<string>();
+            if (LocalPlayer != null) Leave();
+            var profile = new ZPackage();
+            profile.Write(skills.Count);
+            foreach (var (skill, level) in skills) { profile.Write((int)skill); profile.Write(level); profile.Write(0f); }
+            profile.Write(uniqueKeys.Count);
+            foreach (string key in uniqueKeys) profile.Write(key);
+            profile.Write(0);
+            return SpawnLocalPlayer(playerName, new ZPackage(profile.GetArray()));
         }
 
         public Player SpawnLocalPlayer(string playerName, ZPackage profile = null)
@@ -128,12 +144,19 @@ namespace Host
         }
 
         // Logs out (saving) and logs in again: a new player object loads the saved profile.
-        public Player Relog()
+        public Player Relog(bool save = true)
         {
             string name = LocalPlayer.GetPlayerName();
-            SaveProfile();
-            UnityEngine.Object.Destroy(LocalPlayer.gameObject);
+            if (save) SaveProfile();
+            Leave();
             return SpawnLocalPlayer(name, new ZPackage(_savedProfile.GetArray()));
+        }
+
+        // Leaving the world changes the scene: the player and the GUI drawn above the world go with it.
+        private void Leave()
+        {
+            UnityEngine.Object.Destroy(LocalPlayer.gameObject);
+            UnityEngine.Object.Destroy(Jotunn.Managers.GUIManager.CustomGUIFront);
         }
 
         public void OpenSkills()

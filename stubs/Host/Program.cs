@@ -13,6 +13,7 @@ world.LoadPlugin(configDir);
 Player me = world.StartWorld();
 Console.instance.Printed += text => System.Console.WriteLine("console: " + text);
 MessageHud.MessageShown += (type, text) => System.Console.WriteLine($"[{type}] {text}");
+Game.LoggedOut += save => System.Console.WriteLine($"logged out{(save ? " (saved)" : "")}; {Player.m_localPlayer.GetPlayerName()} logged in again");
 System.Console.WriteLine($"Config: {world.Plugin.Config.ConfigFilePath}. Type /help for the actions.");
 
 string line;
@@ -36,7 +37,7 @@ while ((line = System.Console.ReadLine()) != null)
                     "/mate <name> <distance>  another player near you", "/party <player|me> <id>  Social System party", "/group <names...>  Groups group",
                     "/use <skill> [times]  use a skill", "/die", "/give <item> <amount>", "/skills  open the skills window", "/tree  print the windows",
                     "/click <names...>", "/type <names...> = <text>", "/drag <names...> -> <names...>", "/gamepad on|off", "/press <button>",
-                    "/save", "/relog", "/lang <language>", "/set <section> | <key> = <value>  change a setting in game",
+                    "/join <name> [<skill>=<level>...] [<unique key>...]  a saved character joins", "/save", "/relog", "/lang <language>", "/set <section> | <key> = <value>  change a setting in game",
                     "/cfg <section> | <key> = <value>  edit the .cfg on disk", "/hud", "/players", "/zdo", "/api", "/globalkey <key>",
                     "/admin on|off", "/net on|off", "/addon <skill>  a second add-on registers a skill", "/tick [frames]", "/tab <command>",
                 }));
@@ -68,7 +69,7 @@ while ((line = System.Console.ReadLine()) != null)
             case "give": world.Give(me, a[1], int.Parse(a[2])); break;
             case "skills": world.OpenSkills(); break;
             case "tree": foreach (GameObject root in world.Roots()) GameWorld.PrintTree(root, System.Console.Out); break;
-            case "click": System.Console.WriteLine(world.Click(null, a.Skip(1).ToArray()) ? "clicked" : "no such button"); break;
+            case "click": System.Console.WriteLine(world.Click(null, a.Skip(1).ToArray()) || world.Click(null, rest) ? "clicked" : "no such button"); break;
             case "type":
             {
                 string[] parts = rest.Split('=', 2);
@@ -85,6 +86,10 @@ while ((line = System.Console.ReadLine()) != null)
             case "press": ZInput.Press(a[1]); world.Tick(); break;
             case "save": world.SaveProfile(); System.Console.WriteLine("saved"); break;
             case "relog": world.Relog(); break;
+            case "join":
+                world.Join(a[1], a.Skip(2).Where(t => t.Contains('=')).Select(t => (Enum.Parse<Skills.SkillType>(t.Split('=')[0], true), float.Parse(t.Split('=')[1]))).ToList(),
+                    a.Skip(2).Where(t => !t.Contains('=')).ToList());
+                break;
             case "lang": Localization.instance.SetLanguage(a[1]); world.Tick(); break;
             case "set":
             case "cfg":

@@ -101,7 +101,7 @@ public static class MigrationCalculator
         // Example: two skills totalling 10 and 4 XP average to 7. Level 0 costs 1, leaving 6.
         // Level 1 costs about 1.914, leaving 4.086. Level 2 costs about 3.098, leaving 0.988.
         // Level 3 needs 4.5, so the result is level 3 with a remainder of about 0.99.
-        float xp = (float)(sum / trained.Count);
+        double xp = sum / trained.Count;
         int level = 0;
         while (level < 100)
         {
@@ -120,17 +120,17 @@ public static class MigrationCalculator
         return new Result
         {
             Level = level,
-            Remainder = level < 100 ? Mathf.Max(0f, xp) : 0f,
+            Remainder = level < 100 ? Mathf.Max(0f, (float)xp) : 0f,
         };
     }
 
-    private static float GetTotalXp(Skills.Skill skill)
+    private static double GetTotalXp(Skills.Skill skill)
     {
         // Each skill's XP is measured on this level curve. A skill at level 2 with accumulator 1
         // totals 1 + 1.914 + 1 = 3.914, and the accumulator is limited to what the current level
         // requires.
         int targetLevel = Mathf.FloorToInt(skill.m_level);
-        float xp = 0f;
+        double xp = 0;
         for (int i = 0; i < targetLevel; i++)
         {
             xp += LevelXpCalculator.GetRequirementForLevel(i);
