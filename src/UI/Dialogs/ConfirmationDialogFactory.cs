@@ -47,6 +47,9 @@ namespace SkillsReworked.UI.Dialogs
             GameObject button = GUIManager.Instance.CreateButton(Localization.instance.Localize(token), dialog, bottom, bottom, position, 120f, 32f);
             button.name = token.TrimStart('$');
             button.GetComponent<Button>().onClick.AddListener(() => onClick?.Invoke());
+            // The dialogs are built once and kept, so their Yes/No follow a language change.
+            Text label = button.GetComponentInChildren<Text>(true);
+            Localization.OnLanguageChange += () => { if (label != null) label.text = Localization.instance.Localize(token); };
         }
     }
 }
