@@ -29,11 +29,11 @@ namespace SkillsReworked.Tests
             return player;
         }
 
-        /// <summary>The shown rows' names, top to bottom.</summary>
-        public static string[] Rows() => InventoryGui.instance.m_skillsDialog.m_elements
-            .Where(e => e.activeSelf)
-            .OrderByDescending(e => ((RectTransform)e.transform).anchoredPosition.y)
-            .Select(e => GameWorld.Label(e.transform.Find("name").gameObject)).ToArray();
+        /// <summary>The shown rows' names (and headers' texts), top to bottom.</summary>
+        public static string[] Rows() => InventoryGui.instance.m_skillsDialog.m_listRoot.Cast<Transform>()
+            .Where(e => e.gameObject.activeSelf)
+            .OrderByDescending(e => ((RectTransform)e).anchoredPosition.y)
+            .Select(e => GameWorld.Label((e.Find("name") ?? e.Find("Text")).gameObject)).ToArray();
 
         /// <summary>The shown text at the given names, or null when nothing is shown there.</summary>
         public static string Text(params string[] tokens)
@@ -172,7 +172,14 @@ namespace SkillsReworked.Tests
             Assert.StartsWith("Spend 3 point(s) on your attributes?", SkillsWindow.Text("SkillsReworked_ApplyDialog", "Text"));
             Assert.Equal(0f, SkillsWindow.Attribute(player, AttributeId.Strength));
 
+            // The list is rebuilt where the player was, with the groups as they were, not scrolled back to the top.
+            SkillsWindow.Click("Strength", ">");
+            SkillsWindow.Click("Dexterity", ">");
+            InventoryGui.instance.m_skillsDialog.skillListScrollRect.verticalNormalizedPosition = 0.4f;
             SkillsWindow.Click("menu_yes");
+            World.Tick(2);
+            Assert.Equal(0.4f, InventoryGui.instance.m_skillsDialog.skillListScrollRect.verticalNormalizedPosition, 3);
+            Assert.Contains("Knives", SkillsWindow.Rows());
             Assert.Null(World.Find(null, "SkillsReworked_ApplyDialog"));
             Assert.Equal(3f, SkillsWindow.Attribute(player, AttributeId.Strength));
             Assert.All(new[] { "Clubs", "Axes", "Polearms", "Spears", "WoodCutting", "Pickaxes" }, s => Assert.Equal(3f, SkillsWindow.Level(player, s)));
@@ -344,7 +351,7 @@ namespace SkillsReworked.Tests
         [Fact]
         public void ButtonLabelsFollowALanguageChange()
         {
-            SkillsWindow.Open(level: 10);
+            Player player = SkillsWindow.Open(level: 10);
             SkillsWindow.Click("Strength", "+");
             SkillsWindow.Click("Apply");
             try
@@ -355,6 +362,13 @@ namespace SkillsReworked.Tests
                 Assert.Equal("Zurücksetzen", SkillsWindow.Text("Rebirth"));
                 Assert.Equal("Ja", SkillsWindow.Text("menu_yes"));
                 Assert.Equal("Nein", SkillsWindow.Text("menu_no"));
+
+                // A button hidden during the change shows the new word once it appears.
+                Localization.instance.SetLanguage("Russian");
+                LevelProgressionService.SetLevel(player.GetSkills(), 100, 0f);
+                SkillsWindow.Click("Closebutton");
+                SkillsWindow.Click("Info", "Skills");
+                Assert.Equal("Возвышение", SkillsWindow.Text("Prestige"));
             }
             finally
             {
@@ -362,7 +376,9 @@ namespace SkillsReworked.Tests
                 World.Tick();
             }
             Assert.Equal("Apply", SkillsWindow.Text("Apply"));
-            Assert.Equal("Reset", SkillsWindow.Text("Rebirth"));
+            Assert.Equal("Prestige", SkillsWindow.Text("Prestige"));
+            SkillsWindow.Click("Strength", "+");
+            SkillsWindow.Click("Apply");
             Assert.Equal("Yes", SkillsWindow.Text("menu_yes"));
         }
 

@@ -219,7 +219,7 @@ namespace SkillsReworked.UI.SkillPanel
 			if (RebirthButton == null)
 				return;
 
-			Text label = RebirthButton.GetComponentInChildren<Text>();
+			Text label = RebirthButton.GetComponentInChildren<Text>(true);
 			if (label == null)
 				return;
 
@@ -261,14 +261,14 @@ namespace SkillsReworked.UI.SkillPanel
 
 			if (ApplyButton != null)
 			{
-				Text t = ApplyButton.GetComponentInChildren<Text>();
+				Text t = ApplyButton.GetComponentInChildren<Text>(true);
 				if (t != null)
 					t.text = Localization.instance.Localize("$m2_sr_btn_apply");
 			}
 
 			if (PrestigeButton != null)
 			{
-				Text t = PrestigeButton.GetComponentInChildren<Text>();
+				Text t = PrestigeButton.GetComponentInChildren<Text>(true);
 				if (t != null)
 					t.text = Localization.instance.Localize("$m2_sr_btn_prestige");
 			}
@@ -307,7 +307,7 @@ namespace SkillsReworked.UI.SkillPanel
 				if (btn == null)
 					continue;
 
-				Text label = btn.GetComponentInChildren<Text>();
+				Text label = btn.GetComponentInChildren<Text>(true);
 				if (label == null)
 					continue;
 
