@@ -239,7 +239,11 @@ namespace Host
                 + (go.GetComponent<UnityEngine.UI.Button>() != null ? " [button]" : "")
                 + (field != null ? " [field: " + field.text + "]" : "");
             output.WriteLine(line);
-            foreach (Transform child in go.transform) PrintTree(child.gameObject, output, depth + 1);
+            // The skills list's rows are printed top to bottom as they are placed, not as they were made.
+            IEnumerable<Transform> children = go.transform.Cast<Transform>();
+            if (InventoryGui.instance != null && go.transform == InventoryGui.instance.m_skillsDialog.m_listRoot)
+                children = children.OrderByDescending(c => ((RectTransform)c).anchoredPosition.y);
+            foreach (Transform child in children.ToList()) PrintTree(child.gameObject, output, depth + 1);
         }
     }
 }
