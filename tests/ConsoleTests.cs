@@ -30,6 +30,14 @@ namespace SkillsReworked.Tests
             if (Console.instance.IsCheatsEnabled() != on) Run("devcommands");
         }
 
+        /// <summary>Runs a cheat command with devcommands on, and turns them off again.</summary>
+        internal static List<string> RunCheat(string line)
+        {
+            Cheats(true);
+            try { return Run(line); }
+            finally { Cheats(false); }
+        }
+
         private static float Level(Player player, Skills.SkillType type) =>
             player.GetSkills().m_skillData.TryGetValue(type, out Skills.Skill skill) ? skill.m_level : 0f;
 

@@ -14,12 +14,18 @@ namespace SkillsReworked.Tests
     {
         private static GameWorld _world;
 
+        /// <summary>The skill that a second add-on registers through its own copy of SkillManager.</summary>
+        public const string AddonSkill = "Building";
+        public static Skills.SkillType AddonSkillType { get; private set; }
+
         public static GameWorld World
         {
             get
             {
                 if (_world != null) return _world;
                 _world = new GameWorld();
+                // A second add-on loads with the game and registers a skill of its own.
+                AddonSkillType = GameWorld.RegisterAddonSkill(AddonSkill);
                 _world.LoadPlugin(Path.Combine(Path.GetTempPath(), "SkillsReworkedTests-" + Guid.NewGuid().ToString("N")));
                 _world.StartWorld();
                 return _world;

@@ -29,6 +29,13 @@ namespace Host
             Plugin = (BaseUnityPlugin)new GameObject("BepInEx_Manager").AddComponent(type);
         }
 
+        // A second add-on, with its own copy of SkillManager, registers a skill in its Awake.
+        public static Skills.SkillType RegisterAddonSkill(string name)
+        {
+            new SkillManager.Skill(name, null);
+            return SkillManager.Skill.fromName(name);
+        }
+
         // The game's part: the main scene's managers, the GUI, and a local player.
         public Player StartWorld(string playerName = "Ragnar")
         {

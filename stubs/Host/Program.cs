@@ -9,6 +9,8 @@ using UnityEngine;
 
 var world = new GameWorld();
 string configDir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "SkillsReworkedHost", "config");
+// Further arguments are skills that a second add-on registers as it loads, before the world comes up.
+foreach (string addonSkill in args.Skip(1)) GameWorld.RegisterAddonSkill(addonSkill);
 world.LoadPlugin(configDir);
 Player me = world.StartWorld();
 Console.instance.Printed += text => System.Console.WriteLine("console: " + text);
@@ -38,7 +40,7 @@ while ((line = System.Console.ReadLine()) != null)
                     "/click <names...>", "/type <names...> = <text>", "/drag <names...> -> <names...>", "/gamepad on|off", "/press <button>",
                     "/save", "/relog", "/lang <language>", "/set <section> | <key> = <value>  change a setting in game",
                     "/cfg <section> | <key> = <value>  edit the .cfg on disk", "/hud", "/players", "/zdo", "/api", "/globalkey <key>",
-                    "/admin on|off", "/net on|off", "/addon <skill>  a second add-on registers a skill", "/tick [frames]", "/tab <command>",
+                    "/admin on|off", "/net on|off", "/addon <skill>  an add-on registers a skill late (one loading with the game: host arguments after the config folder)", "/tick [frames]", "/tab <command>",
                 }));
                 break;
             case "tick": world.Tick(a.Length > 1 ? int.Parse(a[1]) : 1); break;
@@ -118,7 +120,7 @@ while ((line = System.Console.ReadLine()) != null)
             case "globalkey": ZoneSystem.instance.SetGlobalKey(a[1]); break;
             case "admin": Jotunn.Managers.SynchronizationManager.Instance.PlayerIsAdmin = a[1] == "on"; break;
             case "net": ZNet.m_connectionStatus = a[1] == "on" ? ZNet.ConnectionStatus.Connected : ZNet.ConnectionStatus.ErrorDisconnected; break;
-            case "addon": new SkillManager.Skill(rest, null); System.Console.WriteLine($"registered {rest} as {SkillManager.Skill.fromName(rest)}"); break;
+            case "addon": System.Console.WriteLine($"registered {rest} as {GameWorld.RegisterAddonSkill(rest)}"); break;
             case "tab": System.Console.WriteLine(string.Join(", ", Console.instance.GetTabOptions(a[1]))); break;
             default: System.Console.WriteLine("unknown action; /help lists them"); break;
         }

@@ -44,6 +44,7 @@ namespace SkillManager
             Name = new LocalizeKey("skill_" + (int)type).English(englishName);
             Description = new LocalizeKey("skilldesc_" + (int)type);
             skills[type] = this;
+            Localize();
             if (!s_patched)
             {
                 s_patched = true;
