@@ -380,6 +380,8 @@ namespace SkillsReworked.Tests
             SkillsWindow.Click("Strength", "+");
             SkillsWindow.Click("Apply");
             Assert.Equal("Yes", SkillsWindow.Text("menu_yes"));
+            SkillsWindow.Click("menu_no");
+            World.Tick();
         }
 
         // Points = Level x 1 + milestones (every 10 Levels) x (2 + rank x 4), at most 100 per active attribute.
