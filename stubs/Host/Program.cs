@@ -12,6 +12,8 @@ string configDir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), 
 // Further arguments are skills that a second add-on registers as it loads, before the world comes up.
 foreach (string addonSkill in args.Skip(1)) GameWorld.RegisterAddonSkill(addonSkill);
 world.LoadPlugin(configDir);
+var info = (BepInEx.BepInPlugin)Attribute.GetCustomAttribute(world.Plugin.GetType(), typeof(BepInEx.BepInPlugin));
+System.Console.WriteLine($"Loaded {info.Name} {info.Version}: Awake ran to its end.");
 Player me = world.StartWorld();
 Console.instance.Printed += text => System.Console.WriteLine("console: " + text);
 MessageHud.MessageShown += (type, text) => System.Console.WriteLine($"[{type}] {text}");
