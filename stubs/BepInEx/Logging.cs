@@ -1,5 +1,4 @@
-// Stand-in for BepInEx.Logging: log sources and the central log that hands each line to listeners.
-using System;
+// Stand-in for BepInEx.Logging: log sources and the central log that prints each line (Debug lines are dropped).
 
 namespace BepInEx.Logging
 {
@@ -7,14 +6,10 @@ namespace BepInEx.Logging
 
     public static class Logger
     {
-        // Raised for every line with (level, source name, message).
-        public static event Action<LogLevel, string, string> MessageLogged;
-
         internal static void Write(LogLevel level, string source, object data)
         {
             string message = data?.ToString() ?? "null";
             if (level != LogLevel.Debug) System.Console.WriteLine($"[{level}:{source}] {message}");
-            MessageLogged?.Invoke(level, source, message);
         }
     }
 

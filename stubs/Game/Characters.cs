@@ -9,7 +9,6 @@ public class HitData
 {
     public float m_damage;
     public ZDOID m_attacker;
-    public Vector3 m_point;
 
     public float GetTotalDamage() => m_damage;
 
@@ -210,7 +209,6 @@ public class Skills : MonoBehaviour
         public float GetNextLevelRequirement() => Mathf.Pow(Mathf.Floor(m_level) + 1f, 1.5f) * 0.5f + 0.5f;
     }
 
-    public const float c_maxLevel = 100f;
     public float m_DeathLowerFactor = 0.25f;
     public bool m_useSkillCap;
     public float m_totalSkillCap = 600f;

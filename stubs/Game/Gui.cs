@@ -114,8 +114,6 @@ public class GuiBar : MonoBehaviour
         m_value = Mathf.Clamp01(value);
         if (m_bar != null) m_bar.sizeDelta = new Vector2(m_width * m_value, m_bar.sizeDelta.y);
     }
-
-    public float GetValue() => m_value;
 }
 
 public class Hud : MonoBehaviour
@@ -180,8 +178,6 @@ public class InventoryGui : MonoBehaviour
         m_skillsDialog.OnClose();
         m_root.SetActive(false);
     }
-
-    public bool IsVisible() => m_root.activeSelf;
 }
 
 public class Container : MonoBehaviour { }

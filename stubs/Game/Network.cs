@@ -10,12 +10,10 @@ using UnityEngine;
 
 public struct ZDOID : IEquatable<ZDOID>
 {
-    public static readonly ZDOID None = default;
     public long UserID;
     public uint ID;
 
     public ZDOID(long userId, uint id) { UserID = userId; ID = id; }
-    public bool IsNone() => UserID == 0L && ID == 0U;
     public bool Equals(ZDOID other) => UserID == other.UserID && ID == other.ID;
     public override bool Equals(object obj) => obj is ZDOID other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(UserID, ID);
@@ -37,18 +35,12 @@ public class ZDO
 
     public void Set(int hash, int value) => m_values[hash] = value;
     public void Set(int hash, long value) => m_values[hash] = value;
-    public void Set(int hash, float value) => m_values[hash] = value;
-    public void Set(int hash, bool value) => m_values[hash] = value;
-    public void Set(int hash, Vector3 value) => m_values[hash] = value;
-    public void Set(int hash, string value) => m_values[hash] = value;
     public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
 
     private T Get<T>(int hash, T defaultValue) => m_values.TryGetValue(hash, out object v) && v is T t ? t : defaultValue;
     public bool GetInt(int hash, out int value) { value = Get(hash, 0); return m_values.TryGetValue(hash, out object v) && v is int; }
-    public int GetInt(int hash, int defaultValue = 0) => Get(hash, defaultValue);
     public int GetInt(string name, int defaultValue = 0) => Get(name.GetStableHashCode(), defaultValue);
     public long GetLong(int hash, long defaultValue = 0L) => Get(hash, defaultValue);
-    public float GetFloat(int hash, float defaultValue = 0f) => Get(hash, defaultValue);
     public bool GetBool(int hash, bool defaultValue = false) => Get(hash, defaultValue);
     public Vector3 GetVec3(int hash, Vector3 defaultValue) => Get(hash, defaultValue);
 }
@@ -80,7 +72,6 @@ public class ZNetView : MonoBehaviour
     public bool IsOwner() => m_zdo != null && m_zdo.IsOwner();
 
     public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
-    public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name] = f;
     public void Register<T, U, V, B>(string name, Action<long, T, U, V, B> f) => m_functions[name] = f;
 
     public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(m_zdo.GetOwner(), method, parameters);
@@ -115,7 +106,7 @@ public class ZRoutedRpc
 
 public class ZNet : MonoBehaviour
 {
-    public enum ConnectionStatus { None, Connecting, Connected, ErrorVersion, ErrorDisconnected }
+    public enum ConnectionStatus { None, Connected = 2, ErrorDisconnected = 4 }
 
     public static ZNet instance;
     public static bool m_isServer = true;
@@ -134,7 +125,6 @@ public class ZNet : MonoBehaviour
 
     public static long GetUID() => s_uid;
     public static ConnectionStatus GetConnectionStatus() => m_connectionStatus;
-    public bool IsServer() => m_isServer;
     public double GetTimeSeconds() => m_netTime;
 
     // The peers are this process's own id and the owners of all players.

@@ -70,7 +70,7 @@ public class ItemDrop : MonoBehaviour
     public class ItemData
     {
         [Serializable]
-        public class SharedData { public string m_name = ""; public int m_maxStackSize = 999; }
+        public class SharedData { public string m_name = ""; }
 
         public SharedData m_shared = new SharedData();
         public int m_stack = 1;
@@ -82,8 +82,6 @@ public class ItemDrop : MonoBehaviour
 public class Inventory
 {
     private readonly List<ItemDrop.ItemData> m_inventory = new List<ItemDrop.ItemData>();
-
-    public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
 
     public bool AddItem(GameObject prefab, int amount)
     {

@@ -6,7 +6,6 @@ namespace Groups
 {
     public class PlayerReference
     {
-        public long peerId;
         public string name;
     }
 

@@ -7,7 +7,6 @@ namespace Jotunn
     {
         private static readonly ManualLogSource Source = new ManualLogSource("Jotunn");
 
-        public static void LogDebug(object data) => Source.LogDebug(data);
         public static void LogInfo(object data) => Source.LogInfo(data);
         public static void LogWarning(object data) => Source.LogWarning(data);
         public static void LogError(object data) => Source.LogError(data);

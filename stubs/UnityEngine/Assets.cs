@@ -22,7 +22,7 @@ public static class Time
 
 public enum KeyCode { None = 0 }
 public enum TextAnchor { UpperLeft = 0, UpperCenter = 1, MiddleCenter = 4 }
-public enum HorizontalWrapMode { Wrap, Overflow }
+public enum HorizontalWrapMode { Wrap }
 public enum VerticalWrapMode { Truncate, Overflow }
 public enum FilterMode { Bilinear = 1 }
 public enum TextureFormat { RGBA32 = 4 }
@@ -51,13 +51,6 @@ public class Texture2D : Object
     {
         CheckReadable();
         if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color;
-    }
-
-    // Unity clamps the coordinates for the default wrap mode.
-    public Color GetPixel(int x, int y)
-    {
-        CheckReadable();
-        return _pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
     }
 
     public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) => _readable &= !makeNoLongerReadable;

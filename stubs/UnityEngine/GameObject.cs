@@ -197,13 +197,6 @@ public class MonoBehaviour : Behaviour
         return c;
     }
 
-    public void StopCoroutine(Coroutine routine)
-    {
-        if (routine == null) return;
-        routine.done = true;
-        coroutines.Remove(routine);
-    }
-
     internal void StopAllCoroutines()
     {
         foreach (var c in coroutines) c.done = true;
@@ -211,18 +204,11 @@ public class MonoBehaviour : Behaviour
     }
 }
 
-public sealed class WaitForSeconds
-{
-    internal readonly float seconds;
-    public WaitForSeconds(float seconds) { this.seconds = seconds; }
-}
-
 public sealed class Coroutine
 {
     internal static readonly List<Coroutine> s_all = new();
     readonly MonoBehaviour _owner;
     readonly Stack<IEnumerator> _stack = new();
-    float _resumeAt;
     int _frame;
     Coroutine _waitFor;
     internal bool done;
@@ -232,9 +218,8 @@ public sealed class Coroutine
     // Runs the routine until its next yield; nested enumerators run as sub-coroutines.
     internal void Step()
     {
-        if (done || Time.time < _resumeAt || _waitFor != null && !_waitFor.done) return;
+        if (done || _waitFor != null && !_waitFor.done) return;
         _frame = Time.frameCount;
-        _resumeAt = 0;
         _waitFor = null;
         try
         {
@@ -245,7 +230,6 @@ public sealed class Coroutine
                 switch (e.Current)
                 {
                     case IEnumerator sub: _stack.Push(sub); continue;
-                    case WaitForSeconds w: _resumeAt = Time.time + w.seconds; break;
                     case Coroutine c: _waitFor = c; break;
                 }
                 return;
@@ -277,13 +261,5 @@ public static class EngineLoop
         foreach (var b in running)
             if (b.Running) b.Send("Update");
         Coroutine.StepAll();
-    }
-
-    public static void Reset()
-    {
-        foreach (var go in GameObject.s_live.ToArray())
-            if (go.tr._parent == null) Object.Destroy(go);
-        GameObject.s_live.Clear();
-        Coroutine.s_all.Clear();
     }
 }

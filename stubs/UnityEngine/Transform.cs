@@ -25,8 +25,6 @@ public class Transform : Component, IEnumerable
     }
 
     public Transform parent { get => _parent; set => SetParent(value, true); }
-    public int childCount => _children.Count;
-    public Transform GetChild(int index) => _children[index];
 
     public void SetParent(Transform parent, bool worldPositionStays = true) =>
         AttachTo(parent, worldPositionStays ? position : (Vector3?)null);

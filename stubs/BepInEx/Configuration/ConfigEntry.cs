@@ -100,8 +100,6 @@ namespace BepInEx.Configuration
             _value = (T)ClampValue(defaultValue);
         }
 
-        public event EventHandler SettingChanged;
-
         // Clamped to the acceptable values; a real change is announced and, if the file wants it, saved.
         public T Value
         {
@@ -112,7 +110,6 @@ namespace BepInEx.Configuration
                 if (EqualityComparer<T>.Default.Equals(_value, value)) return;
                 _value = value;
                 if (ConfigFile.Quiet) return;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 ConfigFile.OnSettingChanged(this);
             }
         }

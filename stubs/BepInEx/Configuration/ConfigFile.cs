@@ -29,7 +29,6 @@ namespace BepInEx.Configuration
         private Dictionary<ConfigDefinition, string> OrphanedEntries { get; } = new Dictionary<ConfigDefinition, string>();
 
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
 
         // Returns the entry already bound under the definition; a new entry takes its value from a
         // matching orphan, which is then dropped.
@@ -110,7 +109,6 @@ namespace BepInEx.Configuration
                     _reloading = false;
                 }
             }
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         internal void OnSettingChanged(ConfigEntryBase entry)
