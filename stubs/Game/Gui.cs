@@ -257,7 +257,6 @@ public class SkillsDialog : MonoBehaviour
         if (ZInput.GetButtonDown("JoyLStickDown") || ZInput.GetButtonDown("JoyDPadDown")) m_selectionIndex++;
         if (ZInput.GetButtonDown("JoyLStickUp") || ZInput.GetButtonDown("JoyDPadUp")) m_selectionIndex--;
         m_selectionIndex = Mathf.Clamp(m_selectionIndex, 0, m_elements.Count - 1);
-        if (ZInput.GetButtonDown("JoyButtonB")) OnClose();
     }
 
     public void OnClose() => gameObject.SetActive(false);
