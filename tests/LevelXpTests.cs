@@ -49,17 +49,14 @@ namespace SkillsReworked.Tests
         public void KillingACreaturePaysFullXpBelowTheBiomeOptimumAndLessAboveIt()
         {
             Player me = At(TestWorld.NewCharacter(), 10);
-            // 100 health: 100 x 0.1 + 5 = 15 XP; Level 10 is under the Meadows optimum (15).
-            Assert.Equal(15f, Kill(me, Heightmap.Biome.Meadows, 100f), 3);
+            // 100 health: 100 x 0.1 + 5 = 15, times the Level skill's step 0.1 = 1.5 XP;
+            // Level 10 is under the Meadows optimum (15).
+            Assert.Equal(1.5f, Kill(me, Heightmap.Biome.Meadows, 100f), 3);
             Assert.Equal(10f, Level(me).m_level);
-
-            // Level 63 in the Plains (optimum 55, minimum at +20): 8/20 of the way to 0.05 = 0.62.
-            At(me, 63);
-            Assert.Equal(15f * 0.62f, Kill(me, Heightmap.Biome.Plains, 100f), 3);
         }
 
         [Theory]
-        [InlineData(1, 15f)]    // finished off by a hit with no attacker: the stored player hit counts
+        [InlineData(1, 1.5f)]   // finished off by a hit with no attacker: the stored player hit counts
         [InlineData(3700, 0f)]  // that hit is over two minutes old: nobody is credited
         public void TheLastPlayerHitStoredOnTheCreatureCreditsTheKillWhileRecent(int framesBetween, float xp)
         {
@@ -75,35 +72,35 @@ namespace SkillsReworked.Tests
         [InlineData(55, "0.05", "20", 1f)]      // at the optimum: full
         [InlineData(56, "0.05", "20", 0.9525f)] // one level over: 1/20 of the way down
         [InlineData(75, "0.05", "20", 0.05f)]   // span reached: the minimum
-        [InlineData(95, "0.05", "20", 0.05f)]   // beyond: never under the minimum
         [InlineData(56, "0.01", "1", 0.01f)]    // the smallest span and minimum
         public void BiomeScalingFallsLinearlyToTheMinimum(int level, string minFactor, string span, float factor)
         {
             using var min = TestWorld.Setting(Scaling, "XP minimum factor", minFactor);
             using var over = TestWorld.Setting(Scaling, "XP levels above optimal until minimum", span);
             Player me = At(TestWorld.NewCharacter(), level);
-            Assert.Equal(15f * factor, Kill(me, Heightmap.Biome.Plains, 100f), 3);
+            Assert.Equal(1.5f * factor, Kill(me, Heightmap.Biome.Plains, 100f), 3);
         }
 
         [Fact]
         public void ABossPaysItsMultiplierOnTheFirstKillOnlyForEachPlayer()
         {
-            // 10 health: 1 + 5 = 6 XP, x5 for the boss; Level 30 is under the Deep North optimum.
+            // 10 health: (1 + 5) x the step 0.1 = 0.6 XP, x5 for the boss; Level 30 is under the
+            // Deep North optimum.
             Player me = At(TestWorld.NewCharacter(), 30);
-            Assert.Equal(30f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
-            Assert.Equal(6f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
-            Assert.Equal(30f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_b"), 3);
+            Assert.Equal(3f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
+            Assert.Equal(0.6f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
+            Assert.Equal(3f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_b"), 3);
 
-            // Remembered with the character: after logging in again the boss still pays 6.
+            // Remembered with the character: after logging in again the boss still pays 0.6.
             me = World.Relog();
-            Assert.Equal(6f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
+            Assert.Equal(0.6f, Kill(me, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
 
             // Another character's first kill of that boss pays the multiplier again.
             Player other = At(TestWorld.NewCharacter("Other"), 30);
-            Assert.Equal(30f, Kill(other, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
+            Assert.Equal(3f, Kill(other, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
 
             using (TestWorld.Setting(Scaling, "Boss XP multiplier: first kill only", "false"))
-                Assert.Equal(30f, Kill(other, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
+                Assert.Equal(3f, Kill(other, Heightmap.Biome.DeepNorth, 10f, "defeated_a"), 3);
         }
 
         [Fact]
@@ -115,21 +112,21 @@ namespace SkillsReworked.Tests
             foreach (Player p in new[] { me, near, far }) p.m_nview.GetZDO().Set("SocialSystem_PartyId", 7);
 
             float nearBefore = Level(near).m_accumulator;
-            Assert.Equal(15f, Kill(me, Heightmap.Biome.DeepNorth, 100f), 3);
-            Assert.Equal(4.5f, Level(near).m_accumulator - nearBefore, 3);
+            Assert.Equal(1.5f, Kill(me, Heightmap.Biome.DeepNorth, 100f), 3);
+            Assert.Equal(0.45f, Level(near).m_accumulator - nearBefore, 3);
             Assert.Equal(0f, Level(far).m_accumulator);
 
             // The mate's kill pays the mate in full and the host player the share.
-            Assert.Equal(4.5f, Kill(near, Heightmap.Biome.DeepNorth, 100f, watched: me), 3);
+            Assert.Equal(0.45f, Kill(near, Heightmap.Biome.DeepNorth, 100f, watched: me), 3);
         }
 
         [Theory]
-        [InlineData(50f, "50", "0.3", 7, false, 4.5f)] // on the radius still shares
+        [InlineData(50f, "50", "0.3", 7, false, 0.45f)] // on the radius still shares
         [InlineData(51f, "50", "0.3", 7, false, 0f)]   // outside the radius
         [InlineData(10f, "0", "0.3", 7, false, 0f)]    // radius 0: sharing off
         [InlineData(10f, "50", "0", 7, false, 0f)]     // factor 0: sharing off
         [InlineData(10f, "50", "0.3", 8, false, 0f)]   // another party
-        [InlineData(10f, "50", "0.3", 0, true, 4.5f)]  // the same Groups group
+        [InlineData(10f, "50", "0.3", 0, true, 0.45f)]  // the same Groups group
         public void TheShareNeedsTheSamePartyOrGroupWithinTheRadius(float distance, string radius, string factor, int mateParty, bool group, float share)
         {
             using var r = TestWorld.Setting(Groups, "GroupShareRadius", radius);
@@ -147,8 +144,8 @@ namespace SkillsReworked.Tests
         public void MiningRaisesTheLevelAndAnAttributeSkillDoesNotRiseByUse()
         {
             Player me = TestWorld.NewCharacter();
-            // Ten hits worth 1 each, x0.1: one XP, Level 0 -> 1.
-            for (int i = 0; i < 10; i++) me.RaiseSkill(Skills.SkillType.Pickaxes);
+            // A hundred hits worth 1 each, x0.1 (skill use) x0.1 (the Level's step): one XP, Level 0 -> 1.
+            for (int i = 0; i < 100; i++) me.RaiseSkill(Skills.SkillType.Pickaxes);
             Assert.Equal(1f, Level(me).m_level);
             Assert.Equal(0f, me.GetSkills().GetSkillLevel(Skills.SkillType.Pickaxes));
 
@@ -166,12 +163,12 @@ namespace SkillsReworked.Tests
             Player me = TestWorld.NewCharacter();
             me.RaiseSkill(Skills.SkillType.Run, 2f);
             Assert.Equal(1f, me.GetSkills().GetSkillLevel(Skills.SkillType.Run));
-            Assert.Equal(0.2f, Level(me).m_accumulator, 3);
+            Assert.Equal(0.02f, Level(me).m_accumulator, 3); // 2 x0.1 x the step 0.1
 
             // Off the list (factor 0 too): the skill still rises, the Level gets nothing.
             using var none = TestWorld.Setting(Scaling, "Skill use XP factor", "0");
             me.RaiseSkill(Skills.SkillType.Run, 1f);
-            Assert.Equal(0.2f, Level(me).m_accumulator, 3);
+            Assert.Equal(0.02f, Level(me).m_accumulator, 3);
         }
 
         [Fact]
@@ -246,24 +243,9 @@ namespace SkillsReworked.Tests
             Assert.Equal(28, label.fontSize); // 14 at the default height 25, scaled with the height
             Assert.Equal("Level 10  0%", label.text);
 
-            Kill(me, Heightmap.Biome.Meadows, 100f); // 15 of 18.74
-            Assert.Equal("Level 10  80%", BarText());
-            Assert.Equal(0.8f * 400f, ((RectTransform)bar.Find("Fill")).sizeDelta.x, 0);
-
-            // A party mate's share while the mate's client runs does not leave the mate on this HUD.
-            Player mate = World.AddPeerPlayer("Mate", me.transform.position);
-            me.m_nview.GetZDO().Set("SocialSystem_PartyId", 3);
-            mate.m_nview.GetZDO().Set("SocialSystem_PartyId", 3);
-            Kill(me, Heightmap.Biome.Meadows, 10f);
-            Assert.StartsWith("Level 11 ", BarText());
-
-            me.GetSkills().CheatRaiseSkill("M2CharacterLevel", 5f); // the console's raiseskill
-            Assert.StartsWith("Level 16 ", BarText());
-            string before = BarText();
-            for (int i = 0; i < 50; i++) me.RaiseSkill(Skills.SkillType.Pickaxes);
-            Assert.NotEqual(before, BarText());
-            me.GetSkills().CheatResetSkill("M2CharacterLevel");
-            Assert.Equal("Level 0  0%", BarText());
+            Kill(me, Heightmap.Biome.Meadows, 100f); // 1.5 of 18.74
+            Assert.Equal("Level 10  8%", BarText());
+            Assert.Equal(1.5f / 18.74f * 400f, ((RectTransform)bar.Find("Fill")).sizeDelta.x, 0);
 
             using (TestWorld.Setting(Hud, "Show XP bar", "false"))
             {

@@ -94,8 +94,9 @@ namespace SkillsReworked.Tests
         public void SavingWritesTheProgressionIntoCustomDataAndTheNextLoginRestoresIt()
         {
             Player player = TestWorld.NewCharacter();
+            // 15 XP x the Level's step 0.1 = 1.5: Level 1 (needs 1) with 0.5 left and one point.
             Kill(player, Heightmap.Biome.BlackForest);
-            Assert.True(AttributeAllocationFlow.Apply(player, new[] { new AttributeAllocationFlow.AttributePointAllocation { Attribute = AttributeId.Dexterity, Points = 2 } }).Changed);
+            Assert.True(AttributeAllocationFlow.Apply(player, new[] { new AttributeAllocationFlow.AttributePointAllocation { Attribute = AttributeId.Dexterity, Points = 1 } }).Changed);
             PlayerProgressionStore.SetPrestigeRank(player, 1);
             Skills.Skill level = player.GetSkills().m_skillData[Level];
             float xp = level.m_accumulator;
@@ -104,7 +105,7 @@ namespace SkillsReworked.Tests
             Dictionary<string, string> data = player.m_customData;
             Assert.Equal(((int)level.m_level).ToString(), data["SkillsReworked.Level"]);
             Assert.Equal(xp, float.Parse(data["SkillsReworked.LevelXp"], System.Globalization.CultureInfo.InvariantCulture));
-            Assert.Equal("2", data["SkillsReworked.Attribute.Dexterity"]);
+            Assert.Equal("1", data["SkillsReworked.Attribute.Dexterity"]);
             Assert.Equal("0", data["SkillsReworked.Attribute.Attribute8"]);
             Assert.Equal("1", data["SkillsReworked.PrestigeRank"]);
             Assert.Equal("1", data["SkillsReworked.AttributesMigrated"]);
@@ -112,7 +113,7 @@ namespace SkillsReworked.Tests
             Player again = World.Relog();
             Assert.Equal(level.m_level, SkillLevel(again, Level));
             Assert.Equal(xp, again.GetSkills().m_skillData[Level].m_accumulator);
-            Assert.Equal(2f, SkillLevel(again, AttributeRegistry.GetSkillType(AttributeId.Dexterity)));
+            Assert.Equal(1f, SkillLevel(again, AttributeRegistry.GetSkillType(AttributeId.Dexterity)));
             Assert.Equal(1, PlayerProgressionStore.GetPrestigeRank(again));
             Assert.False(MigrationDialog.IsOpen);
         }

@@ -1,6 +1,7 @@
 // Stand-in for Blaxxun's SkillManager, the source file that add-ons compile in to add skills of
 // their own: each Skill gets a SkillDef that every Skills component can find, a localized name,
-// and its gain factor. Members are those that SkillsReworked and the host call.
+// and its gain factor, which is the SkillDef's increase step. Members are those that
+// SkillsReworked and the host call.
 using System;
 using System.Collections.Generic;
 using HarmonyLib;
@@ -34,7 +35,7 @@ namespace SkillManager
         private readonly Skills.SkillDef m_skillDef;
         public readonly LocalizeKey Name;
         public readonly LocalizeKey Description;
-        public float SkillGainFactor = 1f;
+        public float SkillGainFactor { get => m_skillDef.m_increseStep; set => m_skillDef.m_increseStep = value; }
         public float SkillLoss = 5f;
 
         public Skill(string englishName, Sprite icon)
@@ -67,12 +68,6 @@ namespace SkillManager
             if (__result != null || !skills.TryGetValue(type, out Skill skill)) return;
             __instance.m_skills.Add(skill.m_skillDef);
             __result = skill.m_skillDef;
-        }
-
-        [HarmonyPatch(typeof(Skills.Skill), nameof(Skills.Skill.Raise)), HarmonyPrefix]
-        private static void ApplyGainFactor(Skills.Skill __instance, ref float factor)
-        {
-            if (skills.TryGetValue(__instance.m_info.m_skill, out Skill skill)) factor *= skill.SkillGainFactor;
         }
 
         [HarmonyPatch(typeof(Localization), nameof(Localization.SetupLanguage)), HarmonyPostfix, HarmonyPriority(Priority.Last)]
