@@ -303,7 +303,7 @@ namespace SkillsReworked.Tests
         [Fact]
         public void GamepadSkipsCollapsedRowsTogglesWithAAndPlansWithTheDPadUnlessADialogIsOpen()
         {
-            SkillsWindow.Open(level: 10);
+            Player player = SkillsWindow.Open(level: 10);
             ZInput.SetGamepad(true);
             try
             {
@@ -325,14 +325,17 @@ namespace SkillsReworked.Tests
                 Assert.True(SkillsWindow.Shown("Dexterity", "+", "gamepad_hint"));
                 Assert.False(SkillsWindow.Shown("Strength", "+", "gamepad_hint"));
 
-                // X asks to Apply; while the question is open A and the D-pad do nothing.
+                // X asks to Apply; the question takes the pad: Back and the D-pad do not reach the
+                // window behind it, Right moves to No and A answers.
                 Press("JoyButtonX");
                 Assert.NotNull(World.Find(null, "SkillsReworked_ApplyDialog"));
-                Press("JoyButtonA");
+                Press("JoyBack");
                 Press("JoyDPadRight");
+                Press("JoyButtonA");
+                Assert.Null(World.Find(null, "SkillsReworked_ApplyDialog"));
                 Assert.DoesNotContain("Knives", SkillsWindow.Rows());
                 Assert.Equal("0", SkillsWindow.Counter("Dexterity"));
-                SkillsWindow.Click("menu_no");
+                Assert.Equal("1", SkillsWindow.Counter("Strength"));
                 World.Tick(2);
                 Press("JoyDPadRight");
                 Assert.Equal("1", SkillsWindow.Counter("Dexterity"));
@@ -341,6 +344,12 @@ namespace SkillsReworked.Tests
                 Press("JoyBack");
                 Assert.Equal("0", SkillsWindow.Counter("Dexterity"));
                 Assert.Equal("0", SkillsWindow.Counter("Strength"));
+
+                // Asked again, Yes is first: A spends the points.
+                Press("JoyDPadRight");
+                Press("JoyButtonX");
+                Press("JoyButtonA");
+                Assert.Equal(1f, SkillsWindow.Attribute(player, AttributeId.Dexterity));
             }
             finally
             {

@@ -10,6 +10,7 @@ using System;
 using SkillsReworked.Commands;
 using SkillsReworked.Systems.Attributes;
 using SkillsReworked.UI.SkillPanel;
+using SkillsReworked.UI.Dialogs;
 
 namespace SkillsReworked.Bootstrap
 {
@@ -74,6 +75,7 @@ namespace SkillsReworked.Bootstrap
             SkillNameLocalization.Refresh();
             AttributeApplyService.ApplyToLocalPlayer();
             SkillUiController.RefreshLocalizedButtons();
+            ConfirmationDialogFactory.RefreshButtonLabels();
             SkillUiController.RefreshDialogSoft();
         }
         

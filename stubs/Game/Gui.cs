@@ -64,7 +64,8 @@ public class ZInput
 public class UIInputHint : MonoBehaviour { }
 
 // A focus group: while a gamepad is used, the open group of highest priority holds the selection
-// (its default element first); the D-pad moves it along the buttons' navigation and A presses it.
+// (its default element first each time it opens); the D-pad moves it along the buttons' navigation
+// and A presses it. Gamepad bindings inside a group behind it do not act.
 public class UIGroupHandler : MonoBehaviour
 {
     private static readonly List<UIGroupHandler> s_open = new List<UIGroupHandler>();
@@ -72,17 +73,21 @@ public class UIGroupHandler : MonoBehaviour
     public GameObject m_defaultElement;
     private Selectable m_selected;
 
-    private void OnEnable() => s_open.Add(this);
+    private void OnEnable() { s_open.Add(this); m_selected = null; }
     private void OnDisable() => s_open.Remove(this);
+
+    public bool IsActive() => !s_open.Exists(g => g.m_groupPriority > m_groupPriority);
 
     private void Update()
     {
-        if (!ZInput.IsGamepadActive() || s_open.Exists(g => g.m_groupPriority > m_groupPriority)) return;
+        if (!ZInput.IsGamepadActive() || !IsActive()) return;
         if (m_selected == null && m_defaultElement != null) m_selected = m_defaultElement.GetComponent<Selectable>();
         if (m_selected == null) return;
         Navigation nav = m_selected.navigation;
         if (ZInput.GetButtonDown("JoyDPadUp") && nav.selectOnUp != null) m_selected = nav.selectOnUp;
         else if (ZInput.GetButtonDown("JoyDPadDown") && nav.selectOnDown != null) m_selected = nav.selectOnDown;
+        else if (ZInput.GetButtonDown("JoyDPadLeft") && nav.selectOnLeft != null) m_selected = nav.selectOnLeft;
+        else if (ZInput.GetButtonDown("JoyDPadRight") && nav.selectOnRight != null) m_selected = nav.selectOnRight;
         else if (ZInput.GetButtonDown("JoyButtonA") && m_selected is Button button && button.IsInteractable()) button.onClick.Invoke();
     }
 }
@@ -98,8 +103,19 @@ public class UIGamePad : MonoBehaviour
     {
         if (m_hint != null) m_hint.SetActive(ZInput.IsGamepadActive());
         Button button = GetComponent<Button>();
-        if (ZInput.IsGamepadActive() && ZInput.GetButtonDown(m_zinputKey) && button != null && button.IsInteractable())
+        if (ZInput.IsGamepadActive() && ZInput.GetButtonDown(m_zinputKey) && button != null && button.IsInteractable() && !Blocked())
             button.onClick.Invoke();
+    }
+
+    // Blocked while the focus group it sits in (the nearest above it) is behind another.
+    private bool Blocked()
+    {
+        for (Transform t = transform; t != null; t = t.parent)
+        {
+            UIGroupHandler group = t.GetComponent<UIGroupHandler>();
+            if (group != null) return !group.IsActive();
+        }
+        return false;
     }
 }
 
@@ -209,6 +225,7 @@ public class SkillsDialog : MonoBehaviour
         pad.m_hint.AddComponent<UIInputHint>();
         GuiBuild.Text("Text", pad.m_hint.transform, "B");
         pad.m_hint.SetActive(false);
+        gameObject.AddComponent<UIGroupHandler>(); // the window's focus group
         gameObject.SetActive(false);
     }
 

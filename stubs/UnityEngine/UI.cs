@@ -59,6 +59,8 @@ public struct Navigation
     public Mode mode { get; set; }
     public Selectable selectOnUp { get; set; }
     public Selectable selectOnDown { get; set; }
+    public Selectable selectOnLeft { get; set; }
+    public Selectable selectOnRight { get; set; }
 }
 
 public struct ColorBlock
