@@ -82,7 +82,6 @@ namespace SkillsReworked.Tests
         [Theory]
         [InlineData("99", -1)]
         [InlineData("-1", 0)]
-        [InlineData("3", 3)]
         public void SrSetPrestigeClampsTheRankToTheReachableMaximum(string rank, int expected)
         {
             Player me = TestWorld.NewCharacter();

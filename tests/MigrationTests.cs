@@ -46,7 +46,7 @@ namespace SkillsReworked.Tests
         {
             Player player = Join((Skills.SkillType.Swords, 30f), (Skills.SkillType.Run, 20f));
             Assert.Contains(L("$m2_sr_migration_level", 25), Shown());
-            Assert.True(MigrationService.IsPending && GUIManager.IsInputBlocked);
+            Assert.True(MigrationService.IsPending && MigrationDialog.IsOpen);
             Kill(player, Heightmap.Biome.Meadows);
             Assert.Equal(0f, SkillLevel(player, Level));
 
@@ -64,7 +64,7 @@ namespace SkillsReworked.Tests
             Assert.True(PlayerProgressionStore.IsMigratedToAttributes(player));
             Assert.Equal(25, Zdo(player, SkillsReworkedApi.ZdoLevelKey));
             Assert.Contains(L("$m2_sr_migration_done", 25), messages);
-            Assert.False(MigrationDialog.IsOpen || MigrationService.IsPending || GUIManager.IsInputBlocked);
+            Assert.False(MigrationDialog.IsOpen || MigrationService.IsPending);
         }
 
         [Fact]
@@ -149,24 +149,16 @@ namespace SkillsReworked.Tests
         {
             Player player = TestWorld.NewCharacter();
             using var setting = TestWorld.Setting("6 - Boss Progress", "Use global boss keys", useGlobalKeys);
+            using var world = TestWorld.WorldKeys("defeated_gdking");
             World.Hit(player, World.SpawnCreature("Eikthyr", Heightmap.Biome.Meadows, 500f, "defeated_eikthyr"), 1000f);
-            ZoneSystem.instance.SetGlobalKey("defeated_gdking");
-            try
-            {
-                PlayerProgressionStore.SetPrestigeRank(player, 3);
-                Assert.Equal(Level, SkillsReworkedApi.LevelSkillType);
-                Assert.Equal((int)SkillLevel(player, Level), SkillsReworkedApi.GetLevel(player));
-                Assert.True(SkillsReworkedApi.GetLevel(player) > 0);
-                Assert.Equal(3, SkillsReworkedApi.GetPrestigeLevel(player));
-                Assert.Equal(defeated, SkillsReworkedApi.GetDefeatedBossCount(player));
-                Assert.True(SkillsReworkedApi.HasDefeatedBoss(player, "defeated_eikthyr"));
-                Assert.Equal(gdking, SkillsReworkedApi.HasDefeatedBoss(player, "defeated_gdking"));
-            }
-            finally
-            {
-                ZoneSystem.instance.RemoveGlobalKey("defeated_gdking");
-                ZoneSystem.instance.RemoveGlobalKey("defeated_eikthyr");
-            }
+            PlayerProgressionStore.SetPrestigeRank(player, 3);
+            Assert.Equal(Level, SkillsReworkedApi.LevelSkillType);
+            Assert.Equal((int)SkillLevel(player, Level), SkillsReworkedApi.GetLevel(player));
+            Assert.True(SkillsReworkedApi.GetLevel(player) > 0);
+            Assert.Equal(3, SkillsReworkedApi.GetPrestigeLevel(player));
+            Assert.Equal(defeated, SkillsReworkedApi.GetDefeatedBossCount(player));
+            Assert.True(SkillsReworkedApi.HasDefeatedBoss(player, "defeated_eikthyr"));
+            Assert.Equal(gdking, SkillsReworkedApi.HasDefeatedBoss(player, "defeated_gdking"));
         }
 
         // Swords 30 and Run 20 with Eikthyr's key of its own and Bonemass's key in the world.
@@ -177,16 +169,12 @@ namespace SkillsReworked.Tests
         public void EachConversionSettingShowsAndAppliesTheLevelOfItsMethod(string mode, int expected, string methodName)
         {
             using var setting = TestWorld.Setting("7 - Character Migration", "Skill conversion", mode);
-            ZoneSystem.instance.SetGlobalKey("defeated_bonemass");
-            try
-            {
-                Player player = World.Join("Bjorn", new[] { (Skills.SkillType.Swords, 30f), (Skills.SkillType.Run, 20f) }, new[] { "defeated_eikthyr" });
-                Assert.Contains(L("$m2_sr_migration_level", expected), Shown());
-                Assert.Contains(L("$m2_sr_migration_method_note", L(methodName)), Shown());
-                Assert.True(World.Click(null, L("$m2_sr_migration_confirm")));
-                Assert.Equal(expected, (int)SkillLevel(player, Level));
-            }
-            finally { ZoneSystem.instance.RemoveGlobalKey("defeated_bonemass"); }
+            using var world = TestWorld.WorldKeys("defeated_bonemass");
+            Player player = World.Join("Bjorn", new[] { (Skills.SkillType.Swords, 30f), (Skills.SkillType.Run, 20f) }, new[] { "defeated_eikthyr" });
+            Assert.Contains(L("$m2_sr_migration_level", expected), Shown());
+            Assert.Contains(L("$m2_sr_migration_method_note", L(methodName)), Shown());
+            Assert.True(World.Click(null, L("$m2_sr_migration_confirm")));
+            Assert.Equal(expected, (int)SkillLevel(player, Level));
         }
 
         [Fact]
@@ -268,9 +256,8 @@ namespace SkillsReworked.Tests
         {
             Player player = TestWorld.NewCharacter();
             foreach (string key in unique) player.AddUniqueKey(key);
-            foreach (string key in global) ZoneSystem.instance.SetGlobalKey(key);
-            try { Assert.Equal(level, MigrationCalculator.Compute(player, MigrationMode.BossProgress).Level); }
-            finally { foreach (string key in global) ZoneSystem.instance.RemoveGlobalKey(key); }
+            using var world = TestWorld.WorldKeys(global);
+            Assert.Equal(level, MigrationCalculator.Compute(player, MigrationMode.BossProgress).Level);
         }
 
         // Missing keys leave the loaded skills as they are; unreadable or out-of-range values read

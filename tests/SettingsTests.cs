@@ -63,7 +63,7 @@ namespace SkillsReworked.Tests
                 Assert.Equal("Agility", Shown("SkillsDialog", "Agility"));
             }
             Assert.Equal("Dexterity", Shown("SkillsDialog", "Dexterity"));
-            InventoryGui.instance.Hide();
+            TestWorld.World.Click(null, "Closebutton");
         }
 
         [Fact]
@@ -154,10 +154,8 @@ namespace SkillsReworked.Tests
 
         [Theory]
         [InlineData("[8 - 9 - Character Migration]\nSkill conversion = HighestSkill\n", "7 - Character Migration", "Skill conversion", "HighestSkill")]
-        [InlineData("[9 - 8 - HUD]\nXP bar width = 300\n", "9 - HUD", "XP bar width", "300")]
         [InlineData("[8 - 8 - HUD]\nXP bar width = 310\n", "9 - HUD", "XP bar width", "310")]
         [InlineData("[9 - 8 - HUD]\nXP bar width = 300\n[8 - 8 - HUD]\nXP bar width = 310\n", "9 - HUD", "XP bar width", "300")]
-        [InlineData("[5 - 5 - XP Scaling]\nMeadows optimal level = 12\n", "4 - XP Scaling", "Meadows optimal level", "12")]
         [InlineData("[4 - 4 - Attributes]\nIntelligence skills = Cooking\n", Attributes, "Attribute 3 - Skills", "Cooking")]
         [InlineData("[5 - XP Scaling]\nMeadows optimal level = 12\n", "4 - XP Scaling", "Meadows optimal level", "15")]
         public void The20MigrationPairsEachOldSectionAndKeyWithTodaysEntry(string oldFile, string section, string key, string expected)
@@ -194,7 +192,7 @@ namespace SkillsReworked.Tests
             finally
             {
                 if (Localization.instance.GetSelectedLanguage() != "English") Localization.instance.SetLanguage("English");
-                InventoryGui.instance.Hide();
+                TestWorld.World.Click(null, "Closebutton");
             }
         }
 

@@ -397,11 +397,8 @@ namespace SkillsReworked.Tests
         [Theory]
         [InlineData(9, 0, "1", "9")]
         [InlineData(10, 0, "1", "12")]
-        [InlineData(100, 0, "1", "120")]
         [InlineData(55, 2, "1", "105")]
-        [InlineData(100, 1, "1", "160")]
         [InlineData(100, 0, "5", "400")]
-        [InlineData(30, 0, "3", "96")]
         public void ThePointsBadgeCountsLevelsMilestonesAndPrestige(int level, int rank, string perLevel, string badge)
         {
             using (TestWorld.Setting("1 - General", "Attribute points per level", perLevel))

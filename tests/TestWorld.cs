@@ -54,6 +54,15 @@ namespace SkillsReworked.Tests
             return World.SpawnLocalPlayer(name);
         }
 
+        /// <summary>A world of its own for one test's global keys: a fresh ZoneSystem until disposed.</summary>
+        public static IDisposable WorldKeys(params string[] keys)
+        {
+            ZoneSystem shared = ZoneSystem.instance;
+            ZoneSystem own = new UnityEngine.GameObject("ZoneSystem").AddComponent<ZoneSystem>();
+            foreach (string key in keys) own.SetGlobalKey(key);
+            return new Restore(() => { UnityEngine.Object.Destroy(own.gameObject); ZoneSystem.instance = shared; });
+        }
+
         private sealed class Restore : IDisposable
         {
             private readonly Action _action;

@@ -90,7 +90,6 @@ public class Player : Character
     private readonly Inventory m_inventory = new Inventory();
     private Skills m_skills;
     private string m_playerName = "";
-    public string m_lastEmote;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void Awake()
@@ -120,7 +119,7 @@ public class Player : Character
     public Vector3 GetCenterPoint() => transform.position + new Vector3(0f, 1f, 0f);
     public bool HaveUniqueKey(string name) => m_uniques.Contains(name);
     public void AddUniqueKey(string name) => m_uniques.Add(name);
-    public void StartEmote(string emote) => m_lastEmote = emote;
+    public void StartEmote(string emote) { } // nothing is animated here
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnSpawned()

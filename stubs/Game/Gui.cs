@@ -188,12 +188,6 @@ public class InventoryGui : MonoBehaviour
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Show(Container container, int activeGroup = 1) => m_root.SetActive(true);
-
-    public void Hide()
-    {
-        m_skillsDialog.OnClose();
-        m_root.SetActive(false);
-    }
 }
 
 public class Container : MonoBehaviour { }

@@ -39,7 +39,6 @@ public class ZoneSystem : MonoBehaviour
     private void Awake() => instance = this;
     public bool GetGlobalKey(string name) => m_globalKeys.Contains(name);
     public void SetGlobalKey(string name) => m_globalKeys.Add(name);
-    public void RemoveGlobalKey(string name) => m_globalKeys.Remove(name);
 }
 
 public class Game : MonoBehaviour

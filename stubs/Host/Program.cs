@@ -13,6 +13,12 @@ string configDir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), 
 foreach (string addonSkill in args.Skip(1)) GameWorld.RegisterAddonSkill(addonSkill);
 world.LoadPlugin(configDir);
 var info = (BepInEx.BepInPlugin)Attribute.GetCustomAttribute(world.Plugin.GetType(), typeof(BepInEx.BepInPlugin));
+// Awake's last step applies the plug-in's Harmony patches: without them it stopped on the way.
+if (!HarmonyLib.Harmony.HasAnyPatches(info.GUID))
+{
+    System.Console.Error.WriteLine($"{info.Name} {info.Version} failed to load: its Awake did not run to its end.");
+    Environment.Exit(1);
+}
 System.Console.WriteLine($"Loaded {info.Name} {info.Version}: Awake ran to its end.");
 Player me = world.StartWorld();
 Console.instance.Printed += text => System.Console.WriteLine("console: " + text);

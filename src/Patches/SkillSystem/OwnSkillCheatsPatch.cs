@@ -99,7 +99,7 @@ namespace SkillsReworked.Patches.SkillSystem
             if (original == null) { return; }
 
             // The original fetcher is called each time completion is requested, and
-            // OwnSkillNames.TabOptions combines its result with our identifier and shown-name
+            // OwnSkillNames.TabOptions combines its result with our identifier and name-token
             // pairs.
             command.m_tabOptionsFetcher = () => OwnSkillNames.TabOptions(
                 original(),

@@ -2,8 +2,8 @@
  * The Level XP bar on the HUD: a background with a fill for the progress towards the next Level and
  * a label with the Level and the percentage, placed relative to the HUD's health bar by the "XP bar"
  * settings. It is built on the first HUD frame, follows every Level change, re-reads the local
- * player's Level and its settings each frame (so a changed setting shows at once, and a Level change
- * seen while another player was local is set right), and drops the HUD when the HUD is destroyed.
+ * player's Level and its settings each frame (so a setting changed in game shows at once), and drops
+ * the HUD when the HUD is destroyed.
  */
 using Jotunn.Managers;
 using SkillsReworked.Bootstrap;

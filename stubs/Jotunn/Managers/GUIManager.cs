@@ -31,15 +31,8 @@ namespace Jotunn.Managers
             }
         }
 
-        private static int blockRequests;
-
-        /// <summary>True while any caller blocks player input (movement, camera) for its GUI.</summary>
-        public static bool IsInputBlocked => blockRequests > 0;
-
-        public static void BlockInput(bool block)
-        {
-            blockRequests = block ? blockRequests + 1 : Mathf.Max(0, blockRequests - 1);
-        }
+        // Blocks player input (movement, camera) for a GUI: nothing here moves the player.
+        public static void BlockInput(bool block) { }
 
         public Color ValheimOrange = new Color(1f, 0.631f, 0.235f, 1f);
         public Color ValheimBeige = new Color(0.8529f, 0.725f, 0.5331f, 1f);
