@@ -67,9 +67,10 @@ namespace SkillsReworked.UI.Dialogs
             Vector2 bottom = new Vector2(0.5f, 0f);
             GameObject button = GUIManager.Instance.CreateButton(Localization.instance.Localize(token), dialog, bottom, bottom, position, 120f, 32f);
             button.name = token.TrimStart('$');
-            button.GetComponent<Button>().onClick.AddListener(() => onClick?.Invoke());
+            Button click = button.GetComponent<Button>();
+            click.onClick.AddListener(() => onClick?.Invoke());
             ButtonLabels.Add(new KeyValuePair<Text, string>(button.GetComponentInChildren<Text>(true), token));
-            return button.GetComponent<Button>();
+            return click;
         }
     }
 }

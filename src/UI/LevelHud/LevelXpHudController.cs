@@ -76,7 +76,6 @@ internal static class LevelXpHudController
         _label = GUIManager.Instance.CreateText(string.Empty, _root, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero,
             GUIManager.Instance.AveriaSerifBold, BaseFontSize, Color.white, true, Color.black, 300f, 30f, false).GetComponent<Text>();
         _label.alignment = TextAnchor.MiddleCenter;
-        RefreshForLocalPlayer();
         return true;
     }
 
