@@ -1,11 +1,12 @@
 /*
  * Harmony prefix and postfix around Skills.CheatResetSkill. They use the same signature check as
  * the raise patch, reapplying attributes only if the signature changed. For the local player the
- * postfix refreshes the level HUD and the skills screen; unlike the raise patch, it makes no
- * ProgressionZdoSync.Sync call.
+ * postfix refreshes the level HUD, syncs progression through ProgressionZdoSync and refreshes the
+ * skills screen, as the raise patch does.
  */
 using HarmonyLib;
 using SkillsReworked.Systems.Attributes;
+using SkillsReworked.Systems.Progression;
 using SkillsReworked.UI.LevelHud;
 using SkillsReworked.UI.SkillPanel;
 
@@ -37,6 +38,7 @@ namespace SkillsReworked.Patches.SkillSystem
                 AttributeApplyService.Apply(player);
 
             LevelXpHudController.RefreshForLocalPlayer();
+            ProgressionZdoSync.Sync(player);
             SkillUiController.RefreshAfterProgressionChange(player);
         }
     }

@@ -33,11 +33,12 @@ namespace SkillsReworked.Systems.Attributes
                 var gainedAtMax = maxLevel * Mathf.Max(0, ModConfig.AttributePointsPerLevel)
                                   + intervals * Mathf.Max(0, ModConfig.MilestonePoints);
 
-                var remaining = MaxSpendablePoints - gainedAtMax;
+                // A negative base is offset by prestige first, as GetTotalPoints counts it.
+                var remaining = MaxSpendablePoints - gainedAtMax - intervals * Mathf.Min(0, ModConfig.MilestonePoints);
                 var perRankAtMax = intervals * Mathf.Max(0, ModConfig.PrestigeMilestonePoints);
                 // Ceiling division picks the first rank that reaches the cap; for example,
                 // remaining 250 with 100 per rank gives rank 3.
-                return remaining <= 0 || perRankAtMax <= 0
+                return gainedAtMax >= MaxSpendablePoints || perRankAtMax <= 0
                     ? int.MaxValue
                     : (remaining + perRankAtMax - 1) / perRankAtMax;
             }
