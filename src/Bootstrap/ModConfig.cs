@@ -1,516 +1,413 @@
-/*
- * Holds every tunable option of the add-on as BepInEx config entries and exposes each one through
- * a static read-only property. Until BindAll runs, the entry fields are null and each property
- * returns a literal fallback instead. For most settings that fallback equals the default passed to
- * Bind, but the two item-name properties return null. BindAll creates all entries through
- * OrderedConfig one after another and builds the per-attribute name and skill entries in a loop
- * over the attribute registry. Only then does it call MoveSettingsFrom20, which needs every entry
- * to exist so it can pair values stored under numbered section names with the current entries.
- */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx.Configuration;
-using SeldaTra.Config;
-using SkillsReworked.Systems.Attributes;
-using SkillsReworked.Systems.Migration;
+using Jotunn.Configs;
+using Jotunn.Entities;
+using Jotunn.Extensions;
+using Jotunn.Managers;
 using SkillsReworked.Systems.Rebirth;
-using SkillsReworked.Systems.XpBar;
+using SkillsReworked.Systems.Migration;
+using SkillsReworked.Systems.Attributes;
 
-namespace SkillsReworked.Bootstrap;
+namespace SkillsReworked.Bootstrap
+{
+    internal static class ModConfig
+    {
+        // General settings
+        private static ConfigEntry<int> attributePointsPerLevelCfg;
+        private static ConfigEntry<float> multiplierCfg;
 
-/// <summary>
-/// All config fields, bindings and property accessors.
-/// Keep this file the single source of truth for every tunable option.
-/// </summary>
-internal static class ModConfig {
-    // ---------------- General ----------------
-    private static ConfigEntry<int>? attributePointsPerLevelCfg;
-    /// <summary>
-    /// Bound with the 0 to 10 range; the fallback of 1 leaves XP unscaled.
-    /// </summary>
-    private static ConfigEntry<float>? multiplierCfg;       // "XP multiplier"
-    /// <summary>
-    /// Fraction of one level's worth of progress lost on death, held between 0 and 1 by the share
-    /// range.
-    /// </summary>
-    private static ConfigEntry<float>? deathXpLossFractionCfg;
-    /// <summary>
-    /// One entry per registered attribute, indexed by the attribute's integer value. Elements stay
-    /// null until the loop in BindAll fills them, and the getters below rely on that null for their
-    /// fallback.
-    /// </summary>
-    private static readonly ConfigEntry<string>[] attributeSkillsCfg = new ConfigEntry<string>[AttributeRegistry.All.Length];
-    private static readonly ConfigEntry<string>[] attributeNameCfg = new ConfigEntry<string>[AttributeRegistry.All.Length];
-    /// <summary>
-    /// Default skill lists by attribute index. The first four slots carry lists and the other four
-    /// are empty, which switches those attributes off. The getters index this eight-element array
-    /// with the same value as the entry arrays, so an attribute index of eight or more would be out
-    /// of range here.
-    /// </summary>
-    private static readonly string[] DefaultAttributeSkills = new[] {
-        "Swords,Knives,Clubs,Axes,Polearms,Spears,Unarmed,Blocking,WoodCutting,Pickaxes",
-        "Bows,Crossbows,Sneak",
-        "BloodMagic,ElementalMagic,Crafting,Cooking,Farming,Fishing",
-        "Run,Dodge,Jump,Swim,Ride", "", "", "", ""
-    };
+        private static ConfigEntry<float> deathXpLossFractionCfg;
+        private static ConfigEntry<float> groupShareRadiusCfg;
+        private static ConfigEntry<float> groupShareFactorCfg;
 
-    /// <summary>
-    /// Falls back to one point per Level, the same value as the bound default.
-    /// </summary>
-    public static int AttributePointsPerLevel => attributePointsPerLevelCfg?.Value ?? 1;
-    public static float XpMultiplier => multiplierCfg?.Value ?? 1f;
-    public static float DeathXpLossFraction => deathXpLossFractionCfg?.Value ?? 0.25f;
-    /// <summary>
-    /// Returns the raw entry, which is null for a slot that has not been bound yet.
-    /// </summary>
-    internal static ConfigEntry<string> AttributeSkillsEntry(AttributeId attribute) => attributeSkillsCfg[(int)attribute];
-    /// <summary>
-    /// Before binding, the element is null and the default list for that index is returned; for
-    /// example, index 1 gives "Bows,Crossbows,Sneak".
-    /// </summary>
-    public static string GetAttributeSkills(AttributeId attribute) => attributeSkillsCfg[(int)attribute]?.Value ?? DefaultAttributeSkills[(int)attribute];
-    /// <summary>
-    /// Same fallback pattern: before binding, the default name for the index is returned.
-    /// </summary>
-    public static string GetAttributeName(AttributeId attribute) => attributeNameCfg[(int)attribute]?.Value ?? GetDefaultAttributeName(attribute);
-    /// <summary>The default names are shown translated into the game language; a
-    /// configured name differing from the default string is shown as it is.</summary>
-    public static string GetDefaultAttributeName(AttributeId attribute) => (int)attribute < 4 ? attribute.ToString() : SlotLabel(attribute);
-    /// <summary>
-    /// Turns the zero-based index into a one-based label (index 0 gives "Attribute 1"). BindAll
-    /// also uses the label as the key prefix of both per-attribute entries.
-    /// </summary>
-    internal static string SlotLabel(AttributeId attribute) => "Attribute " + ((int)attribute + 1).ToString();
+        // Rebirth
+        private static ConfigEntry<bool> rebirthCostEnabledCfg;
+        private static ConfigEntry<RebirthCostMode> rebirthCostModeCfg;
+        private static ConfigEntry<int> rebirthLevelLossCfg;
+        private static ConfigEntry<string> rebirthItemNameCfg;
+        private static ConfigEntry<int> rebirthItemAmountCfg;
 
-    // ---------------- Rebirth ----------------
-    private static ConfigEntry<float>? groupShareRadiusCfg;
-    /// <summary>
-    /// Fraction of the killer's XP that goes to nearby party members, bound to 0 to 1.
-    /// </summary>
-    private static ConfigEntry<float>? groupShareFactorCfg;
-    private static ConfigEntry<bool>? rebirthCostEnabledCfg;
-    private static ConfigEntry<RebirthCostMode>? rebirthCostModeCfg;
-    private static ConfigEntry<int>? rebirthLevelLossCfg;
-    private static ConfigEntry<string>? rebirthItemNameCfg;
-    private static ConfigEntry<int>? rebirthItemAmountCfg;
+        // Boss progress (shared with other mods)
+        private static ConfigEntry<bool> useGlobalBossKeysCfg;
 
-    public static float PartyShareRadius => groupShareRadiusCfg?.Value ?? 50f;
-    public static float PartyShareFactor => groupShareFactorCfg?.Value ?? 0.3f;
-    /// <summary>
-    /// Rebirth fallbacks: costs on, both levels and items charged, 2 levels lost and 999 items
-    /// required.
-    /// </summary>
-    public static bool RebirthCostEnabled => rebirthCostEnabledCfg?.Value ?? true;
-    public static RebirthCostMode RebirthCostModeSetting => rebirthCostModeCfg?.Value ?? RebirthCostMode.Both;
-    public static int RebirthLevelLoss => rebirthLevelLossCfg?.Value ?? 2;
-    /// <summary>
-    /// Has no literal fallback, so it is null until BindAll binds the entry with "Coins".
-    /// </summary>
-    public static string? RebirthItemName => rebirthItemNameCfg?.Value;
-    public static int RebirthItemAmount => rebirthItemAmountCfg?.Value ?? 999;
-    // ---------------- Boss Progress ----------------
-    private static ConfigEntry<bool>? useGlobalBossKeysCfg;
+        // Skill caps
+        private static ConfigEntry<int> meadowsOptimalLevelCfg;
+        private static ConfigEntry<int> blackForestOptimalLevelCfg;
+        private static ConfigEntry<int> swampOptimalLevelCfg;
+        private static ConfigEntry<int> mountainOptimalLevelCfg;
+        private static ConfigEntry<int> plainsOptimalLevelCfg;
+        private static ConfigEntry<int> mistlandsOptimalLevelCfg;
+        private static ConfigEntry<int> ashlandsOptimalLevelCfg;
+        private static ConfigEntry<int> deepNorthOptimalLevelCfg;
 
-    /// <summary>
-    /// False by default, so per-player unique keys are counted rather than the world-wide ones.
-    /// </summary>
-    public static bool UseGlobalBossKeys => useGlobalBossKeysCfg?.Value ?? false;
+        // XP scaling by biome
+        private static ConfigEntry<float> xpMinFactorCfg;
+        private static ConfigEntry<int> xpMaxOverLevelCfg;
+        private static ConfigEntry<float> bossXpMultiplierCfg;
+        private static ConfigEntry<bool> bossXpMultiplierFirstKillOnlyCfg;
 
+        private static ConfigEntry<string> levelXpSkillNamesCfg;
 
-    // ---------------- XP Scaling ----------------
-    private static ConfigEntry<int>? meadowsOptimalLevelCfg;
-    private static ConfigEntry<int>? blackForestOptimalLevelCfg;
-    private static ConfigEntry<int>? swampOptimalLevelCfg;
-    private static ConfigEntry<int>? mountainOptimalLevelCfg;
-    private static ConfigEntry<int>? plainsOptimalLevelCfg;
-    private static ConfigEntry<int>? mistlandsOptimalLevelCfg;
-    private static ConfigEntry<int>? ashlandsOptimalLevelCfg;
-    private static ConfigEntry<int>? deepNorthOptimalLevelCfg;
-    /// <summary>
-    /// Lower limit of the XP factor for players far above a biome's optimal level. The bound range
-    /// keeps it at 0.01 or more.
-    /// </summary>
-    private static ConfigEntry<float>? xpMinFactorCfg;
-    /// <summary>
-    /// Levels above optimal at which the factor reaches its minimum; the range starts at 1, so zero
-    /// cannot be configured.
-    /// </summary>
-    private static ConfigEntry<int>? xpMaxOverLevelCfg;
-    private static ConfigEntry<float>? bossXpMultiplierCfg;
-    private static ConfigEntry<bool>? bossXpMultiplierFirstKillOnlyCfg;
-    /// <summary>Skills whose use grants Level XP (the skills themselves never level through use).</summary>
-    private static ConfigEntry<string>? levelXpSkillNamesCfg;
-    /// <summary>
-    /// Shared by the fallback property and the bound default, so the two always agree.
-    /// </summary>
-    private const string DefaultLevelXpSkills = "Pickaxes,WoodCutting";
-    private static ConfigEntry<float>? skillUseXpFactorCfg;
+        private const string DefaultLevelXpSkills = "Pickaxes,WoodCutting";
 
-    public static int MeadowsOptimalLevel => meadowsOptimalLevelCfg?.Value ?? 15;
-    public static int BlackForestOptimalLevel => blackForestOptimalLevelCfg?.Value ?? 25;
-    public static int SwampOptimalLevel => swampOptimalLevelCfg?.Value ?? 35;
-    public static int MountainOptimalLevel => mountainOptimalLevelCfg?.Value ?? 45;
-    public static int PlainsOptimalLevel => plainsOptimalLevelCfg?.Value ?? 55;
-    public static int MistlandsOptimalLevel => mistlandsOptimalLevelCfg?.Value ?? 65;
-    public static int AshlandsOptimalLevel => ashlandsOptimalLevelCfg?.Value ?? 75;
-    public static int DeepNorthOptimalLevel => deepNorthOptimalLevelCfg?.Value ?? 85;
-    public static float XpMinFactor => xpMinFactorCfg?.Value ?? 0.05f;
-    public static int XpMaxOverLevel => xpMaxOverLevelCfg?.Value ?? 20;
-    /// <summary>
-    /// Default boss bonus is 5x. By default it applies only to a player's first credited kill of
-    /// each boss.
-    /// </summary>
-    public static float BossXpMultiplier => bossXpMultiplierCfg?.Value ?? 5f;
-    public static bool BossXpMultiplierFirstKillOnly => bossXpMultiplierFirstKillOnlyCfg?.Value ?? true;
-    public static string LevelXpSkillNames => levelXpSkillNamesCfg?.Value ?? DefaultLevelXpSkills;
-    /// <summary>
-    /// Returns the field as it is, which is null until BindAll has bound it.
-    /// </summary>
-    internal static ConfigEntry<string> LevelXpSkillsEntry => levelXpSkillNamesCfg!;
-    /// <summary>
-    /// Scales the vanilla gain of the listed skills before it counts as Level XP. With 0.1, one
-    /// pickaxe hit worth 1 adds 0.1 Level XP, and a Greydwarf kill worth about 9 adds about 0.9.
-    /// </summary>
-    public static float SkillUseXpFactor => skillUseXpFactorCfg?.Value ?? 0.1f;
-    // ---------------- Prestige ----------------
-    private static ConfigEntry<bool>? prestigeEnabledCfg;
-    private static ConfigEntry<int>? prestigeRequiredLevelCfg;
-    private static ConfigEntry<int>? prestigeMilestonePointsCfg;
-    private static ConfigEntry<int>? milestoneIntervalCfg;
-    private static ConfigEntry<int>? milestonePointsCfg;
-    /// <summary>
-    /// With the default interval of 10, Levels 10, 20, and so on up to 100 are milestones, which
-    /// gives ten of them by Level 100.
-    /// </summary>
-    public static int MilestoneInterval => milestoneIntervalCfg?.Value ?? 10;
-    /// <summary>
-    /// Falls back to 0, so without prestige ranks the milestones add no points.
-    /// </summary>
-    public static int MilestonePoints => milestonePointsCfg?.Value ?? 0;
-    private static ConfigEntry<bool>? prestigeItemCostEnabledCfg;
-    private static ConfigEntry<string>? prestigeItemNameCfg;
-    private static ConfigEntry<int>? prestigeItemAmountCfg;
+        private static ConfigEntry<float> skillUseXpFactorCfg;
 
-    /// <summary>
-    /// Prestige fallbacks: enabled, reachable at Level 100 and costing one item when item cost is
-    /// on.
-    /// </summary>
-    public static bool PrestigeEnabled => prestigeEnabledCfg?.Value ?? true;
-    public static int PrestigeRequiredLevel => prestigeRequiredLevelCfg?.Value ?? 100;
-    /// <summary>
-    /// Points formula at Level 100 with the defaults: 100 x 1, plus 10 milestones x (0 + rank x 3).
-    /// Rank 2 therefore gives 100 + 60 = 160.
-    /// </summary>
-    public static int PrestigeMilestonePoints => prestigeMilestonePointsCfg?.Value ?? 3;
-    public static bool PrestigeItemCostEnabled => prestigeItemCostEnabledCfg?.Value ?? true;
-    /// <summary>
-    /// No literal fallback, so it is null until bound with "TrophyFader".
-    /// </summary>
-    public static string? PrestigeItemName => prestigeItemNameCfg?.Value;
-    public static int PrestigeItemAmount => prestigeItemAmountCfg?.Value ?? 1;
+        // Prestige
+        private static ConfigEntry<bool> prestigeEnabledCfg;
+        private static ConfigEntry<int> prestigeRequiredLevelCfg;
+        private static ConfigEntry<int> prestigeMilestonePointsCfg;
 
-    // ---------------- Character Migration ----------------
-    private static ConfigEntry<MigrationMode>? migrationModeCfg;
+        // Milestone reward (Level 10, 20, 30, ...)
+        private static ConfigEntry<int> milestoneIntervalCfg;
+        private static ConfigEntry<int> milestonePointsCfg;
 
-    /// <summary>
-    /// Falls back to converting a character's starting Level from its average skill XP.
-    /// </summary>
-    public static MigrationMode MigrationModeSetting => migrationModeCfg?.Value ?? MigrationMode.SkillXp;
+        // Prestige item cost
+        private static ConfigEntry<bool> prestigeItemCostEnabledCfg;
+        private static ConfigEntry<string> prestigeItemNameCfg;
+        private static ConfigEntry<int> prestigeItemAmountCfg;
 
-    // ---------------- HUD ----------------
-    private static ConfigEntry<bool>? xpBarEnabledCfg;
-    private static ConfigEntry<float>? xpBarOffsetXCfg;
-    private static ConfigEntry<float>? xpBarOffsetYCfg;
-    private static ConfigEntry<float>? xpBarWidthCfg;
-    private static ConfigEntry<float>? xpBarHeightCfg;
-    /// <summary>
-    /// Public constant, so the height fallback and the bound default share one value.
-    /// </summary>
-    public const float DefaultXpBarHeight = 25f;
+        private static ConfigEntry<MigrationMode> migrationModeCfg;
 
-    public static bool XpBarEnabled => xpBarEnabledCfg?.Value ?? true;
-    /// <summary>
-    /// Both offsets are measured from the health bar: negative X moves the bar left and negative Y
-    /// moves it down.
-    /// </summary>
-    public static float XpBarOffsetX => xpBarOffsetXCfg?.Value ?? -20f;
-    public static float XpBarOffsetY => xpBarOffsetYCfg?.Value ?? -65f;
-    public static float XpBarWidth => xpBarWidthCfg?.Value ?? 260f;
-    public static float XpBarHeight => xpBarHeightCfg?.Value ?? DefaultXpBarHeight;
+        // HUD
+        private static ConfigEntry<bool> xpBarEnabledCfg;
+        private static ConfigEntry<float> xpBarOffsetXCfg;
+        private static ConfigEntry<float> xpBarOffsetYCfg;
+        private static ConfigEntry<float> xpBarWidthCfg;
+        private static ConfigEntry<float> xpBarHeightCfg;
+        public const float DefaultXpBarHeight = 25.0f;
 
-    // ---------------- Admin ----------------
-    private static ConfigEntry<bool>? adminEditCfg;
-    /// <summary>
-    /// Off by default. The skills-window editing it enables also requires devcommands and
-    /// debugmode.
-    /// </summary>
-    public static bool AdminEditEnabled => adminEditCfg?.Value ?? false;
+        // Admin
+        private static ConfigEntry<bool> adminEditCfg;
 
-    /// <summary>
-    /// Binds all settings in the fixed order, then carries over settings from version 2.0.
-    /// </summary>
-    public static void BindAll(ConfigFile config, IConfigSyncSink sync) {
-        // Every setting is bound through this wrapper, which also receives the sync sink; the Bind
-        // calls below reach it in the order they are written.
-        var cfg = new OrderedConfig(config, sync);
-        // Shared ranges: pct covers multipliers up to 10, share covers fractions from 0 to 1, and
-        // dist covers radii up to 100 metres.
-        var pct = new AcceptableValueRange<float>(0f, 10f);
-        var share = new AcceptableValueRange<float>(0f, 1f);
-        var dist = new AcceptableValueRange<float>(0f, 100f);
-        // attrRange caps points per Level at 4; oLvl, xpOverRange and reqLvl all span 1 to 100.
-        var attrRange = new AcceptableValueRange<int>(0, 4);
-        var lvlBonus = new AcceptableValueRange<int>(0, 40);
-        var lvlLossRange = new AcceptableValueRange<int>(0, 100);
-        var itemRange = new AcceptableValueRange<int>(0, 999);
-        var oLvl = new AcceptableValueRange<int>(1, 100);
-        var xpOverRange = new AcceptableValueRange<int>(1, 100);
-        var reqLvl = new AcceptableValueRange<int>(1, 100);
+        // ----- General settings accessors -----
 
-        // Each Bind call takes a section, key, default, description, a flag and an optional
-        // accepted range. The flag is true for every gameplay setting and false for the HUD and
-        // Admin ones.
-        attributePointsPerLevelCfg = cfg.Bind("General", "Attribute points per level", 1,
-            "Attribute points you get per Level. Each point raises one attribute by 1 (max 100 per attribute).",
-            true, attrRange);
-        // The interval range starts at 2, so a milestone can never fall on every single Level.
-        milestoneIntervalCfg = cfg.Bind("General", "Milestone interval", 10,
-            "Every this many Levels is a milestone that grants the extra points below.",
-            true, new AcceptableValueRange<int>(2, 100));
-        // Limited to 0 to 40 extra points per milestone by lvlBonus.
-        milestonePointsCfg = cfg.Bind("General", "Milestone points", 0,
-            "Extra attribute points per milestone (prestige adds more, see \"5 - Prestige\").\n"
-            + "Points = Level x points per level + milestones reached x (milestone points + rank x milestone points per rank).\n"
-            + "With the defaults a first run to Level 100 gives 100 points.",
-            true, lvlBonus);
-        multiplierCfg = cfg.Bind("General", "XP multiplier", 1f, "The multiplier applied to all XP gained for the Level skill.", true, pct);
-        deathXpLossFractionCfg = cfg.Bind("General", "Death XP loss", 0.25f,
-            "XP loss of current level progress on death.\n"
-            + "If the loss is larger than your current progress, your skill level will drop\n"
-            + "and the remaining loss is applied to the skill progress of the level below.\n"
-            + "Example: You are level 25 with 12% progress and the loss is 25%.\n"
-            + "You will drop to level 24 with 87% progress.\n"
-            + "0 = no loss, 1 = lose 100% of one level worth of progress.",
-            true, share);
-        rebirthCostEnabledCfg = cfg.Bind("Rebirth", "Enable Rebirth costs", true,
-            "If true, performing a Rebirth consumes levels and/or items as configured.", true, null);
-        rebirthCostModeCfg = cfg.Bind("Rebirth", "Rebirth cost mode", RebirthCostMode.Both,
-            "Which costs are applied when performing a Rebirth: None, LevelOnly, ItemOnly, Both.", true, null);
-        rebirthLevelLossCfg = cfg.Bind("Rebirth", "Levels lost per Rebirth", 2,
-            "How many 'Level' skill levels are lost when performing Rebirth (if mode includes Level).",
-            true, lvlLossRange);
-        rebirthItemNameCfg = cfg.Bind("Rebirth", "Rebirth item name", "Coins",
-            "Prefab name of the item required for Rebirth (e.g. 'Coins', 'TrophyEikthyr').", true, null);
-        rebirthItemAmountCfg = cfg.Bind("Rebirth", "Rebirth item amount", 999,
-            "How many items are required when performing Rebirth (if mode includes Item).",
-            true, itemRange);
-        // The killer-centred radius is limited to 0 to 100 metres by dist.
-        groupShareRadiusCfg = cfg.Bind("Groups", "GroupShareRadius", 50f,
-            "Radius (in meters) around the killer in which party members (Social System party or Groups mod group) receive bonus XP.",
-            true, dist);
-        groupShareFactorCfg = cfg.Bind("Groups", "GroupShareFactor", 0.3f,
-            "Fraction of the killer's XP that nearby party members receive (0.3 = 30%).",
-            true, share);
+        public static int AttributePointsPerLevel => attributePointsPerLevelCfg?.Value ?? 1;
 
-        // All eight biome levels share the oLvl range of 1 to 100; only this first one explains
-        // the full-or-reduced XP rule in its description.
-        meadowsOptimalLevelCfg = cfg.Bind("XP Scaling", "Meadows optimal level", 15,
-            "Optimal level for combat in the Meadows.\nAt or below this level: full XP, above this level: reduced XP.",
-            true, oLvl);
-        blackForestOptimalLevelCfg = cfg.Bind("XP Scaling", "BlackForest optimal level", 25,
-            "Optimal level for combat in the Black Forest.", true, oLvl);
-        swampOptimalLevelCfg = cfg.Bind("XP Scaling", "Swamp optimal level", 35,
-            "Optimal level for combat in the Swamp.", true, oLvl);
-        mountainOptimalLevelCfg = cfg.Bind("XP Scaling", "Mountain optimal level", 45,
-            "Optimal level for combat in the Mountains.", true, oLvl);
-        plainsOptimalLevelCfg = cfg.Bind("XP Scaling", "Plains optimal level", 55,
-            "Optimal level for combat in the Plains.", true, oLvl);
-        mistlandsOptimalLevelCfg = cfg.Bind("XP Scaling", "Mistlands optimal level", 65,
-            "Optimal level for combat in the Mistlands.", true, oLvl);
-        ashlandsOptimalLevelCfg = cfg.Bind("XP Scaling", "AshLands optimal level", 75,
-            "Optimal level for combat in the Ashlands.", true, oLvl);
-        deepNorthOptimalLevelCfg = cfg.Bind("XP Scaling", "DeepNorth optimal level", 85,
-            "Optimal level for combat in the Deep North.", true, oLvl);
-        xpMinFactorCfg = cfg.Bind("XP Scaling", "XP minimum factor", 0.05f,
-            "Minimum XP factor for heavily overleveled biomes.\n"
-            + "Example: 0.05 = you always get at least 5% of the XP,\n"
-            + "no matter how far above the biome's optimal level you are.",
-            true, new AcceptableValueRange<float>(0.01f, 1f));
-        xpMaxOverLevelCfg = cfg.Bind("XP Scaling", "XP levels above optimal until minimum", 20,
-            "How many levels above the biome's optimal level are needed\n"
-            + "until the XP factor is reduced to xpMinFactor.\n"
-            + "Example: 30 = at +30 levels or more you only get xpMinFactor.",
-            true, xpOverRange);
-        // The range's lower bound of 1 means no bonus, so a boss cannot be configured to give less
-        // than a normal kill.
-        bossXpMultiplierCfg = cfg.Bind("XP Scaling", "Boss XP multiplier", 5f,
-            "Multiplier applied to XP gained from boss kills.\n"
-            + "Example: 5 = bosses give 5x as much XP as normal, 1 = no bonus.\n"
-            + "By default this only applies to your first victory over each boss\n"
-            + "(see \"Boss XP multiplier: first kill only\").",
-            true, new AcceptableValueRange<float>(1f, 10f));
-        bossXpMultiplierFirstKillOnlyCfg = cfg.Bind("XP Scaling", "Boss XP multiplier: first kill only", true,
-            "If enabled, the boss XP multiplier only applies the first time a given\n"
-            + "player personally gets XP credit for a specific boss (e.g. Eikthyr).\n"
-            + "Repeat kills of the same boss (farming, other characters' worlds, etc.)\n"
-            + "give normal, non-multiplied XP. Tracked per player via a unique key,\n"
-            + "independent of the world's global boss-defeated flags.", true, null);
-        // Uses the same constant as the fallback property; an empty string switches skill-use XP
-        // off.
-        levelXpSkillNamesCfg = cfg.Bind("XP Scaling", "Skills granting Level XP on use", DefaultLevelXpSkills,
-            "Comma-separated list of skills whose use grants Level XP (skills themselves never level through use).\n"
-            + "Lets non-fighters keep up, e.g. the party member who mines and chops wood.\n"
-            + "Example: Pickaxes,WoodCutting,Farming\nLeave empty to disable.", true, null);
-        skillUseXpFactorCfg = cfg.Bind("XP Scaling", "Skill use XP factor", 0.10f,
-            "Multiplier applied to the vanilla skill gain of the skills listed above before it is added as Level XP.\n"
-            + "For scale: one pickaxe or axe hit is worth 1 before this factor, killing a Greydwarf about 9.",
-            true, pct);
+        public static int MilestoneInterval => milestoneIntervalCfg?.Value ?? 10;
+        public static int MilestonePoints => milestonePointsCfg?.Value ?? 2;
 
-        prestigeEnabledCfg = cfg.Bind("Prestige", "Enable Prestige", true,
-            "Enables the prestige system. Prestige allows you to reset your Level\n"
-            + "after reaching a certain value and gain additional permanent attribute points.", true, null);
-        prestigeRequiredLevelCfg = cfg.Bind("Prestige", "Required Level for Prestige", 100,
-            "Minimum Level skill required in order to prestige.", true, reqLvl);
-        // With the defaults, each rank adds 3 x 10 milestones = 30 points at Level 100. Rank 10
-        // therefore reaches 100 + 300 = 400, the combined cap of four attributes at 100 each.
-        prestigeMilestonePointsCfg = cfg.Bind("Prestige", "Milestone points per prestige rank", 3,
-            "Every prestige rank makes each milestone (see \"1 - General\") worth this many more points.\n"
-            + "Points at Level 100 with the defaults: rank 0 = 100, rank 1 = 130, rank 2 = 160, ... every rank\n"
-            + "30 more, rank 10 = 400.\n"
-            + "Prestige is possible until Level 100 gives every point the attributes can take (100 per attribute\n"
-            + "with skills, 400 with the default four), so the maximum rank follows from these settings:\n"
-            + "rank 10 with the defaults, more ranks with a smaller value here or with more attributes.\n"
-            + "0 = prestige grants no points, it only resets the Level and raises the rank; ranks are then unlimited.",
-            true, new AcceptableValueRange<int>(0, 40));
-        prestigeItemCostEnabledCfg = cfg.Bind("Prestige", "Enable Prestige item cost", true,
-            "If true, performing Prestige consumes items configured below.", true, null);
-        prestigeItemNameCfg = cfg.Bind("Prestige", "Prestige item name", "TrophyFader",
-            "Prefab name of the item required for Prestige (e.g. 'Coins', 'TrophyEikthyr').", true, null);
-        prestigeItemAmountCfg = cfg.Bind("Prestige", "Prestige item amount", 1,
-            "How many items are required when performing Prestige if item cost is enabled.",
-            true, itemRange);
-        useGlobalBossKeysCfg = cfg.Bind("Boss Progress", "Use global boss keys", false,
-            "How defeated bosses are counted for other mods (e.g. bonus talent points per boss in TalentTree).\n"
-            + "If true, the world-wide global boss keys count (shared by every player on the server,\n"
-            + "including players who join later or were not nearby for the kill) instead of the per-player\n"
-            + "unique keys (only granted to players who were in range when the boss died).", true, null);
+        public static float XpMultiplier => multiplierCfg?.Value ?? 1.0f;
+        public static float DeathXpLossFraction => deathXpLossFractionCfg?.Value ?? 0.25f;
+        public static float PartyShareRadius => groupShareRadiusCfg?.Value ?? 50.0f;
+        public static float PartyShareFactor => groupShareFactorCfg?.Value ?? 0.3f;
 
-        migrationModeCfg = cfg.Bind("Character Migration", "Skill conversion", MigrationMode.SkillXp,
-            "How a character that was played without SkillsReworked gets its starting Level. Its skills are\n"
-            + "reset to 0 in exchange — the player has to confirm this once, when the character first joins.\n"
-            + "SkillXp: the average XP of all trained skills (level 1+), as the Level that much XP reaches.\n"
-            + "HighestSkill: the level of the highest skill (generous).\n"
-            + "BossProgress: the optimal Level (section 5) of the biome of the latest boss defeated.\n"
-            + "PlayerChoice: the player picks one of the three.\n"
-            + "Characters from SkillsReworked 1.x keep their Level; only their points and skills are reset.", true, null);
+        // ----- Rebirth accessors -----
 
-        // Binds two entries per attribute slot, the name and the skill list. Both are keyed by the
-        // slot label rather than the name, so renaming an attribute does not change its keys or
-        // move its points.
-        foreach (var attribute in AttributeRegistry.All) {
-            var label = SlotLabel(attribute);
-            // The long explanation is appended only to slot 0's description, so it appears once in
-            // the file rather than once per slot.
-            attributeNameCfg[(int)attribute] = cfg.Bind("Attributes", label + " - Name", GetDefaultAttributeName(attribute),
-                "Name of " + label.ToLowerInvariant() + ". The default (\"" + GetDefaultAttributeName(attribute) + "\") is shown translated into the game language;\n"
-                + "any other name is shown as written."
-                + ((int)attribute == 0 ? "\nUp to eight attributes, each with a name and a list of skills whose level equals the attribute's level.\n"
-                    + "An attribute with an empty list is hidden and its points are refunded; with every list empty only\n"
-                    + "Level and Prestige remain. Skills not listed anywhere level through use like in vanilla.\n"
-                    + "Points belong to the attribute, not to its name: renaming keeps everyone's points. Moving skills to\n"
-                    + "another attribute does not move points (players can respec with Rebirth)." : string.Empty), true, null);
-            // Same pattern for the skill list: the default comes from DefaultAttributeSkills, and
-            // the full entry syntax is explained only under slot 0.
-            attributeSkillsCfg[(int)attribute] = cfg.Bind("Attributes", label + " - Skills", DefaultAttributeSkills[(int)attribute],
-                "Comma-separated skills of " + label.ToLowerInvariant() + ". Empty = switched off."
-                + ((int)attribute == 0 ? "\nEntries: the English skill name (Swords), the name a skill mod registers its skill with (Building),\n"
-                    + "a numeric ID (1234567) or \"Name (ID)\" — then only the ID counts. Names are the same in every game\n"
-                    + "language; translated names are not recognized. Type sr_skills in the console (F5)\n"
-                    + "for the exact text of every skill. Unrecognized entries are named in the log and in the admin view.\n"
-                    + "Easiest: switch on \"Edit attribute assignment\" (section Admin) and assign in the skills window.\n"
-                    + "The first skill gives the attribute its icon. A skill listed under several attributes counts for the first.\n"
-                    + "Moving a skill into a list replaces its vanilla level with the attribute's level; taking it out of the\n"
-                    + "lists keeps its current level." : string.Empty), true, null);
-        }
+        public static bool RebirthCostEnabled => rebirthCostEnabledCfg?.Value ?? true;
+        public static RebirthCostMode RebirthCostModeSetting => rebirthCostModeCfg?.Value ?? RebirthCostMode.Both;
+        public static int RebirthLevelLoss => rebirthLevelLossCfg?.Value ?? 2;
+        /// <summary>
+        /// Unlike most accessors, this has no fallback, so it is null until BindAll runs.
+        /// </summary>
+        public static string RebirthItemName => rebirthItemNameCfg?.Value;
+        public static int RebirthItemAmount => rebirthItemAmountCfg?.Value ?? 999;
 
-        // HUD settings pass false for the flag that every gameplay setting passes as true.
-        xpBarEnabledCfg = cfg.Bind("HUD", "Show XP bar", true,
-            "If true, the Level XP bar is shown on the HUD.", false, null);
-        xpBarOffsetXCfg = cfg.Bind("HUD", "XP bar offset X", -20f,
-            "Horizontal position of the XP bar, relative to the health bar.\nNegative = left, positive = right.",
-            false, new AcceptableValueRange<float>(-2000f, 2000f));
-        xpBarOffsetYCfg = cfg.Bind("HUD", "XP bar offset Y", -65f,
-            "Vertical position of the XP bar, relative to the health bar.\nNegative = down, positive = up.",
-            false, new AcceptableValueRange<float>(-2000f, 2000f));
-        xpBarWidthCfg = cfg.Bind("HUD", "XP bar width", 260f, "Width of the XP bar fill area.",
-            false, new AcceptableValueRange<float>(50f, 1500f));
-        xpBarHeightCfg = cfg.Bind("HUD", "XP bar height", DefaultXpBarHeight,
-            "Height of the XP bar fill area. The label text scales with the height.",
-            false, new AcceptableValueRange<float>(5f, 100f));
+        // ----- Boss progress accessors -----
 
-        // Also passes false for that flag, like the HUD settings.
-        adminEditCfg = cfg.Bind("Admin", "Edit attribute assignment", false,
-            "If true, the skills window lets you assign skills to attributes by drag and drop and switch Level XP —\n"
-            + "only while devcommands and debugmode are on. Attribute names stay in this file. Saving needs server admin rights;\n"
-            + "the server stores the change and sends it to every player.", false, null);
+        public static bool UseGlobalBossKeys => useGlobalBossKeysCfg?.Value ?? false;
 
-        // Must come last: the migration pairs old locations with entries bound above, including
-        // useGlobalBossKeysCfg and the first four skill-list entries. If it ran earlier, those
-        // fields would still be null.
-        MoveSettingsFrom20(config);
-    }
+        // ----- Attributes -----
 
-    /// <summary>Pairs the settings stored in the numbered sections of version 2.0 with the current entries
-    /// and hands them to the migration, together with the sections that are no longer used.</summary>
-    private static void MoveSettingsFrom20(ConfigFile config) {
-        // Maps each current section to the numbered section name under which its settings were
-        // stored. In the last two pairs the two numbers appear in a different order.
-        var sections = new Dictionary<string, string> {
-            { "General", "1 - 1 - General" },
-            { "Rebirth", "2 - 2 - Rebirth" },
-            { "Groups", "3 - 3 - Groups" },
-            { "XP Scaling", "5 - 5 - XP Scaling" },
-            { "Prestige", "6 - 6 - Prestige" },
-            { "Boss Progress", "7 - 7 - Boss Progress" },
-            { "Character Migration", "8 - 9 - Character Migration" },
-            { "HUD", "9 - 8 - HUD" }
+        private static readonly ConfigEntry<string>[] attributeSkillsCfg = new ConfigEntry<string>[AttributeRegistry.All.Length];
+        /// <summary>
+        /// Sized from the registry, so adding an attribute id adds a name slot and a skills slot;
+        /// the default list must grow with it.
+        /// </summary>
+        private static readonly ConfigEntry<string>[] attributeNameCfg = new ConfigEntry<string>[AttributeRegistry.All.Length];
+
+        /// <summary>
+        /// Must hold one entry per id in AttributeRegistry.All, in id order, because it is indexed
+        /// by the id cast to int.
+        /// </summary>
+        private static readonly string[] DefaultAttributeSkills = new[]
+        {
+            // Clubs, Axes, Polearms, Spears, WoodCutting, Pickaxes
+            "Clubs,Axes,Polearms,Spears,WoodCutting,Pickaxes",
+
+            "Swords,Knives,Bows,Crossbows,Dodge,Sneak",
+
+            // BloodMagic, ElementalMagic, Crafting, Cooking, Farming, Fishing
+            "BloodMagic,ElementalMagic,Crafting,Cooking,Farming,Fishing",
+
+            // Unarmed, Blocking, Run, Jump, Swim, Ride
+            "Unarmed,Blocking,Run,Jump,Swim,Ride",
+
+            // Extra attributes start empty: hidden, their points are refunded until a list is configured
+            "", "", "", "",
         };
-        // A second stored location for the HUD section, so HUD values are looked for under both "9
-        // - 8 - HUD" and "8 - 8 - HUD".
-        var old10Sections = new Dictionary<string, string> { { "HUD", "8 - 8 - HUD" } };
-        // Each pair holds a stored definition and the current entry that should take its value.
-        var moves = new List<KeyValuePair<ConfigDefinition, ConfigEntryBase>>();
-        // Runs the scan once per mapping, so an entry whose section appears in both dictionaries
-        // gets two pairs.
-        foreach (var group in new[] { sections, old10Sections }) {
-            // Enumerates the entries bound so far in this config file, which are the current ones.
-            foreach (var entry in config) {
-                var section = entry.Key.Section;
-                // Keeps only the text after the first " - ", so a section "4 - Rebirth" reduces to
-                // "Rebirth". A section without that separator, as every current one is, is used
-                // whole.
-                var dash = section.IndexOf(" - ", StringComparison.Ordinal);
-                var group10 = dash >= 0 ? section.Substring(dash + 3) : section;
-                // For example, the entry General / Death XP loss is paired with the definition "1
-                // - 1 - General" / Death XP loss. Sections missing from the mapping, such as
-                // Attributes or Admin, get no pair.
-                if (group.TryGetValue(group10, out var newSection))
-                    moves.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition(newSection, entry.Key.Key), entry.Value));
-            }
+
+        /// <summary>
+        /// Throws for an id outside AttributeRegistry.All, and returns null until BindAll has run.
+        /// </summary>
+        internal static ConfigEntry<string> AttributeSkillsEntry(AttributeId attribute) => attributeSkillsCfg[(int)attribute];
+
+        internal static ConfigEntry<string> LevelXpSkillsEntry => levelXpSkillNamesCfg;
+
+        /// <summary>
+        /// The configured skill list of an attribute, or its default.
+        /// </summary>
+        public static string GetAttributeSkills(AttributeId attribute)
+        {
+            // Before BindAll the array slot is null, so the default list is used and callers get a
+            // usable list at any time.
+            return attributeSkillsCfg[(int)attribute]?.Value ?? DefaultAttributeSkills[(int)attribute];
         }
-        // This setting's stored location is the Skill Caps section under the same key, which the
-        // section mapping cannot express, so it is paired by hand.
-        moves.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition("4 - 4 - Skill Caps", "Use global boss keys"), useGlobalBossKeysCfg!));
-        // The four named keys map by position to attribute slots 0 to 3; for example, "Dexterity
-        // skills" goes to slot 1, whose default list is Bows,Crossbows,Sneak.
-        var attributeKeys = new[] { "Strength skills", "Dexterity skills", "Intelligence skills", "Endurance skills" };
-        for (var i = 0; i < attributeKeys.Length; i++)
-            moves.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition("4 - 4 - Attributes", attributeKeys[i]), attributeSkillsCfg[i]!));
-        // Every stored section name is handed over as no longer used, including the three that
-        // have no current counterpart.
-        var obsolete = sections.Values.Concat(old10Sections.Values).Concat(
-            new[] { "4 - 4 - Attributes", "4 - 4 - Skill Caps", "7 - 7 - Skill Categories" });
-        ConfigMigration.Apply(config, moves, obsolete);
+
+        /// <summary>
+        /// The name of an attribute, as configured.
+        /// </summary>
+        public static string GetAttributeName(AttributeId attribute)
+        {
+            return attributeNameCfg[(int)attribute]?.Value ?? GetDefaultAttributeName(attribute);
+        }
+
+        /// <summary>
+        /// Name of an attribute if nothing is configured.
+        /// </summary>
+        public static string GetDefaultAttributeName(AttributeId attribute)
+        {
+            // The first four ids use their enum name as the name. Later slots get a numbered
+            // label, so id 4 is "Attribute 5".
+            return (int)attribute < 4 ? attribute.ToString() : SlotLabel(attribute);
+        }
+
+        /// <summary>
+        /// Numbers are one-based: id 0 gives "Attribute 1". The label is also the start of both
+        /// config keys of the slot, so changing it renames those keys.
+        /// </summary>
+        internal static string SlotLabel(AttributeId attribute) => "Attribute " + (int)(attribute + 1);
+
+
+        // ----- Skill caps -----
+
+        public static int MeadowsOptimalLevel => meadowsOptimalLevelCfg?.Value ?? 15;
+        public static int BlackForestOptimalLevel => blackForestOptimalLevelCfg?.Value ?? 25;
+        public static int SwampOptimalLevel => swampOptimalLevelCfg?.Value ?? 35;
+        public static int MountainOptimalLevel => mountainOptimalLevelCfg?.Value ?? 45;
+        public static int PlainsOptimalLevel => plainsOptimalLevelCfg?.Value ?? 55;
+        public static int MistlandsOptimalLevel => mistlandsOptimalLevelCfg?.Value ?? 65;
+        public static int AshlandsOptimalLevel => ashlandsOptimalLevelCfg?.Value ?? 75;
+        public static int DeepNorthOptimalLevel => deepNorthOptimalLevelCfg?.Value ?? 85;
+
+        // ----- XP scaling accessors -----
+
+        public static float XpMinFactor => xpMinFactorCfg?.Value ?? 0.05f;
+        public static int XpMaxOverLevel => xpMaxOverLevelCfg?.Value ?? 20;
+        public static float BossXpMultiplier => bossXpMultiplierCfg?.Value ?? 5.0f;
+        public static bool BossXpMultiplierFirstKillOnly => bossXpMultiplierFirstKillOnlyCfg?.Value ?? true;
+
+        public static string LevelXpSkillNames => levelXpSkillNamesCfg?.Value ?? DefaultLevelXpSkills;
+
+        public static float SkillUseXpFactor => skillUseXpFactorCfg?.Value ?? 0.1f;
+
+        // ----- Prestige accessors -----
+
+        public static bool PrestigeEnabled => prestigeEnabledCfg?.Value ?? true;
+        public static int PrestigeRequiredLevel => prestigeRequiredLevelCfg?.Value ?? 100;
+        public static int PrestigeMilestonePoints => prestigeMilestonePointsCfg?.Value ?? 4;
+        public static bool PrestigeItemCostEnabled => prestigeItemCostEnabledCfg?.Value ?? true;
+        /// <summary>
+        /// Null before binding, like the rebirth item name.
+        /// </summary>
+        public static string PrestigeItemName => prestigeItemNameCfg?.Value;
+        public static int PrestigeItemAmount => prestigeItemAmountCfg?.Value ?? 1;
+
+        // ----- Migration accessors -----
+        public static MigrationMode MigrationModeSetting => migrationModeCfg?.Value ?? MigrationMode.SkillXp;
+
+        // ----- HUD accessors -----
+
+        public static bool XpBarEnabled => xpBarEnabledCfg?.Value ?? true;
+        public static float XpBarOffsetX => xpBarOffsetXCfg?.Value ?? -20.0f;
+        public static float XpBarOffsetY => xpBarOffsetYCfg?.Value ?? -65.0f;
+        public static float XpBarWidth => xpBarWidthCfg?.Value ?? 260.0f;
+        public static float XpBarHeight => xpBarHeightCfg?.Value ?? DefaultXpBarHeight;
+
+        public static bool AdminEditEnabled => adminEditCfg?.Value ?? false;
+
+        // ----- Bindings -----
+
+        public static void BindAll(ConfigFile config)
+        {
+            // Shared ranges; the bounds of an entry are checked when the entry is bound, so
+            // changing a range here changes every entry that uses it.
+            AcceptableValueRange<float> zeroToTenFloat = new AcceptableValueRange<float>(0.0f, 10.0f);
+            AcceptableValueRange<float> zeroToOneFloat = new AcceptableValueRange<float>(0.0f, 1.0f);
+            AcceptableValueRange<float> zeroToHundredFloat = new AcceptableValueRange<float>(0.0f, 100.0f);
+            AcceptableValueRange<int> zeroToFourInt = new AcceptableValueRange<int>(0, 4);
+            AcceptableValueRange<int> zeroToFortyInt = new AcceptableValueRange<int>(0, 40);
+            AcceptableValueRange<int> zeroToHundredInt = new AcceptableValueRange<int>(0, 100);
+            AcceptableValueRange<int> zeroToNineNineNineInt = new AcceptableValueRange<int>(0, 999);
+            AcceptableValueRange<int> oneToHundredInt = new AcceptableValueRange<int>(1, 100);
+
+            // General settings
+
+            attributePointsPerLevelCfg = config.BindConfigInOrder("General", "Attribute points per level", 1, "Attribute points you get per Level. Each point raises one attribute by 1 (max 100 per attribute).", synced: true, acceptableValues: zeroToFourInt);
+            // The lowest allowed value is 2, which keeps the interval away from zero or one, where
+            // every Level would be a milestone.
+            milestoneIntervalCfg = config.BindConfigInOrder("General", "Milestone interval", 10, "Every this many Levels is a milestone that grants the extra points below.", synced: true, acceptableValues: new AcceptableValueRange<int>(2, 100));
+            // With the defaults: 100 x 1 + 10 milestones x 2 = 120 points at Level 100. At rank 1
+            // each milestone is worth 2 + 4 = 6, giving 100 + 60 = 160.
+            milestonePointsCfg = config.BindConfigInOrder("General", "Milestone points", 2, "Extra attribute points per milestone (prestige adds more, see \"5 - Prestige\").\nPoints = Level x points per level + milestones reached x (milestone points + rank x milestone points per rank).\nWith the defaults a first run to Level 100 gives 120 points.", synced: true, acceptableValues: zeroToFortyInt);
+            multiplierCfg = config.BindConfigInOrder("General", "XP multiplier", 1.0f, "The multiplier applied to all XP gained for the Level skill.", synced: true, acceptableValues: zeroToTenFloat);
+
+            // Example: level 25 at 12% progress with a 0.25 loss leaves 13% still to take, so the
+            // player drops to level 24 with 100 - 13 = 87% progress.
+            deathXpLossFractionCfg = config.BindConfigInOrder("General", "Death XP loss", 0.25f, "XP loss of current level progress on death.\nIf the loss is larger than your current progress, your skill level will drop\nand the remaining loss is applied to the skill progress of the level below.\nExample: You are level 25 with 12% progress and the loss is 25%.\nYou will drop to level 24 with 87% progress.\n0 = no loss, 1 = lose 100% of one level worth of progress.", synced: true, acceptableValues: zeroToOneFloat);
+
+            // Rebirth
+            rebirthCostEnabledCfg = config.BindConfigInOrder("Rebirth", "Enable Rebirth costs", true, "If true, performing a Rebirth consumes levels and/or items as configured.", synced: true);
+            rebirthCostModeCfg = config.BindConfigInOrder("Rebirth", "Rebirth cost mode", RebirthCostMode.Both, "Which costs are applied when performing a Rebirth: None, LevelOnly, ItemOnly, Both.", synced: true);
+            rebirthLevelLossCfg = config.BindConfigInOrder("Rebirth", "Levels lost per Rebirth", 2, "How many 'Level' skill levels are lost when performing Rebirth (if mode includes Level).", synced: true, acceptableValues: zeroToHundredInt);
+            rebirthItemNameCfg = config.BindConfigInOrder("Rebirth", "Rebirth item name", "Coins", "Prefab name of the item required for Rebirth (e.g. 'Coins', 'TrophyEikthyr').", synced: true);
+            rebirthItemAmountCfg = config.BindConfigInOrder("Rebirth", "Rebirth item amount", 999, "How many items are required when performing Rebirth (if mode includes Item).", synced: true, acceptableValues: zeroToNineNineNineInt);
+
+            // Parties: XP sharing bonus for grouped players
+            groupShareRadiusCfg = config.BindConfigInOrder("Groups", "GroupShareRadius", 50.0f, "Radius (in meters) around the killer in which party members (Social System party or Groups mod group) receive bonus XP.", synced: true, acceptableValues: zeroToHundredFloat);
+            groupShareFactorCfg = config.BindConfigInOrder("Groups", "GroupShareFactor", 0.3f, "Fraction of the killer's XP that nearby party members receive (0.3 = 30%).", synced: true, acceptableValues: zeroToOneFloat);
+
+            // XP scaling by biome
+            AcceptableValueRange<int> levelRange = new AcceptableValueRange<int>(1, 100);
+            // All biome levels share the range 1 to 100, but nothing here makes the biomes rise in
+            // order.
+            meadowsOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "Meadows optimal level", 15, "Optimal level for combat in the Meadows.\nAt or below this level: full XP, above this level: reduced XP.", synced: true, acceptableValues: levelRange);
+            blackForestOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "BlackForest optimal level", 25, "Optimal level for combat in the Black Forest.", synced: true, acceptableValues: levelRange);
+            swampOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "Swamp optimal level", 35, "Optimal level for combat in the Swamp.", synced: true, acceptableValues: levelRange);
+            mountainOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "Mountain optimal level", 45, "Optimal level for combat in the Mountains.", synced: true, acceptableValues: levelRange);
+            plainsOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "Plains optimal level", 55, "Optimal level for combat in the Plains.", synced: true, acceptableValues: levelRange);
+            mistlandsOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "Mistlands optimal level", 65, "Optimal level for combat in the Mistlands.", synced: true, acceptableValues: levelRange);
+            ashlandsOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "AshLands optimal level", 75, "Optimal level for combat in the Ashlands.", synced: true, acceptableValues: levelRange);
+            deepNorthOptimalLevelCfg = config.BindConfigInOrder("XP Scaling", "DeepNorth optimal level", 85, "Optimal level for combat in the Deep North.", synced: true, acceptableValues: levelRange);
+
+            // General XP scaling
+            xpMinFactorCfg = config.BindConfigInOrder("XP Scaling", "XP minimum factor", 0.05f, "Minimum XP factor for heavily overleveled biomes.\nExample: 0.05 = you always get at least 5% of the XP,\nno matter how far above the biome's optimal level you are.", synced: true, acceptableValues: new AcceptableValueRange<float>(0.01f, 1.0f));
+            // With the default 20, full XP applies at the optimal level and the minimum factor is
+            // reached 20 levels above it.
+            xpMaxOverLevelCfg = config.BindConfigInOrder("XP Scaling", "XP levels above optimal until minimum", 20, "How many levels above the biome's optimal level are needed\nuntil the XP factor is reduced to xpMinFactor.\nExample: 30 = at +30 levels or more you only get xpMinFactor.", synced: true, acceptableValues: new AcceptableValueRange<int>(1, 100));
+            bossXpMultiplierCfg = config.BindConfigInOrder("XP Scaling", "Boss XP multiplier", 5.0f, "Multiplier applied to XP gained from boss kills.\nExample: 5 = bosses give 5x as much XP as normal, 1 = no bonus.\nBy default this only applies to your first victory over each boss\n(see \"Boss XP multiplier: first kill only\").", synced: true, acceptableValues: new AcceptableValueRange<float>(1.0f, 10.0f));
+            bossXpMultiplierFirstKillOnlyCfg = config.BindConfigInOrder("XP Scaling", "Boss XP multiplier: first kill only", true, "If enabled, the boss XP multiplier only applies the first time a given\nplayer personally gets XP credit for a specific boss (e.g. Eikthyr).\nRepeat kills of the same boss (farming, other characters' worlds, etc.)\ngive normal, non-multiplied XP. Tracked per player via a unique key,\nindependent of the world's global boss-defeated flags.", synced: true);
+
+            levelXpSkillNamesCfg = config.BindConfigInOrder("XP Scaling", "Skills granting Level XP on use", DefaultLevelXpSkills, "Comma-separated list of skills whose use grants Level XP (skills themselves never level through use).\nLets non-fighters keep up, e.g. the party member who mines and chops wood.\nExample: Pickaxes,WoodCutting,Farming\nLeave empty to disable.", synced: true);
+
+            // With the default 0.1, a pickaxe hit worth 1 gives 0.1 Level XP, and a Greydwarf
+            // worth 9 gives 0.9.
+            skillUseXpFactorCfg = config.BindConfigInOrder("XP Scaling", "Skill use XP factor", 0.1f, "Multiplier applied to the vanilla skill gain of the skills listed above before it is added as Level XP.\nFor scale: one pickaxe or axe hit is worth 1 before this factor, killing a Greydwarf about 9.", synced: true, acceptableValues: zeroToTenFloat);
+
+            // Prestige
+            prestigeEnabledCfg = config.BindConfigInOrder("Prestige", "Enable Prestige", true, "Enables the prestige system. Prestige allows you to reset your Level\nafter reaching a certain value and gain additional permanent attribute points.", synced: true);
+            prestigeRequiredLevelCfg = config.BindConfigInOrder("Prestige", "Required Level for Prestige", 100, "Minimum Level skill required in order to prestige.", synced: true, acceptableValues: oneToHundredInt);
+            prestigeMilestonePointsCfg = config.BindConfigInOrder("Prestige", "Milestone points per prestige rank", 4, "Every prestige rank makes each milestone (see \"1 - General\") worth this many more points.\nPoints at Level 100 with the defaults: rank 0 = 120, rank 1 = 160, rank 2 = 200, rank 3 = 240,\nrank 4 = 280, rank 5 = 320, rank 6 = 360, rank 7 = 400.\nPrestige is possible until Level 100 gives every point the attributes can take (100 per attribute\nwith skills, 400 with the default four), so the maximum rank follows from these settings:\nrank 7 with the defaults, more ranks with a smaller value here or with more attributes.\n0 = prestige grants no points, it only resets the Level and raises the rank; ranks are then unlimited.", synced: true, acceptableValues: new AcceptableValueRange<int>(0, 40));
+
+            prestigeItemCostEnabledCfg = config.BindConfigInOrder("Prestige", "Enable Prestige item cost", true, "If true, performing Prestige consumes items configured below.", synced: true);
+            prestigeItemNameCfg = config.BindConfigInOrder("Prestige", "Prestige item name", "TrophyFader", "Prefab name of the item required for Prestige (e.g. 'Coins', 'TrophyEikthyr').", synced: true);
+            prestigeItemAmountCfg = config.BindConfigInOrder("Prestige", "Prestige item amount", 1, "How many items are required when performing Prestige if item cost is enabled.", synced: true, acceptableValues: zeroToNineNineNineInt);
+
+            // Boss progress (default: per-player unique keys, so other mods (TalentTree) grant bonus
+            // talent points equal to each player's own progress instead of one shared global level)
+            useGlobalBossKeysCfg = config.BindConfigInOrder("Boss Progress", "Use global boss keys", false, "How defeated bosses are counted for other mods (e.g. bonus talent points per boss in TalentTree).\nIf true, the world-wide global boss keys count (shared by every player on the server,\nincluding players who join later or were not nearby for the kill) instead of the per-player\nunique keys (only granted to players who were in range when the boss died).", synced: true);
+
+            // The section number in this text refers to the old numbered layout of the file.
+            migrationModeCfg = config.BindConfigInOrder("Character Migration", "Skill conversion", MigrationMode.SkillXp, "How a character that was played without SkillsReworked gets its starting Level. Its skills are\nreset to 0 in exchange — the player has to confirm this once, when the character first joins.\nSkillXp: the average XP of all trained skills (level 1+), as the Level that much XP reaches.\nHighestSkill: the level of the highest skill (generous).\nBossProgress: the optimal Level (section 5) of the biome of the latest boss defeated.\nPlayerChoice: the player picks one of the three.\nCharacters from SkillsReworked 1.x keep their Level; only their points and skills are reset.", synced: true);
+
+            // Attributes
+            foreach (AttributeId attribute in AttributeRegistry.All)
+            {
+                string label = SlotLabel(attribute);
+                // Long help text is added only to the Strength entry, so the shared explanation
+                // appears once in the file and not eight times.
+                attributeNameCfg[(int)attribute] = config.BindConfigInOrder("Attributes", label + " - Name", GetDefaultAttributeName(attribute), "Name of " + label.ToLowerInvariant() + ". The default (\"" + GetDefaultAttributeName(attribute) + "\") is shown translated into the game language;\nany other name is shown as written." + (attribute == AttributeId.Strength ? "\nUp to eight attributes, each with a name and a list of skills whose level equals the attribute's level.\nAn attribute with an empty list is hidden and its points are refunded; with every list empty only\nLevel and Prestige remain. Skills not listed anywhere level through use like in vanilla.\nPoints belong to the attribute, not to its name: renaming keeps everyone's points. Moving skills to\nanother attribute does not move points (players can respec with Rebirth)." : string.Empty), synced: true);
+                // Each attribute's name and skills are bound next to each other in id order, which
+                // sets their order in the section.
+                attributeSkillsCfg[(int)attribute] = config.BindConfigInOrder("Attributes", label + " - Skills", DefaultAttributeSkills[(int)attribute], "Comma-separated skills of " + label.ToLowerInvariant() + ". Empty = switched off." + (attribute == AttributeId.Strength ? "\nEntries: the English skill name (Swords), the name a skill mod registers its skill with (Building),\na numeric ID (1234567) or \"Name (ID)\" — then only the ID counts. Names are the same in every game\nlanguage; translated names are not recognized. Type sr_skills in the console (F5)\nfor the exact text of every skill. Unrecognized entries are named in the log and in the admin view.\nEasiest: switch on \"Edit attribute assignment\" (section Admin) and assign in the skills window.\nThe first skill gives the attribute its icon. A skill listed under several attributes counts for the first.\nMoving a skill into a list replaces its vanilla level with the attribute's level; taking it out of the\nlists keeps its current level." : string.Empty), synced: true);
+            }
+
+            // HUD
+            xpBarEnabledCfg = config.BindConfigInOrder("HUD", "Show XP bar", true, "If true, the Level XP bar is shown on the HUD.", synced: false);
+            xpBarOffsetXCfg = config.BindConfigInOrder("HUD", "XP bar offset X", -20.0f, "Horizontal position of the XP bar, relative to the health bar.\nNegative = left, positive = right.", synced: false, acceptableValues: new AcceptableValueRange<float>(-2000.0f, 2000.0f));
+            xpBarOffsetYCfg = config.BindConfigInOrder("HUD", "XP bar offset Y", -65.0f, "Vertical position of the XP bar, relative to the health bar.\nNegative = down, positive = up.", synced: false, acceptableValues: new AcceptableValueRange<float>(-2000.0f, 2000.0f));
+            xpBarWidthCfg = config.BindConfigInOrder("HUD", "XP bar width", 260.0f, "Width of the XP bar fill area.", synced: false, acceptableValues: new AcceptableValueRange<float>(50.0f, 1500.0f));
+            xpBarHeightCfg = config.BindConfigInOrder("HUD", "XP bar height", DefaultXpBarHeight, "Height of the XP bar fill area. The label text scales with the height.", synced: false, acceptableValues: new AcceptableValueRange<float>(5.0f, 100.0f));
+
+            // Admin
+            adminEditCfg = config.BindConfigInOrder("Admin", "Edit attribute assignment", false, "If true, the skills window lets you assign skills to attributes by drag and drop and switch Level XP —\nonly while devcommands and debugmode are on. Attribute names stay in this file. Saving needs server admin rights;\nthe server stores the change and sends it to every player.", synced: false);
+
+            // Runs after every entry is bound, because the move looks through the bound entries to
+            // find their current sections; an entry bound after this call would not pick up its
+            // old value.
+            MoveSettingsFrom20(config);
+        }
+
+        // Maps the current settings to the section and key names of earlier versions,
+        // so values saved there are carried over.
+        private static void MoveSettingsFrom20(ConfigFile config)
+        {
+            // Both sides of each pair carry ordering prefixes in the file, and the two prefix
+            // numbers differ between versions, as in "8 - 9" and "9 - 8". The lookup key is the
+            // plain name without a prefix.
+            Dictionary<string, string> oldSections = new Dictionary<string, string>
+            {
+                { "General", "1 - 1 - General" },
+                { "Rebirth", "2 - 2 - Rebirth" },
+                { "Groups", "3 - 3 - Groups" },
+                { "XP Scaling", "5 - 5 - XP Scaling" },
+                { "Prestige", "6 - 6 - Prestige" },
+                { "Boss Progress", "7 - 7 - Boss Progress" },
+                { "Character Migration", "8 - 9 - Character Migration" },
+                { "HUD", "9 - 8 - HUD" }
+            };
+            Dictionary<string, string> oldSectionsInBetween = new Dictionary<string, string>
+            {
+                { "HUD", "8 - 8 - HUD" }
+            };
+
+            List<KeyValuePair<ConfigDefinition, ConfigEntryBase>> moved = new List<KeyValuePair<ConfigDefinition, ConfigEntryBase>>();
+
+            // The in-between map runs as a second pass, so HUD gets one mapping for each of its
+            // two earlier section names. Both end up in the moved list and in the names passed on,
+            // so either old layout is found.
+            foreach (Dictionary<string, string> oldNames in new[] { oldSections, oldSectionsInBetween })
+            {
+                foreach (KeyValuePair<ConfigDefinition, ConfigEntryBase> entry in config)
+                {
+                    string section = entry.Key.Section;
+                    // Strips a leading "N - " ordering prefix, if there is one, so a section is
+                    // looked up by its plain name. With no separator the whole name is the key: "4
+                    // - HUD" gives "HUD", and "HUD" stays "HUD".
+                    int separator = section.IndexOf(" - ", StringComparison.Ordinal);
+                    // Skips past the three characters of " - " itself; only the first separator
+                    // counts, so "1 - 1 - General" would give "1 - General".
+                    string plain = separator >= 0 ? section.Substring(separator + 3) : section;
+                    if (oldNames.TryGetValue(plain, out string previous))
+                    {
+                        // Pairs the old section name with the unchanged key and the current entry,
+                        // so a value stored under the old name lands on the entry that is bound
+                        // now. Keys that are not also in the current section are not carried over
+                        // this way.
+                        moved.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition(previous, entry.Key.Key), entry.Value));
+                    }
+                }
+            }
+
+            // Settings that were kept in other sections before
+            moved.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition("4 - 4 - Skill Caps", "Use global boss keys"), useGlobalBossKeysCfg));
+            // The old per-attribute keys cover only the first four slots, in the order of the
+            // attribute ids; the extra slots had no earlier key and keep their defaults.
+            string[] attributeSkillKeys = new[] { "Strength skills", "Dexterity skills", "Intelligence skills", "Endurance skills" };
+            for (int attributeIndex = 0; attributeIndex < attributeSkillKeys.Length; attributeIndex++)
+            {
+                // Indexes the array by position, which relies on the first four ids being 0 to 3
+                // in this order.
+                moved.Add(new KeyValuePair<ConfigDefinition, ConfigEntryBase>(new ConfigDefinition("4 - 4 - Attributes", attributeSkillKeys[attributeIndex]), attributeSkillsCfg[attributeIndex]));
+            }
+
+            // Every old section name is listed, including sections with no entry mapped above, so
+            // that ConfigMigration gets the full set of old category names.
+            IEnumerable<string> oldCategoryNames = oldSections.Values.Concat(oldSectionsInBetween.Values)
+                .Concat(new[] { "4 - 4 - Attributes", "4 - 4 - Skill Caps", "7 - 7 - Skill Categories" });
+
+            ConfigMigration.Apply(config, moved, oldCategoryNames);
+        }
     }
 }

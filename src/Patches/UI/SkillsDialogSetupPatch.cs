@@ -1,214 +1,182 @@
-/*
- * Harmony postfix on SkillsDialog.Setup that makes the reworked skills screen. The first time it
- * runs, and again whenever the points text has been destroyed, it creates the points badge, the
- * prestige icon and the Apply, Rebirth and Prestige buttons on the dialog frame, and stores them
- * in SkillUiController's static fields. On every Setup it marks new points as seen, records the
- * current dialog and root panel, initialises SkillUiController, rebuilds the skill list through
- * SkillListLayout, syncs the admin bar and shows or hides the prestige icon from config.
- */
 using HarmonyLib;
-using SeldaTra.UI;
+using Jotunn.Managers;
+using SkillsReworked.UI.SkillPanel.Admin;
 using SkillsReworked.Bootstrap;
 using SkillsReworked.Systems.Attributes;
 using SkillsReworked.UI.Gamepad;
-using SkillsReworked.UI.LevelHud;
 using SkillsReworked.UI.SkillPanel;
-using SkillsReworked.UI.SkillPanel.Admin;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace SkillsReworked.Patches.UI
+namespace SkillsReworked.Patches.UI;
+
+[HarmonyPatch(typeof(SkillsDialog), nameof(SkillsDialog.Setup))]
+public static class SkillsDialogSetupPatch
 {
-    // Post-Setup pass that builds our UI: points badge, prestige icon, action
-    // buttons, the skill list, the admin bar.
-    [HarmonyPatch(typeof(SkillsDialog), nameof(SkillsDialog.Setup))]
-    public static class SkillsDialogSetupPatch
+    private static void Postfix(SkillsDialog __instance, Player player)
     {
-        // Walk up from start to the first transform with the given name.
-        private static RectTransform FindAncestor(Transform start, string name)
+        if (__instance == null || player == null)
+            return;
+
+        Skills skills = player.GetSkills();
+        if (skills == null)
+            return;
+
+        // Opening the panel clears the new-points notice behind the inventory marker.
+        AttributePointsNotice.MarkSeen(player);
+
+        // Root = outer panel two levels up from the list
+        RectTransform panel = null;
+        // The list sits in a viewport inside the panel, so the panel is the viewport's parent. Any
+        // other hierarchy falls back to the dialog itself.
+        if (__instance.m_listRoot.parent is RectTransform viewport && viewport.parent is RectTransform) panel = viewport.parent as RectTransform;
+        if (panel == null) panel = __instance.transform as RectTransform;
+
+        SkillUiController.RootPanel = panel;
+        SkillUiController.CurrentDialog = __instance;
+
+        // Common anchor for the badges and control buttons:
+        // the SkillsFrame ancestor when present, otherwise the root panel.
+        RectTransform uiAnchor = FindAncestor(panel, "SkillsFrame") ?? panel;
+        bool usingAuthenticBorder = uiAnchor != panel;
+
+        // The badges and buttons are built once. A destroyed text object, which Unity treats as
+        // null, causes a rebuild.
+        if (SkillUiController.PointsText == null || SkillUiController.PointsText.gameObject == null)
         {
-            // Checks start itself first. Returns null if no ancestor matches, or if the match is
-            // not a RectTransform.
-            for (var t = start; t != null; t = t.parent)
-            {
-                if (t.name == name) return t as RectTransform;
-            }
-            return null;
+            Vector2 topRight = new(1f, 1f), bottomRight = new(1f, 0f), bottomLeft = new(0f, 0f), topLeft = new(0f, 1f);
+
+            // Offsets from the anchor's edges, used only when anchoring to SkillsFrame.
+            float badgeMargin = usingAuthenticBorder ? 24f : 0f;
+            float sideMargin = usingAuthenticBorder ? -48f : 0f;
+            // These offsets line up the controls with the SkillsFrame border. Against the plain
+            // panel they are zero.
+            float buttonsYShift = usingAuthenticBorder ? 83f : 0f;
+
+            float cornerBadgeSize = 32f;
+
+            // Number badge pinned to the top-right corner of the panel.
+            GameObject pointsBadgeObj = new("SkillsReworked_PointsBadge", typeof(RectTransform), typeof(Image));
+            RectTransform badgeRT = pointsBadgeObj.GetComponent<RectTransform>();
+            badgeRT.SetParent(uiAnchor, false);
+            badgeRT.anchorMin = topRight;
+            badgeRT.anchorMax = topRight;
+            badgeRT.pivot = topRight;
+            badgeRT.anchoredPosition = new Vector2(-badgeMargin - 5f, sideMargin + 40f);
+            badgeRT.sizeDelta = new Vector2(cornerBadgeSize, cornerBadgeSize);
+
+            Image badgeImg = pointsBadgeObj.GetComponent<Image>();
+            badgeImg.sprite = UiSpriteHelper.GetCircleSprite();
+            badgeImg.color = GUIManager.Instance.ValheimOrange;
+
+            GameObject pointsTextObj = GUIManager.Instance.CreateText("0", badgeRT, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, GUIManager.Instance.AveriaSerifBold, 16, Color.white, true, Color.black, cornerBadgeSize, cornerBadgeSize, false);
+            Text numberText = pointsTextObj.GetComponent<Text>();
+            numberText.alignment = TextAnchor.MiddleCenter;
+            SkillUiController.PointsText = numberText;
+            SkillUiController.PointsBadgeRoot = pointsBadgeObj;
+
+            // Prestige star badge pinned to the top-left corner.
+            GameObject prestigeIconObj = new("SkillsReworked_PrestigeIcon", typeof(RectTransform), typeof(Image));
+            RectTransform prestigeIconRT = prestigeIconObj.GetComponent<RectTransform>();
+            prestigeIconRT.SetParent(uiAnchor, false);
+            prestigeIconRT.anchorMin = topLeft;
+            prestigeIconRT.anchorMax = topLeft;
+            prestigeIconRT.pivot = topLeft;
+            prestigeIconRT.anchoredPosition = new Vector2(badgeMargin + 5f, sideMargin + 40f);
+            prestigeIconRT.sizeDelta = new Vector2(cornerBadgeSize, cornerBadgeSize);
+
+            Image prestigeIconImg = prestigeIconObj.GetComponent<Image>();
+            UiSpriteHelper.ApplyWorkbenchLevelStar(prestigeIconImg);
+
+            GameObject prestigeTextObj = GUIManager.Instance.CreateText("0", prestigeIconRT, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f), Vector2.zero, GUIManager.Instance.AveriaSerifBold, 16, Color.black, true, Color.white, cornerBadgeSize, cornerBadgeSize, false);
+            Text prestigeText = prestigeTextObj.GetComponent<Text>();
+            prestigeText.alignment = TextAnchor.MiddleCenter;
+            SkillUiController.PrestigeText = prestigeText;
+            SkillUiController.PrestigeIconRoot = prestigeIconObj;
+
+            // Prestige button (bottom right), pinned right above Apply
+            string prestigeBtnLabel = Localization.instance.Localize("$m2_sr_btn_prestige");
+            GameObject prestigeButton = GUIManager.Instance.CreateButton(prestigeBtnLabel, uiAnchor, bottomRight, bottomRight, Vector2.zero, 80, 28f);
+            // The pivot at the right edge keeps the button inside the panel. Its y is 30 above
+            // Apply, at -55 against -25.
+            PinToEdge(prestigeButton, 1f, new Vector2(-badgeMargin, buttonsYShift - 55f));
+            Button prestigeBtn = prestigeButton.GetComponent<Button>();
+            prestigeBtn.onClick.AddListener(SkillUiController.OnPrestigeRequested);
+            BlinkingTextEffect prestigeBlink = prestigeButton.AddComponent<BlinkingTextEffect>();
+            prestigeBlink.Target = prestigeButton.GetComponentInChildren<Text>();
+            prestigeBlink.ColorA = Color.Lerp(Color.white, GUIManager.Instance.ValheimOrange, 0.5f);
+            prestigeBlink.ColorB = GUIManager.Instance.ValheimOrange;
+            prestigeBlink.Speed = 5f;
+
+            // Rebirth / reset button (bottom left)
+            string rebirthBtnLabel = Localization.instance.Localize("$m2_sr_btn_rebirth");
+            GameObject rebirthButton = GUIManager.Instance.CreateButton(rebirthBtnLabel, uiAnchor, bottomLeft, bottomLeft, Vector2.zero, 80, 28f);
+            PinToEdge(rebirthButton, 0f, new Vector2(badgeMargin, buttonsYShift - 25f));
+            Button rebirthBtn = rebirthButton.GetComponent<Button>();
+            rebirthBtn.onClick.AddListener(SkillUiController.OnRebirthOrResetClicked);
+
+            // Apply button (bottom right)
+            string applyBtnLabel = Localization.instance.Localize("$m2_sr_btn_apply");
+            GameObject applyButton = GUIManager.Instance.CreateButton(applyBtnLabel, uiAnchor, bottomRight, bottomRight, Vector2.zero, 80, 28f);
+            PinToEdge(applyButton, 1f, new Vector2(-badgeMargin, buttonsYShift - 25f));
+            Button applyBtn = applyButton.GetComponent<Button>();
+            applyBtn.onClick.AddListener(SkillUiController.OnApplyRequested);
+
+            SkillUiController.PrestigeButton = prestigeBtn;
+            SkillUiController.RebirthButton = rebirthBtn;
+            SkillUiController.ApplyButton = applyBtn;
+
+            // Widths are adjusted after creation, once the localized labels are set.
+            SkillUiController.AdjustButtonWidths(new GameObject[] { applyButton, rebirthButton, prestigeButton });
+
+            // Gamepad button hints
+            GamepadHints.Bind(applyBtn, "JoyButtonX");
+            GamepadHints.Bind(rebirthBtn, "JoyBack");
+            GamepadHints.Bind(prestigeBtn, "JoyRStick");
         }
 
-        // Edge buttons keep their text centred and stretch with it, growing inward
-        // from the pinned side. Widths are aligned across the rows once everything
-        // exists — see SkillUiController.AdjustButtonWidths.
-        private static void PinToEdge(GameObject button, float pivotX, Vector2 position)
+        // Keeps the current selection while auto-scroll is suppressed; otherwise a fresh open
+        // starts at the top.
+        if (!SkillUiController.SuppressAutoScroll)
         {
-            var rect = (RectTransform)button.transform;
-            // A pivot x of 1 keeps the right edge fixed and a pivot x of 0 keeps the left edge
-            // fixed; the y pivot stays centred.
-            rect.pivot = new Vector2(pivotX, 0.5f);
-            rect.anchoredPosition = position;
+            __instance.m_selectionIndex = 0;
         }
+        SkillUiController.Initialize(player, SkillUiController.PointsText);
 
-        private static void Postfix(SkillsDialog __instance, Player player)
+        // Rebuild the grouped skill list on each dialog open, against the game's current order
+        SkillListLayout.Build(__instance, skills.GetSkillList());
+
+        // Runs on every open, not just on the first build, against the same anchor.
+        AdminEditBar.Sync(uiAnchor);
+
+        // Hide the prestige badge when prestige is disabled
+        bool prestigeEnabled = ModConfig.PrestigeEnabled;
+
+        if (SkillUiController.PrestigeIconRoot != null)
+            SkillUiController.PrestigeIconRoot.SetActive(prestigeEnabled);
+
+        if (!prestigeEnabled && SkillUiController.PrestigeText != null)
         {
-            // Nothing is built for a null dialog or player.
-            if (__instance == null || player == null) { return; }
-
-            var skills = player.GetSkills();
-            if (skills == null) { return; }
-
-            // Opening the skills screen updates the same notice state that
-            // InventorySkillsMarkerPatch polls through HasNew.
-            AttributePointsNotice.MarkSeen(player);
-
-            // Remember the dialog currently being set up.
-            SkillUiController.CurrentDialog = __instance;
-
-            // Our controls sit on the panel two levels above the list root.
-            var listRoot = (RectTransform)__instance.m_listRoot;
-            RectTransform parent = listRoot.parent as RectTransform;
-            // The root panel is the list root's grandparent. If either level is missing or is not
-            // a RectTransform, the dialog's own transform is used instead.
-            RectTransform root = parent != null && parent.parent is RectTransform p ? p : null;
-            if (root == null)
-            {
-                // No such panel: the dialog itself is the only background there is.
-                root = __instance.transform as RectTransform;
-            }
-            SkillUiController.RootPanel = root;
-
-            // Prefer a "SkillsFrame" ancestor when the skin has one.
-            var frame = FindAncestor(root, "SkillsFrame") ?? root;
-
-            // add our controls on first setup
-            if (SkillUiController.PointsText == null || SkillUiController.PointsText.gameObject == null)
-            {
-                // Anchor the controls to the frame's own corners.
-                Vector2 leftPos = new Vector2(0f, 0f);
-                Vector2 rightPos = new Vector2(1f, 0f);
-                Vector2 rightTopPos = new Vector2(1f, 1f);
-                Vector2 leftTopPos = new Vector2(0f, 1f);
-                // Only push the icons and the buttons inward when a separate frame
-                // was found. Otherwise they sit on the dialog's own edges.
-                bool padCustomSkin = frame != root;
-                float buttonInset = padCustomSkin ? 24f : 0f;
-                float xpButtonsOffset = padCustomSkin ? -48f : 0f;
-                // With padding: the icons sit 29 units in from their corner at y = −8, Rebirth and
-                // Apply sit 24 in at y = 58, and Prestige at y = 28. Without padding: the icons
-                // sit 5 in at y = 40, the buttons are flush at y = −25, and Prestige at y = −55.
-                float belowXpTextOffset = padCustomSkin ? 83f : 0f;
-
-                // Points badge in the frame's top-right corner.
-                var badgeObject = new GameObject("SkillsReworked_PointsBadge", typeof(RectTransform), typeof(Image));
-                var badgeRect = badgeObject.GetComponent<RectTransform>();
-                badgeRect.SetParent(frame, false);
-                badgeRect.anchorMin = rightTopPos;
-                badgeRect.anchorMax = rightTopPos;
-                badgeRect.pivot = new Vector2(1f, 1f);
-                badgeRect.anchoredPosition = new Vector2(-buttonInset - 5f, xpButtonsOffset + 40f);
-                badgeRect.sizeDelta = new Vector2(32f, 32f);
-                var badgeImage = badgeObject.GetComponent<Image>();
-
-                // The same shared circle sprite and the theme's orange are used for the badge; its
-                // text is drawn in white on top.
-                badgeImage.sprite = UiSpriteHelper.GetCircleSprite();
-                badgeImage.color = UiTheme.Colors.Orange;
-                // The label is a child of the badge, centred and the same 32×32 size, starting at
-                // "0" until SkillUiController fills it in.
-                SkillUiController.PointsText = UiText.Create(
-                    badgeRect, "0",
-                    UiPlacement.Center(new Vector2(32f, 32f)),
-                    UiTextStyle.Button.WithColor(Color.white));
-                SkillUiController.PointsBadgeRoot = badgeObject;
-
-                // Workbench-level prestige star in the top-left corner, mirroring the
-                // points badge, stamped with the prestige number.
-                var prestigeObject = new GameObject(
-                    "SkillsReworked_PrestigeIcon", typeof(RectTransform), typeof(Image));
-                var prestigeRect = prestigeObject.GetComponent<RectTransform>();
-                prestigeRect.SetParent(frame, false);
-                prestigeRect.anchorMin = leftTopPos;
-                prestigeRect.anchorMax = leftTopPos;
-                prestigeRect.pivot = new Vector2(0f, 1f); // outer corner = top-left
-                // Mirrors the badge's offsets on the opposite side of the frame.
-                prestigeRect.anchoredPosition = new Vector2(buttonInset + 5f, xpButtonsOffset + 40f);
-                prestigeRect.sizeDelta = new Vector2(32f, 32f);
-                var prestigeImage = prestigeObject.GetComponent<Image>();
-                UiSpriteHelper.ApplyWorkbenchLevelStar(prestigeImage);
-                SkillUiController.PrestigeText = UiText.Create(
-                    prestigeRect, "0",
-                    UiPlacement.Center(new Vector2(32f, 32f)),
-                    UiTextStyle.Button.WithColor(Color.black).WithOutline(Color.white));
-                SkillUiController.PrestigeIconRoot = prestigeObject;
-
-                // Bottom corners: Rebirth on the left, Apply on the right, Prestige
-                // above Apply.
-                string prestigeText = Localization.instance.Localize("$m2_sr_btn_prestige");
-                var prestigeObj = UiButton.Create(frame, prestigeText, UiPlacement.At(rightPos, new Vector2(80f, 28f)))
-                    .gameObject;
-                // Apply and Prestige share the right edge and the pivot x of 1. Prestige's y is
-                // always 30 less than Apply's.
-                PinToEdge(prestigeObj, 1f, new Vector2(-buttonInset, belowXpTextOffset - 55f));
-                var prestigeButton = prestigeObj.GetComponent<Button>();
-                prestigeButton.onClick.AddListener(SkillUiController.OnPrestigeRequested);
-
-                // The prestige button's label blinks between two shades of orange.
-                var blink = prestigeObj.AddComponent<BlinkingTextEffect>();
-                // Reads the label text that UiButton.Create placed inside the button.
-                blink.Target = prestigeObj.GetComponentInChildren<Text>();
-                blink.ColorA = Color.Lerp(Color.white, UiTheme.Colors.Orange, 0.5f);
-                blink.ColorB = UiTheme.Colors.Orange;
-                blink.Speed = 5f;
-                string rebirthText = Localization.instance.Localize("$m2_sr_btn_rebirth");
-                var rebirthObj = UiButton.Create(frame, rebirthText, UiPlacement.At(leftPos, new Vector2(80f, 28f)))
-                    .gameObject;
-                PinToEdge(rebirthObj, 0f, new Vector2(buttonInset, belowXpTextOffset - 25f));
-                var rebirthButton = rebirthObj.GetComponent<Button>();
-                rebirthButton.onClick.AddListener(SkillUiController.OnRebirthOrResetClicked);
-
-                string applyText = Localization.instance.Localize("$m2_sr_btn_apply");
-                var applyObj = UiButton.Create(frame, applyText, UiPlacement.At(rightPos, new Vector2(80f, 28f)))
-                    .gameObject;
-                PinToEdge(applyObj, 1f, new Vector2(-buttonInset, belowXpTextOffset - 25f));
-                var applyButton = applyObj.GetComponent<Button>();
-                applyButton.onClick.AddListener(SkillUiController.OnApplyRequested);
-
-                SkillUiController.PrestigeButton = prestigeButton;
-                SkillUiController.RebirthButton = rebirthButton;
-                // Stored so later code can reach the buttons after this first-build block has run.
-                SkillUiController.ApplyButton = applyButton;
-
-                // Give the three buttons matching widths.
-                SkillUiController.AdjustButtonWidths(applyObj, rebirthObj, prestigeObj);
-
-                GamepadHints.Bind(applyButton, "JoyButtonX");
-                GamepadHints.Bind(rebirthButton, "JoyBack");
-                // These bindings are made only on the first build, together with the buttons.
-                GamepadHints.Bind(prestigeButton, "JoyRStick");
-            }
-
-            // re-anchor to top-left after vanilla setup reset scroll.
-            if (!SkillUiController.SuppressAutoScroll)
-            {
-                __instance.m_selectionIndex = 0;
-            }
-
-            // These three calls run on every Setup, not only the first. The list is rebuilt from
-            // the player's current skills each time.
-            SkillUiController.Initialize(player, SkillUiController.PointsText);
-            SkillListLayout.Build(__instance, skills.GetSkillList());
-            AdminEditBar.Sync(frame);
-
-            bool prestigeIconEnabled = ModConfig.PrestigeEnabled;
-            // The icon may be missing if building it failed earlier, hence the null check.
-            if (SkillUiController.PrestigeIconRoot != null)
-                SkillUiController.PrestigeIconRoot.SetActive(prestigeIconEnabled);
-
-            if (!prestigeIconEnabled && SkillUiController.PrestigeText != null)
-            {
-                // Disabling prestige also resets the stored label to "0", so stale text is not
-                // shown if the icon comes back.
-                SkillUiController.PrestigeText.text = "0";
-            }
+            // Resets the prestige text to 0 while prestige is disabled.
+            SkillUiController.PrestigeText.text = "0";
         }
+    }
+
+    private static RectTransform FindAncestor(Transform start, string name)
+    {
+        for (Transform t = start; t != null; t = t.parent)
+            if (t.name == name)
+                return t as RectTransform;
+        return null;
+    }
+
+    // Sets the button's horizontal pivot and its position relative to its anchor.
+    private static void PinToEdge(GameObject button, float pivotX, Vector2 position)
+    {
+        RectTransform rt = (RectTransform)button.transform;
+        // The pivot's y stays centred; only the horizontal side follows the edge the button is
+        // pinned to.
+        rt.pivot = new Vector2(pivotX, 0.5f);
+        rt.anchoredPosition = position;
     }
 }

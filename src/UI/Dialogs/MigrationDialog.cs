@@ -1,216 +1,210 @@
-/*
- * Builds and tears down one modal wooden panel at a time. Show closes any open panel, stacks the
- * non-empty text sections from the top, places one button per spec below them, and then sets the
- * panel height to fit. The static _root is the only shared state, and AddText and SetUpGamepad
- * both write into it, so they only work while Show has a panel open. An input block is pushed once
- * for each panel that is shown and popped by Close, so every successful Show must be paired with a
- * Close.
- */
 using System;
 using System.Collections.Generic;
-using SkillsReworked.Bootstrap;
-using M2Core.UI;
+using Jotunn.Managers;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-namespace SkillsReworked.UI.Dialogs;
-
-public static class MigrationDialog
+namespace SkillsReworked.UI.Dialogs
 {
-    /// <summary>
-    /// Starting width and height of the square panel; Show later replaces the height with the
-    /// measured content height.
-    /// </summary>
-    private const float Width = 420f;
-    private const float Padding = 30f;
-    private const float SectionGap = 14f;
-    private const float HighlightGap = 22f;
-    private const float ButtonWidth = 320f;
-    private const float ButtonHeight = 32f;
-    private const float ButtonSpacing = 8f;
-    private const int GroupPriority = 20;
-    /// <summary>
-    /// Private token passed to both Push and Pop, so the input block taken here is released by this
-    /// dialog and by no other owner.
-    /// </summary>
-    private static readonly object InputBlockOwner = new();
-    private static GameObject _root;
-
-    public static bool IsOpen => _root != null;
-
-    public struct ButtonSpec
+    // Generic, Valheim-style modal popup used for one-shot notices. Built from native
+    // GUIManager primitives.
+    public static class MigrationDialog
     {
-        public string Label;
-        public Action OnClick;
+        private const float Width = 420f;     // outer panel width
+        private const float Padding = 30f;    // distance from the panel edges to the text
+        private const float SectionGap = 14f; // vertical gap between text sections
+        private const float HighlightGap = 22f; // extra bottom space under the highlight/note block
+        private const float ButtonWidth = 320f;
+        private const float ButtonHeight = 32f;
+        private const float ButtonSpacing = 8f;
+        private const int GroupPriority = 20;  // UI focus group priority for gamepad control
 
-        public ButtonSpec(string label, Action onClick)
+        private static GameObject _root;
+
+        public static bool IsOpen => _root != null;
+
+        /// <summary>
+        /// Replaces any open dialog first, so only one exists at a time. Blocks game input until
+        /// Close runs; the panel starts square and is resized once every section and button is laid
+        /// out.
+        /// </summary>
+        public static void Show(Content content, IList<ButtonSpec> buttons)
         {
-            Label = label;
-            OnClick = onClick;
-        }
-    }
+            Close();
+            if (GUIManager.Instance == null || GUIManager.CustomGUIFront == null)
+            {
+                Jotunn.Logger.LogWarning("[SkillsReworked] Migration dialog could not be shown: GUI not available.");
+                return;
+            }
 
-    public struct Content
-    {
-        public string Intro;
-        public string Highlight;   // drawn large
-        public string Note;        // small detail under the highlight
-        public string Body;
-        public string Warning;
-    }
+            var guiMgr = GUIManager.Instance;
+            _root = guiMgr.CreateWoodpanel(
+                GUIManager.CustomGUIFront.transform,
+                anchorMin: new Vector2(0.5f, 0.5f),
+                anchorMax: new Vector2(0.5f, 0.5f),
+                position: Vector2.zero,
+                width: Width,
+                height: Width,
+                draggable: false);
+            _root.name = "SkillsReworked_MigrationDialog";
 
-    public static void Show(Content content, IList<ButtonSpec> buttons)
-    {
-        // Closing first means there is never more than one panel and one input block, even when
-        // Show is called twice in a row.
-        Close();
+            // y is the running distance from the panel top; each section is placed at y and then
+            // adds its own height.
+            float y = Padding;
 
-        // Without the front UI layer, nothing is created and no input block is pushed, so IsOpen
-        // stays false.
-        if (UiRoot.Front == null)
-        {
-            SkillsReworkedPlugin.Log.LogWarning("[SkillsReworked] Migration dialog could not be shown: GUI not available.");
-            return;
-        }
-
-        _root = UiPanel.CreateWood(UiRoot.Front, UiPlacement.Center(new Vector2(Width, Width)), false).gameObject;
-        _root.name = "SkillsReworked_MigrationDialog";
-
-        // Lays out the text blocks top to bottom and returns the occupied
-        // height.
-        float TextBlock()
-        {
-            float used = Padding;
-
-            // An empty section adds no height but still adds its SectionGap, so the spacing after
-            // an empty intro remains.
-            used += AddText(content.Intro, UiTheme.Fonts.BodyRegular, 16, Color.white, used) + SectionGap;
+            y += AddText(content.Intro, guiMgr.AveriaSerif, 16, Color.white, y) + SectionGap;
 
             if (!string.IsNullOrEmpty(content.Highlight))
             {
-                // extra space above the highlight
-                used += 8f;
-                used += AddText(content.Highlight, UiTheme.Fonts.Body, 34, UiTheme.Colors.Orange, used);
-
-                // The note is only laid out together with a highlight, and it sits 6 units below
-                // it.
+                // The highlight and its note only appear together: a note without a highlight is
+                // never shown.
+                y += 8f;
+                y += AddText(content.Highlight, guiMgr.AveriaSerifBold, 34, guiMgr.ValheimOrange, y);
                 if (!string.IsNullOrEmpty(content.Note))
-                    used += 6f + AddText(content.Note, UiTheme.Fonts.BodyRegular, 13, UiTheme.Colors.Beige, used + 6f);
-
-                used += HighlightGap;
+                {
+                    // The 6 px gap is added to y and passed as the note's top, so the note sits 6
+                    // px below the highlight.
+                    y += 6f + AddText(content.Note, guiMgr.AveriaSerif, 13, guiMgr.ValheimBeige, y + 6f);
+                }
+                y += HighlightGap;
             }
 
-            used += AddText(content.Body, UiTheme.Fonts.BodyRegular, 16, Color.white, used) + SectionGap;
-            used += AddText(content.Warning, UiTheme.Fonts.Body, 16, UiTheme.Colors.Yellow, used) + SectionGap + 6f;
+            y += AddText(content.Body, guiMgr.AveriaSerif, 16, Color.white, y) + SectionGap;
+            // The extra 6 px sets the buttons slightly further from the warning than the other
+            // section gaps.
+            y += AddText(content.Warning, guiMgr.AveriaSerifBold, 16, guiMgr.ValheimYellow, y) + SectionGap + 6f;
 
-            return used;
+            var createdButtons = new List<Button>();
+            foreach (var spec in buttons)
+            {
+                var btnGo = guiMgr.CreateButton(
+                    spec.Label,
+                    _root.transform,
+                    new Vector2(0.5f, 1f),
+                    new Vector2(0.5f, 1f),
+                    new Vector2(0f, -(y + 16f)),
+                    ButtonWidth,
+                    ButtonHeight);
+                // Copied into a local so each listener keeps its own action; a null action makes
+                // the button do nothing.
+                var onClick = spec.OnClick;
+                var btn = btnGo.GetComponent<Button>();
+                btn.onClick.AddListener(() => onClick?.Invoke());
+                createdButtons.Add(btn);
+                y += ButtonHeight + ButtonSpacing;
+            }
+
+            // The last button added a trailing spacing that has nothing below it, so it is removed
+            // before the bottom padding. Example: y = 300 after two buttons gives 300 - 8 + 30 =
+            // 322.
+            float totalHeight = y - ButtonSpacing + Padding;
+            ((RectTransform)_root.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, totalHeight);
+
+            SetUpGamepad(createdButtons);
+            GUIManager.BlockInput(true);
         }
 
-        var buttons_ = new List<Button>();
-
-        float TextHeight = TextBlock();
-        float buttonTop = TextHeight;
-
-        // Example: after 200 units of text, the first button's top sits 216 down and the second
-        // 256 down, since each step is 32 plus 8.
-        for (int i = 0; i < buttons.Count; i++)
+        // Register the buttons with a UIGroupHandler so controller/gamepad navigation
+        // works, and give the buttons a focus-colour change.
+        private static void SetUpGamepad(List<Button> buttons)
         {
-            var button = UiButton.Create(
+            // With no buttons no focus group is added, so a gamepad has nothing to select.
+            if (buttons.Count == 0) return;
+
+            for (int i = 0; i < buttons.Count; i++)
+            {
+                var nav = buttons[i].navigation;
+                nav.mode = Navigation.Mode.Explicit;
+                // Explicit up/down links make the first and last buttons stop at the ends instead
+                // of wrapping.
+                nav.selectOnUp = i > 0 ? buttons[i - 1] : null;
+                nav.selectOnDown = i < buttons.Count - 1 ? buttons[i + 1] : null;
+                buttons[i].navigation = nav;
+
+                var colors = buttons[i].colors;
+                // Selected buttons look like hovered ones, so gamepad focus is visible.
+                colors.selectedColor = colors.highlightedColor;
+                buttons[i].colors = colors;
+            }
+
+            var handler = _root.AddComponent<UIGroupHandler>();
+            handler.m_groupPriority = GroupPriority;
+            // Default focus lands on the last button.
+            handler.m_defaultElement = buttons[buttons.Count - 1].gameObject;
+        }
+
+        public static void Close()
+        {
+            // Safe to call when nothing is open; input is only unblocked if a dialog was actually
+            // closed.
+            if (_root == null) return;
+            UnityEngine.Object.Destroy(_root);
+            _root = null;
+            GUIManager.BlockInput(false);
+        }
+
+        // Simple word-wrapped text block. Returns the height it occupies so callers can
+        // accumulate layout.
+        private static float AddText(string text, Font font, int fontSize, Color color, float top)
+        {
+            // Empty sections take no space, so the caller's added gap is the only effect.
+            if (string.IsNullOrEmpty(text)) return 0f;
+
+            // Fixed width so the text wraps and the panel grows vertically instead.
+            const float textWidth = Width - Padding * 2f;
+
+            var go = GUIManager.Instance.CreateText(
+                text,
                 _root.transform,
-                buttons[i].Label,
-                UiPlacement.At(new Vector2(0.5f, 1f), new Vector2(ButtonWidth, ButtonHeight), new Vector2(0f, -(buttonTop + 16f))));
-            // Copied to a local on each iteration so each listener invokes its own spec's action;
-            // a null action makes the click do nothing.
-            var action = buttons[i].OnClick;
-            var component = button.GetComponent<Button>();
-            component.onClick.AddListener(() => action?.Invoke());
+                new Vector2(0.5f, 1f),
+                new Vector2(0.5f, 1f),
+                Vector2.zero,
+                font,
+                fontSize,
+                color,
+                true,
+                Color.black,
+                width: textWidth,
+                height: 20f,
+                addContentSizeFitter: false);
 
-            buttons_.Add(component);
-            buttonTop += ButtonHeight + ButtonSpacing;
+            var t = go.GetComponent<Text>();
+            t.alignment = TextAnchor.UpperCenter;
+            t.horizontalOverflow = HorizontalWrapMode.Wrap;
+            t.verticalOverflow = VerticalWrapMode.Overflow;
+
+            // Rounded up so stacked blocks land on whole pixels and never overlap.
+            float measuredHeight = Mathf.Ceil(t.preferredHeight);
+
+            var rt = t.rectTransform;
+            // Top pivot makes the anchored position the block's top edge, matching how y is
+            // measured.
+            rt.pivot = new Vector2(0.5f, 1f);
+            rt.sizeDelta = new Vector2(textWidth, measuredHeight);
+            rt.anchoredPosition = new Vector2(0f, -top);
+
+            return measuredHeight;
         }
 
-        // Removes the spacing after the last button and adds bottom padding: two buttons after 200
-        // units of text give 280 minus 8 plus 30, a height of 302.
-        float totalHeight = buttonTop - ButtonSpacing + Padding;
-        ((RectTransform)_root.transform).SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, totalHeight);
-
-        SetUpGamepad(buttons_);
-        UiInputBlock.Push(InputBlockOwner);
-    }
-
-    // Gamepad support for the stacked buttons: explicit up/down navigation,
-    // and a selected button takes the hover colour.
-    private static void SetUpGamepad(List<Button> buttons)
-    {
-        // With no buttons, no group handler is added and nothing gets a default selection.
-        if (buttons.Count == 0)
-            return;
-
-        for (int i = 0; i < buttons.Count; i++)
+        public struct ButtonSpec
         {
-            var navigation = buttons[i].navigation;
-            navigation.mode = Navigation.Mode.Explicit;
-            // The first and last buttons get null neighbours, so pressing up on the top button or
-            // down on the bottom one does not wrap around.
-            navigation.selectOnUp = i > 0 ? buttons[i - 1] : null;
-            navigation.selectOnDown = i < buttons.Count - 1 ? buttons[i + 1] : null;
-            buttons[i].navigation = navigation;
+            public string Label;
+            public Action OnClick;
 
-            var colors = buttons[i].colors;
-            // Makes the gamepad-selected button look like a mouse-hovered one.
-            colors.selectedColor = colors.highlightedColor;
-            buttons[i].colors = colors;
+            public ButtonSpec(string label, Action onClick)
+            {
+                Label = label;
+                OnClick = onClick;
+            }
         }
 
-        var handler = _root.AddComponent<UIGroupHandler>();
-        handler.m_groupPriority = GroupPriority;
-
-        // The bottom button is the default selection.
-        GameObject defaultButton = buttons[buttons.Count - 1].gameObject;
-        handler.m_defaultElement = defaultButton;
-    }
-
-    public static void Close()
-    {
-        // Returning early when nothing is open stops Pop from running without a matching Push.
-        if (_root == null)
-            return;
-
-        UnityEngine.Object.Destroy(_root);
-        // Cleared at once so IsOpen turns false immediately and a following Show starts fresh.
-        _root = null;
-        UiInputBlock.Pop(InputBlockOwner);
-    }
-
-    /// <summary>Adds a text block at the given top inset and returns the
-    /// height it occupies.</summary>
-    private static float AddText(string text, Font font, int fontSize, Color color, float top)
-    {
-        // Empty sections create no label and take no space.
-        if (string.IsNullOrEmpty(text))
-            return 0f;
-
-        // A width of 360 leaves the 30-unit padding on each side of the 420-wide panel.
-        const float textWidth = 360f;
-
-        var label = UiText.Create(
-            _root.transform,
-            text,
-            UiPlacement.At(new Vector2(0.5f, 1f), new Vector2(textWidth, 20f)),
-            new UiTextStyle(font, fontSize, color, true, TextAnchor.UpperCenter));
-        label.horizontalOverflow = HorizontalWrapMode.Wrap;
-        label.verticalOverflow = VerticalWrapMode.Overflow;
-
-        // The label is created 20 high only so it can be measured: with wrapping on,
-        // preferredHeight gives the wrapped height, rounded up. The rect is then resized to that
-        // height, with its top pivot at the given inset.
-        float height = Mathf.Ceil(label.preferredHeight);
-        var rect = label.rectTransform;
-        rect.pivot = new Vector2(0.5f, 1f);
-        rect.sizeDelta = new Vector2(textWidth, height);
-        rect.anchoredPosition = new Vector2(0f, -top);
-
-        return height;
+        public struct Content
+        {
+            public string Intro;     // explainer paragraph
+            public string Highlight; // large accent title
+            public string Note;      // small annotation under the highlight
+            public string Body;      // body paragraph
+            public string Warning;   // closing warning line
+        }
     }
 }

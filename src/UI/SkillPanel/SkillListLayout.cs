@@ -1,121 +1,105 @@
-/*
- * Turns the dialog's existing element rows into a grouped list. Build pairs each element with the
- * skill at the same index and classifies it as a level row, attribute header, hidden row,
- * attributed skill or unattributed skill, then styles, decorates and positions it. All state is
- * static and shared between calls: the row list, the set of expanded attributes, the current
- * dialog and an optional no-attribute header. Toggle, TryGetDropTarget and RefreshPreview all read
- * the rows that the last Build recorded. Normal mode hides the skills of collapsed attributes;
- * admin mode lays out every row by its effective attribute group.
- */
 using System.Collections.Generic;
-using M2Core.UI;
+using Jotunn.Managers;
 using SkillsReworked.Bootstrap;
 using SkillsReworked.Systems.Attributes;
-using SkillsReworked.UI.Gamepad;
 using SkillsReworked.UI.SkillPanel.Admin;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace SkillsReworked.UI.SkillPanel
 {
-    /// <summary>Row composition for the skill dialog. Normal mode groups owned skills under
-    ///          expandable attribute headers. Admin mode exposes the same hierarchy as a complete assignment
-    ///          console, including skills that are not yet owned.</summary>
+    /// <summary>
+    /// Regular layout: vanilla skills grouped under collapsible attribute rows, each with
+    /// a preview level readout; attribute rows get a +/- control.
+    /// Admin layout: the level skill on top, then each attribute followed by its skills,
+    /// then a "No Attribute" header with the remaining skills. The leveling controls are
+    /// only added outside admin mode.
+    /// </summary>
     public static class SkillListLayout
     {
-        /// <summary>
-        /// One classified dialog row. Attribute only means something for attribute headers and
-        /// attributed skills.
-        /// </summary>
         private struct Row
         {
-            public GameObject Object;
+            public GameObject   Object;
             public SkillRowStyle Style;
             public SkillRowKind Kind;
-            public AttributeId Attribute;
-            public Skills.SkillType SkillType;
+            public AttributeId  Attribute;
+            public Skills.SkillType SkillType;   // vanilla/mapped skill; default for non-skill rows
         }
 
         private static readonly List<Row> Rows = new List<Row>();
-        /// <summary>
-        /// Holds the attributes whose skill rows are shown. An attribute that is absent is
-        /// collapsed, so after a clear every attribute starts collapsed.
-        /// </summary>
-        private static readonly HashSet<AttributeId> Expanded = new HashSet<AttributeId>();
         private static SkillsDialog _dialog;
+        private static readonly HashSet<AttributeId> Expanded = new HashSet<AttributeId>();
         private static GameObject _noAttributeHeader;
+
         public static bool IsAdminMode { get; private set; }
 
-        /// <summary>True when an attribute's skill submenu is currently collapsed.</summary>
-        public static bool IsCollapsed(AttributeId attribute)
-        {
-            return !Expanded.Contains(attribute);
-        }
+        public static bool IsCollapsed(AttributeId attribute) => !Expanded.Contains(attribute);
 
-        /// <summary>Activate attributes/level/toggleable skills and group them under attribute headers.</summary>
         public static void Build(SkillsDialog dialog, List<Skills.Skill> skillList)
         {
-            // Do not expand/collapse rows during a load/unload close-open pass – preserve the user's
-            // current layout. A genuine re-open (suppress flag false) re-collapses everything.
+            // Suppressed auto-scroll marks a rebuild after settling or a list reload, where the
+            // player's expanded groups must survive.
             if (!SkillUiController.SuppressAutoScroll)
             {
+                // only a fresh open re-collapses; settle / list reloads keep the state
                 Expanded.Clear();
             }
-
             _dialog = dialog;
+            // Validate runs before IsAvailable is read, so the admin flag reflects the session's
+            // current state for this whole build.
             AdminAssignmentSession.Validate();
             IsAdminMode = AdminAssignmentSession.IsAvailable;
+            // Decorations, rows and controllers from the previous build are dropped before the
+            // dialog's reused row objects are decorated again.
             AdminRowDecorations.DestroyAll();
             Rows.Clear();
             SkillRowController.DestroyAll();
 
-            // Elements and skills are matched by index. Extra entries on either side are ignored,
-            // and null entries are skipped rather than recorded.
-            int originalCount = Mathf.Min(skillList.Count, dialog.m_elements.Count);
-
-            for (int i = 0; i < originalCount; i++)
+            // Rows pair skillList and m_elements by index; the shorter of the two bounds the loop,
+            // and null entries are skipped.
+            for (int i = 0; i < skillList.Count && i < dialog.m_elements.Count; i++)
             {
-                var element = dialog.m_elements[i];
-                if (element == null || skillList[i]?.m_info == null) continue;
+                GameObject obj = dialog.m_elements[i];
+                if (obj == null || skillList[i]?.m_info == null) continue;
 
-                var type = skillList[i].m_info.m_skill;
-                var row = new Row { Object = element, SkillType = type, Style = SkillRowStyle.For(element) };
-
-                // The order of the checks matters: the level skill comes first, then attribute
-                // skills, then skills mapped to an attribute, and anything left is unattributed.
-                // An inactive attribute is hidden in normal mode but stays a header in admin mode,
-                // so skills can still be assigned to it.
-                if (type == SkillsReworkedPlugin.LevelSkillType)
-                    row.Kind = SkillRowKind.Level;
-                else if (AttributeRegistry.TryGetAttribute(type, out var attribute))
+                Skills.SkillType skillType = skillList[i].m_info.m_skill;
+                Row row = new Row { Object = obj, SkillType = skillType, Style = SkillRowStyle.For(obj) };
+                if (skillType == SkillsReworkedPlugin.LevelSkillType)
                 {
-                    row.Kind = AttributeMappingService.IsActive(attribute) || IsAdminMode
-                        ? SkillRowKind.Attribute
-                        : SkillRowKind.Hidden;
-                    row.Attribute = attribute;
+                    row.Kind = SkillRowKind.Level;
                 }
-                else if (AttributeMappingService.TryGetAttributeFor(type, out var parentAttribute))
+                else if (AttributeRegistry.TryGetAttribute(skillType, out AttributeId attr))
+                {
+                    // An attribute with no active mapping is hidden in the regular layout, but
+                    // admin mode still shows it so skills can be dropped onto it.
+                    row.Kind = AttributeMappingService.IsActive(attr) || IsAdminMode
+                        ? SkillRowKind.Attribute : SkillRowKind.Hidden;
+                    row.Attribute = attr;
+                }
+                else if (AttributeMappingService.TryGetAttributeFor(skillType, out AttributeId mapped))
                 {
                     row.Kind = SkillRowKind.Skill;
-                    row.Attribute = parentAttribute;
+                    row.Attribute = mapped;
                 }
-                else row.Kind = SkillRowKind.Vanilla;
+                else
+                {
+                    row.Kind = SkillRowKind.Vanilla;
+                }
 
+                // In admin mode, skill and vanilla rows get the draggable styling.
                 row.Style.Apply(row.Kind, IsAdminMode && IsSkillRow(row));
-                var rowRect = element.transform as RectTransform;
+                RectTransform rowRect = obj.transform as RectTransform;
                 if (rowRect != null)
                 {
-                    // Admin rows get drag-and-drop decorations. In normal mode only attribute
-                    // headers get the collapse and allocation controls, so skill rows have no plus
-                    // or minus of their own.
-                    if (IsAdminMode && row.Kind == SkillRowKind.Attribute) AdminRowDecorations.DecorateAttribute(rowRect, row.Attribute);
-                    else if (IsAdminMode && (row.Kind == SkillRowKind.Skill || row.Kind == SkillRowKind.Vanilla)) AdminRowDecorations.DecorateSkill(rowRect, type);
-                    else if (row.Kind == SkillRowKind.Attribute) SkillRowDecorator.AddButtons(rowRect, type, row.Attribute);
+                    if (IsAdminMode && row.Kind == SkillRowKind.Attribute)
+                        AdminRowDecorations.DecorateAttribute(rowRect, row.Attribute);
+                    else if (IsAdminMode && (row.Kind == SkillRowKind.Skill || row.Kind == SkillRowKind.Vanilla))
+                        AdminRowDecorations.DecorateSkill(rowRect, skillType);
+                    else if (row.Kind == SkillRowKind.Attribute)
+                        SkillRowDecorator.AddButtons(rowRect, skillType, row.Attribute);
                 }
                 Rows.Add(row);
             }
-            // The no-attribute header must exist before Relayout, which positions it alongside the
-            // rows just collected.
+
             EnsureNoAttributeHeader(dialog);
             AdminRowDecorations.Refresh();
             Relayout();
@@ -124,54 +108,59 @@ namespace SkillsReworked.UI.SkillPanel
 
         private static void EnsureNoAttributeHeader(SkillsDialog dialog)
         {
-            // Leaving admin mode removes the header, so it can no longer be found as a drop
-            // target. In admin mode it is created once and reused across builds.
             if (!IsAdminMode)
             {
-                if (_noAttributeHeader != null) Object.Destroy(_noAttributeHeader);
+                if (_noAttributeHeader != null) UnityEngine.Object.Destroy(_noAttributeHeader);
                 _noAttributeHeader = null;
                 return;
             }
+            // Created once per admin session and reused across rebuilds; an empty list gives no
+            // row to copy anchors and width from.
             if (_noAttributeHeader != null || dialog.m_elements.Count == 0) return;
-            // Copy the first row's anchors and pivot so the header lines up with the skill rows.
-            var source = (RectTransform)dialog.m_elements[0].transform;
-            _noAttributeHeader = new GameObject("SkillsReworked_NoAttributeHeader", typeof(RectTransform), typeof(Image));
-            var rect = (RectTransform)_noAttributeHeader.transform;
+            RectTransform sample = (RectTransform)dialog.m_elements[0].transform;
+            _noAttributeHeader = new GameObject("SkillsReworked_NoAttributeHeader",
+                typeof(RectTransform), typeof(UnityEngine.UI.Image));
+            RectTransform rect = (RectTransform)_noAttributeHeader.transform;
             rect.SetParent(dialog.m_listRoot, false);
-            rect.anchorMin = source.anchorMin;
-            rect.anchorMax = source.anchorMax;
-            rect.pivot = source.pivot;
-            // The header is one row tall, matching the spacing used to stack the rows.
-            rect.sizeDelta = new Vector2(source.sizeDelta.x, dialog.m_spacing);
-            // The image is nearly transparent, but an Image still receives raycasts at this alpha.
-            // The pointer can therefore hover the header for a drop while it looks empty.
-            _noAttributeHeader.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.01f);
-            var label = UiText.Create(rect, Localization.instance.Localize("$m2_sr_admin_no_attribute"), UiPlacement.At(new Vector2(0f, 0.5f), new Vector2(200f, dialog.m_spacing), new Vector2(110f, 0)), UiTextStyle.Body.WithAlignment(TextAnchor.UpperLeft), false);
-            label.raycastTarget = false;
+            rect.anchorMin = sample.anchorMin;
+            rect.anchorMax = sample.anchorMax;
+            rect.pivot = sample.pivot;
+            // One row spacing tall, so it takes exactly one slot in the admin ordering.
+            rect.sizeDelta = new Vector2(sample.sizeDelta.x, dialog.m_spacing);
+            // Nearly transparent rather than fully clear, so the image still takes raycasts for
+            // drop hovering while staying invisible.
+            _noAttributeHeader.GetComponent<UnityEngine.UI.Image>().color = new Color(0f, 0f, 0f, 0.01f);
+            var label = GUIManager.Instance.CreateText(
+                Localization.instance.Localize("$m2_sr_admin_no_attribute"), rect,
+                new Vector2(0f,0.5f), new Vector2(0f,0.5f), new Vector2(110f,0f),
+                GUIManager.Instance.AveriaSerifBold, 16, GUIManager.Instance.ValheimOrange,
+                true, Color.black, 200f, dialog.m_spacing, false);
+            // The label must not take raycasts, or it would become the hovered object instead of
+            // the header.
+            label.GetComponent<UnityEngine.UI.Text>().raycastTarget = false;
             AdminRowDecorations.CreateDropGlow(rect);
         }
 
         /// <summary>
-        /// Walks up from the hovered object to the first row it belongs to. The no-attribute header
-        /// gives a null target; an attribute header gives that attribute. A skill row gives its
-        /// effective attribute and that group's header, so dropping onto any member of a group
-        /// counts as dropping onto its header. Level and hidden rows end the search with false.
+        /// Resolves a drop target: an attribute row yields its attribute, the "No Attribute"
+        /// header yields none, everything else is "not a drop area".
         /// </summary>
         public static bool TryGetDropTarget(GameObject hovered, out AttributeId? target, out GameObject headerRow)
         {
             target = null;
             headerRow = null;
             if (!IsAdminMode) return false;
-            for (var current = hovered != null ? hovered.transform : null; current != null; current = current.parent)
+            // walk up so hovering a row's text/icon children still resolves to the row
+            for (Transform t = hovered != null ? hovered.transform : null; t != null; t = t.parent)
             {
-                if (_noAttributeHeader != null && current.gameObject == _noAttributeHeader)
+                if (_noAttributeHeader != null && t.gameObject == _noAttributeHeader)
                 {
                     headerRow = _noAttributeHeader;
                     return true;
                 }
-                foreach (var row in Rows)
+                foreach (Row row in Rows)
                 {
-                    if (row.Object != current.gameObject) continue;
+                    if (row.Object != t.gameObject) continue;
                     switch (row.Kind)
                     {
                         case SkillRowKind.Attribute:
@@ -180,12 +169,14 @@ namespace SkillsReworked.UI.SkillPanel
                             return true;
                         case SkillRowKind.Skill:
                         case SkillRowKind.Vanilla:
+                            // Dropping onto a skill row files the skill into that row's group,
+                            // including a pending move, so the highlighted header is that group's,
+                            // or the "No Attribute" one if it has none.
                             target = AdminAssignmentSession.GetEffectiveAttribute(row.SkillType);
-                            // A skill with no effective attribute belongs to the no-attribute
-                            // group, so that header is returned instead.
                             headerRow = target.HasValue ? HeaderOf(target.Value) : _noAttributeHeader;
                             return true;
-                        default: return false;
+                        default:
+                            return false;   // level skill / guide rows
                     }
                 }
             }
@@ -194,163 +185,159 @@ namespace SkillsReworked.UI.SkillPanel
 
         private static GameObject HeaderOf(AttributeId attribute)
         {
-            foreach (var row in Rows) if (row.Kind == SkillRowKind.Attribute && row.Attribute == attribute) return row.Object;
+            foreach (Row row in Rows)
+                if (row.Kind == SkillRowKind.Attribute && row.Attribute == attribute) return row.Object;
             return null;
         }
 
-        /// <summary>Expand or collapse one attribute's submenu and relayout. Each attribute toggles
-        ///          independently, so a subskill of one attribute may be open while another attribute's is
-        ///          closed.</summary>
         public static void Toggle(AttributeId attribute)
         {
-            // Remove returns false when the attribute was not expanded, so one call flips the
-            // state either way.
+            // Remove returns false when the attribute was collapsed, so this flips between
+            // expanded and collapsed.
             if (!Expanded.Remove(attribute))
             {
                 Expanded.Add(attribute);
             }
-
             Relayout();
-            // Every arrow is refreshed. Each controller reads its own attribute's state, so the
-            // unchanged arrows stay as they were.
-            foreach (var controller in SkillRowController.ActiveControllers)
+            // sync the cog toggle (▶ rotated 90° clockwise = ▼ when expanded)
+            foreach (SkillRowController ctrl in SkillRowController.ActiveControllers)
             {
-                controller.RefreshCollapseArrow();
+                ctrl.RefreshCollapseArrow();
             }
         }
 
-        /// <summary>Relayout the rows so pending allocations show in their current order.</summary>
-        public static void ShowPendingOrder()
-        {
-            Relayout();
-        }
+        /// <summary>Re-lays out without the auto-scroll to the selected skill — used after a
+        /// levelup, where the list must stay where the player was working.</summary>
+        public static void ShowPendingOrder() => Relayout();
 
         private static void Relayout()
         {
             if (_dialog == null) return;
-
             if (IsAdminMode)
             {
                 RelayoutAdmin();
                 return;
             }
-
-            // Visible rows are packed from the top in list order, so hiding a row closes its gap.
-            // For example, with a spacing of 30 the third visible row lands at y = -60.
-            int visibleRowCount = 0;
-            foreach (var row in Rows)
+            int visible = 0;
+            foreach (Row row in Rows)
             {
                 if (row.Object == null) continue;
-                // Attributed skills follow their attribute's expanded state. Level, attribute and
-                // unattributed rows are always shown, and hidden rows never are.
-                bool visible = row.Kind == SkillRowKind.Skill
+                // Skill rows follow their attribute's expansion; every other kind shows unless
+                // hidden.
+                bool show = row.Kind == SkillRowKind.Skill
                     ? Expanded.Contains(row.Attribute)
                     : row.Kind != SkillRowKind.Hidden;
-                row.Object.SetActive(visible);
-                if (!visible) continue;
-                var rect = row.Object.transform as RectTransform;
-                if (rect != null)
+                row.Object.SetActive(show);
+                if (!show) continue;
+                // anchored positions, equally spaced — robust, and independent of the row
+                // styling having also touched sizeDelta (AttributeRow widths differ)
+                if (row.Object.transform is RectTransform rect)
                 {
-                    rect.anchoredPosition = new Vector2(0f, -visibleRowCount * _dialog.m_spacing);
+                    // Rows stack downward one spacing apart; with a spacing of 30 the third
+                    // visible row lands at y = -60.
+                    rect.anchoredPosition = new Vector2(0f, -visible * _dialog.m_spacing);
                 }
-                visibleRowCount++;
+                visible++;
             }
-
-            // The list root never shrinks below its base size, so a short list keeps at least that
-            // height.
-            _dialog.m_listRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Max(_dialog.m_baseListSize, visibleRowCount * _dialog.m_spacing));
+            // The list never shrinks below its base size, so a few visible rows do not collapse
+            // the scroll area.
+            _dialog.m_listRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,
+                Mathf.Max(_dialog.m_baseListSize, visible * _dialog.m_spacing));
         }
 
-        /// <summary>Stable grouped assignment list. Skills keep one place; attribute reassignments only
-        ///          change their group. Level and catalog attributes remain fixed above/below.</summary>
+        /// <summary>Admin order: level skill, then each attribute followed by its skills, then
+        /// the "no attribute" header and the vanilla rows.</summary>
         private static void RelayoutAdmin()
         {
-            // The display order is: level rows; then, for each registered attribute, its header
-            // followed by its skills; then the no-attribute header and the unassigned skills. Rows
-            // that are never passed to Activate keep whatever active state they had.
             int index = 0;
-            foreach (var row in Rows)
+            // level skill on top
+            foreach (Row row in Rows)
+                if (row.Kind == SkillRowKind.Level) Place(row.Object, row.Style, SkillRowKind.Level, ref index);
+
+            // Attributes come in registry order, each followed by its own skill rows, so a pending
+            // move shows under its target straight away.
+            foreach (AttributeId attribute in AttributeRegistry.All)
             {
-                if (row.Kind == SkillRowKind.Level) Activate(row.Object, row.Style, SkillRowKind.Level, ref index);
+                foreach (Row row in Rows)
+                    if (row.Kind == SkillRowKind.Attribute && row.Attribute == attribute)
+                        Place(row.Object, row.Style, SkillRowKind.Attribute, ref index);
+
+                foreach (Row row in SkillRowsIn(attribute))
+                    Place(row.Object, row.Style, SkillRowKind.Skill, ref index);
             }
-            foreach (var attribute in AttributeRegistry.All)
-            {
-                foreach (var row in Rows)
-                {
-                    if (row.Kind == SkillRowKind.Attribute && row.Attribute == attribute) Activate(row.Object, row.Style, SkillRowKind.Attribute, ref index);
-                }
-                foreach (var row in SkillRowsIn(attribute))
-                {
-                    Activate(row.Object, row.Style, SkillRowKind.Skill, ref index);
-                }
-            }
+
             if (_noAttributeHeader != null)
             {
-                ((RectTransform)_noAttributeHeader.transform).anchoredPosition = new Vector2(0f, -index++ * _dialog.m_spacing);
+                RectTransform header = (RectTransform)_noAttributeHeader.transform;
+                // The header takes a slot like a row, so the remaining skills sit below it.
+                header.anchoredPosition = new Vector2(0f, -index++ * _dialog.m_spacing);
             }
-            foreach (var row in SkillRowsIn(null))
-            {
-                Activate(row.Object, row.Style, SkillRowKind.Vanilla, ref index);
-            }
-            _dialog.m_listRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, Mathf.Max(_dialog.m_baseListSize, index * _dialog.m_spacing));
+            foreach (Row row in SkillRowsIn(null))
+                Place(row.Object, row.Style, SkillRowKind.Vanilla, ref index);
+
+            _dialog.m_listRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,
+                Mathf.Max(_dialog.m_baseListSize, index * _dialog.m_spacing));
         }
 
-        /// <summary>
-        /// First yields skills whose attribute is unchanged in the session and equals group, then
-        /// skills with pending moves into group, so a newly reassigned skill appears at the end of
-        /// its new group. A null group selects the skills that have no attribute.
-        /// </summary>
+        /// <summary>skill rows filed under a group: first the unmoved skills currently in
+        /// the group, then the skills pending a move into it</summary>
         private static IEnumerable<Row> SkillRowsIn(AttributeId? group)
         {
-            foreach (var row in Rows)
+            foreach (Row row in Rows)
             {
-                if (IsSkillRow(row) && !AdminAssignmentSession.IsAttributeChanged(row.SkillType) && AdminAssignmentSession.GetCurrentAttribute(row.SkillType) == group) yield return row;
+                // Moved skills are left out here and listed after the unmoved ones from the
+                // pending moves, so a skill never shows under both its old and new group.
+                if (IsSkillRow(row) && !AdminAssignmentSession.IsAttributeChanged(row.SkillType)
+                    && AdminAssignmentSession.GetCurrentAttribute(row.SkillType) == group)
+                    yield return row;
             }
-            foreach (var move in AdminAssignmentSession.PendingAttributes)
+            foreach (KeyValuePair<Skills.SkillType, AttributeId?> move in AdminAssignmentSession.PendingAttributes)
             {
                 if (move.Value != group) continue;
-                foreach (var row in Rows)
-                {
+                foreach (Row row in Rows)
                     if (IsSkillRow(row) && row.SkillType == move.Key) yield return row;
-                }
             }
         }
 
         private static bool IsSkillRow(Row row) => row.Kind == SkillRowKind.Skill || row.Kind == SkillRowKind.Vanilla;
 
+        /// <summary>
+        /// Shows the current level plus the pending allocation of each attribute/skill row.
+        /// </summary>
         public static void RefreshPreview()
         {
+            // Admin mode shows no level previews.
             if (IsAdminMode) return;
-            var player = SkillUiController.CurrentPlayer ?? Player.m_localPlayer;
-            var skills = player != null ? player.GetSkills() : null;
+            Player player = SkillUiController.CurrentPlayer ?? Player.m_localPlayer;
+            Skills skills = player != null ? player.GetSkills() : null;
             if (skills == null) return;
-            foreach (var row in Rows)
+
+            foreach (Row row in Rows)
             {
-                if (row.Object == null || row.Style == null || (row.Kind != SkillRowKind.Attribute && row.Kind != SkillRowKind.Skill)) continue;
-                // Both attribute headers and their skill rows use the points queued on the
-                // attribute's own skill type. That is the type the header's plus and minus buttons
-                // allocate to.
+                if (row.Object == null || row.Style == null ||
+                    (row.Kind != SkillRowKind.Attribute && row.Kind != SkillRowKind.Skill))
+                    continue;
+
+                // The allocation is read through the attribute's own skill type, so a skill row
+                // previews the points planned on its parent attribute.
                 int allocated = SkillUiController.GetAllocated(AttributeRegistry.GetSkillType(row.Attribute));
-                int current = 0;
-                if (skills.m_skillData.TryGetValue(row.SkillType, out var skill))
-                    current = Mathf.FloorToInt(skill.m_level);
-                // The projection is capped at 100. For example, a level of 37.6 floors to 37 and 5
-                // queued points give 42, while a level of 98 with 5 queued gives 100.
-                int projected = Mathf.Min(current + allocated, 100);
-                row.Style.ShowLevel(current, projected, skills.GetSkillLevel(row.SkillType));
+                int baseLevel = skills.m_skillData.TryGetValue(row.SkillType, out Skills.Skill s)
+                    ? Mathf.FloorToInt(s.m_level) : 0;
+                // The preview caps at 100; a level 95 skill with 8 points planned shows 100.
+                int preview = Mathf.Min(baseLevel + allocated, 100);
+                row.Style.ShowLevel(baseLevel, preview, skills.GetSkillLevel(row.SkillType));
             }
         }
 
-        private static void Activate(GameObject obj, SkillRowStyle style, SkillRowKind kind, ref int index)
+        private static void Place(GameObject obj, SkillRowStyle style, SkillRowKind kind, ref int index)
         {
             if (obj == null) return;
             obj.SetActive(true);
-            // The style follows the row's place in the layout, not its original kind. An
-            // unattributed skill moved under an attribute is therefore styled as a skill.
+            // The admin layout reapplies styling with the kind it is placed under, not the kind it
+            // was built with.
             style?.Apply(kind, kind == SkillRowKind.Skill || kind == SkillRowKind.Vanilla);
-            var rect = (RectTransform)obj.transform;
-            // The index advances here, so callers only need to call Activate in display order.
-            rect.anchoredPosition = new Vector2(0f, -(index++) * _dialog.m_spacing);
+            RectTransform rect = (RectTransform)obj.transform;
+            rect.anchoredPosition = new Vector2(0f, -index++ * _dialog.m_spacing);
         }
     }
 }

@@ -1,85 +1,72 @@
-/*
- * Adds the admin controls to skill list rows and keeps track of them so they can be recoloured and
- * removed. Each DecorateAttribute or DecorateSkill call records a Decorated entry through Begin,
- * which also remembers the row's name text and its original colour. Refresh recolours skill rows
- * from AdminAssignmentSession and shows the XP button only for skills with no effective attribute.
- * DestroyAll destroys the added objects, restores name colours, detaches the drag handlers and
- * forgets every entry.
- */
-using System;
 using System.Collections.Generic;
-using M2Core.UI;
 using SkillsReworked.Systems.Attributes;
+using Jotunn.Managers;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace SkillsReworked.UI.SkillPanel.Admin
 {
     /// <summary>
-    /// The admin-only additions to the skill rows: a drop highlight on the attribute headers,
-    /// and a drag handler and XP switch on the skill rows. Every object added here is kept and
-    /// destroyed by exact reference.
+    /// The admin panel's two additions to the game's rows - a gold glow behind an attribute
+    /// heading and an XP toggle on a skill row - plus the code that tears them all down.
     /// </summary>
     public static class AdminRowDecorations
     {
-        /// <summary>
-        /// Shared tint for pending changes. The drag ghost also uses it, and the drop glow uses it
-        /// at partial alpha.
-        /// </summary>
+        /// <summary>Gold accent, matching the game's unspent-point highlight.</summary>
         public static readonly Color ChangedColor = new Color(1f, 0.85f, 0.2f, 1f);
 
-        /// <summary>
-        /// SkillRowDragHandler finds a header's glow by this child name, so the two must match.
-        /// </summary>
         public const string DropGlowName = "SkillsReworked_DropGlow";
 
-        /// <summary>
-        /// Entries are never deduplicated: decorating the same row twice adds two entries, which
-        /// stay until DestroyAll clears the list.
-        /// </summary>
-        private static readonly List<Decorated> Rows = new List<Decorated>();
-        private static readonly Vector2 Left = new Vector2(0f, 0.5f);
-
-        private class Decorated
+        private sealed class Decorated
         {
             public GameObject Row;
             public Skills.SkillType Type;
             public bool IsAttribute;
-            public TMPro.TMP_Text Name;
+            public TMP_Text Name;
             public Color NameColor;
             public Text XpLabel;
             public GameObject XpButton;
             /// <summary>
-            /// Only objects recorded here are destroyed on teardown. The row itself is not in this
-            /// list, and its drag handler is only disabled.
+            /// Everything created for this row, destroyed in DestroyAll. The row object itself is
+            /// never destroyed, because it belongs to the game's list.
             /// </summary>
             public readonly List<GameObject> Added = new List<GameObject>();
         }
+
+        private static readonly List<Decorated> Rows = new List<Decorated>();
+        private static readonly Vector2 Left = new Vector2(0f, 0.5f);
 
         public static void DecorateAttribute(RectTransform row, AttributeId attribute)
         {
             Decorated decorated = Begin(row);
             decorated.IsAttribute = true;
+
+            // Hit-transparent, Image-backed, so the inherited raycastTarget is forced off.
             decorated.Added.Add(CreateDropGlow(row));
         }
 
         /// <summary>
-        /// The tint shown while an assignment drag hovers the header. Transparent until a drag
-        /// highlights it.
+        /// Stretch, first sibling and hit-transparent, which are the only properties the
+        /// highlight and the attribute drag retarget both depend on.
         /// </summary>
         public static GameObject CreateDropGlow(RectTransform row)
         {
+            // Named so SkillRowDragHandler.Glow can find it with transform.Find; renaming it
+            // breaks the drop highlight.
             GameObject glow = new GameObject(DropGlowName, typeof(RectTransform), typeof(Image));
             RectTransform rect = (RectTransform)glow.transform;
             rect.SetParent(row, false);
-            rect.SetAsFirstSibling();   // behind the attribute name, which shares the row
+            // As first sibling it draws behind the row's own text and icons.
+            rect.SetAsFirstSibling();
+
             rect.anchorMin = Vector2.zero;
             rect.anchorMax = Vector2.one;
             rect.offsetMin = Vector2.zero;
             rect.offsetMax = Vector2.zero;
+
             Image image = glow.GetComponent<Image>();
-            // Starts transparent and ignores raycasts, so it neither shows nor blocks a drop until
-            // highlighted.
+            // Starts fully transparent and stays invisible until a drag hovers over this heading.
             image.color = Color.clear;
             image.raycastTarget = false;
             return glow;
@@ -90,11 +77,15 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             Decorated decorated = Begin(row);
             decorated.Type = type;
 
-            // Placed 124 units right of the row's left-centre anchor.
-            decorated.XpButton = UiButton.Create(row, "XP",
-                UiPlacement.At(Left, new Vector2(26f, 22f), new Vector2(124f, 0f))).gameObject;
-            // The lambda captures the type parameter, so each button toggles its own skill;
-            // Refresh then recolours every row.
+            decorated.XpButton = GUIManager.Instance.CreateButton(
+                "XP",
+                row,
+                Left,
+                Left,
+                new Vector2(124f, 0f),
+                26f,
+                22f);
+
             decorated.XpButton.GetComponent<Button>().onClick.AddListener(() =>
             {
                 AdminAssignmentSession.ToggleXp(type);
@@ -104,73 +95,75 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             decorated.XpLabel = decorated.XpButton.GetComponentInChildren<Text>();
             decorated.Added.Add(decorated.XpButton);
 
-            // Attach reuses any handler already on the row and re-enables it.
+            // The handler is reused if one is already on this recycled row, and it is re-enabled
+            // with the new type.
             SkillRowDragHandler.Attach(row.gameObject, type);
         }
 
-        /// <summary>
-        /// Re-reads every skill's effective state and recolours its row.
-        /// </summary>
         public static void Refresh()
         {
-            foreach (Decorated decorated in Rows)
+            foreach (Decorated row in Rows)
             {
-                // Destroyed rows are skipped, because Unity compares destroyed objects as null.
-                if (decorated.Row == null)
+                if (row.Row == null)
                 {
                     continue;
                 }
 
-                // Attribute headers carry only a glow and have nothing to recolour.
-                if (decorated.IsAttribute)
+                if (row.IsAttribute)
                 {
+                    // Header rows carry no changed state and are never retinted.
                     continue;
                 }
 
-                AttributeId? effective = AdminAssignmentSession.GetEffectiveAttribute(decorated.Type);
-                bool changed = AdminAssignmentSession.IsAttributeChanged(decorated.Type) || AdminAssignmentSession.IsXpChanged(decorated.Type);
+                AttributeId? target = AdminAssignmentSession.GetEffectiveAttribute(row.Type);
+                bool changed = AdminAssignmentSession.IsAttributeChanged(row.Type)
+                              || AdminAssignmentSession.IsXpChanged(row.Type);
 
-                // Offered whenever the skill has no stat, including one that just freed up.
-                decorated.XpButton.SetActive(effective == null);
-                // The XP label is gold while a switch is pending. Otherwise it is white when the
-                // skill effectively grants XP and grey when it does not.
-                bool grants = AdminAssignmentSession.GetEffectiveXp(decorated.Type);
-                decorated.XpLabel.color = AdminAssignmentSession.IsXpChanged(decorated.Type) ? ChangedColor : (grants ? Color.white : Color.gray);
-                if (decorated.Name != null)
+                // The XP toggle shows only for ungrouped skills, matching Assign, which drops XP
+                // choices for grouped ones.
+                row.XpButton.SetActive(target == null);
+
+                // White for XP-paid, grey for level-only, gold while pending.
+                bool xp = AdminAssignmentSession.GetEffectiveXp(row.Type);
+                row.XpLabel.color = AdminAssignmentSession.IsXpChanged(row.Type)
+                    ? ChangedColor
+                    : (xp ? Color.white : Color.gray);
+
+                // The name itself is recoloured to mark a pending change.
+                if (row.Name != null)
                 {
-                    // The name turns gold if either kind of change is pending for the skill;
-                    // otherwise it returns to its remembered colour.
-                    decorated.Name.color = changed ? ChangedColor : decorated.NameColor;
+                    row.Name.color = changed ? ChangedColor : row.NameColor;
                 }
             }
         }
 
-        /// <summary>Puts the rows back exactly as the hooks built them, for when the mode turns off.</summary>
+        /// <summary>
+        /// Destructive by design: every added control is destroyed and every name colour is
+        /// restored. Required before the shared skills panel is returned to the player, and
+        /// before a rebuild that reuses recycled rows.
+        /// </summary>
         public static void DestroyAll()
         {
-            foreach (Decorated decorated in Rows)
+            foreach (Decorated row in Rows)
             {
-                foreach (GameObject added in decorated.Added)
+                foreach (GameObject added in row.Added)
                 {
                     if (added != null)
                     {
-                        // The null check skips objects that were already destroyed along with
-                        // their row.
-                        UnityEngine.Object.Destroy(added);
+                        Object.Destroy(added);
                     }
                 }
 
-                if (decorated.Name != null)
+                if (row.Name != null)
                 {
-                    // Restores the name's original colour so no row stays highlighted once the mode closes.
-                    decorated.Name.color = decorated.NameColor;
+                    row.Name.color = row.NameColor;
                 }
 
-                if (decorated.Row != null)
+                if (row.Row != null)
                 {
-                    // Detach ends any drag in progress and disables the handler rather than
-                    // removing it, so a later Attach reuses it.
-                    SkillRowDragHandler.Detach(decorated.Row);
+                    // The handler is disabled rather than destroyed, so any drag in progress ends
+                    // and the ghost is removed.
+                    SkillRowDragHandler.Detach(row.Row);
                 }
             }
 
@@ -182,10 +175,13 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             Decorated decorated = new Decorated
             {
                 Row = row.gameObject,
-                Name = Utils.FindChild(row, "name", Utils.IterativeSearchType.DepthFirst)?.GetComponent<TMPro.TMP_Text>()
+                Name = Utils.FindChild(row, "name", Utils.IterativeSearchType.DepthFirst)?.GetComponent<TMP_Text>()
             };
+
             if (decorated.Name != null)
             {
+                // The original colour is saved on the first decoration and restored on teardown
+                // and when a change is reverted.
                 decorated.NameColor = decorated.Name.color;
             }
 

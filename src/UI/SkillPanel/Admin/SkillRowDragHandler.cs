@@ -1,13 +1,4 @@
-/*
- * A component on each skill row that lets the admin drag it onto an attribute header. OnBeginDrag
- * creates a ghost label on the root panel. OnDrag moves the ghost and tints the header under the
- * pointer through that header's glow child. OnEndDrag asks SkillListLayout for a drop target,
- * records the assignment, refreshes the rows and shows the pending order. Update scrolls the list
- * while the pointer sits near the viewport's top or bottom edge, using the last pointer position
- * stored by OnDrag. EndDrag, which also runs on disable, clears the tint and destroys the ghost.
- */
-using System;
-using M2Core.UI;
+using Jotunn.Managers;
 using SkillsReworked.Systems.Attributes;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -16,31 +7,28 @@ using UnityEngine.UI;
 namespace SkillsReworked.UI.SkillPanel.Admin
 {
     /// <summary>
-    /// Drags a skill row onto an attribute header: carries a ghost label, highlights the
-    /// header under the pointer, and on drop records the new assignment in the draft.
+    /// Drags a skill row onto an attribute group heading to reassign it.
+    ///
+    /// The row is the drag source and the heading is the drop target; a floating label follows
+    /// the pointer and the list scrolls when the pointer nears its top or bottom edge.
     /// </summary>
-    public class SkillRowDragHandler : MonoBehaviour, UnityEngine.EventSystems.IBeginDragHandler, UnityEngine.EventSystems.IDragHandler, UnityEngine.EventSystems.IEndDragHandler
+    public class SkillRowDragHandler : MonoBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
         private Skills.SkillType _type;
         private GameObject _ghost;
-        /// <summary>
-        /// The header currently tinted, kept so the tint can be cleared when the pointer moves off
-        /// or the drag ends.
-        /// </summary>
         private GameObject _highlighted;
-        /// <summary>The pointer's last position and camera, kept so the list can edge-scroll every frame without waiting for the pointer to move.</summary>
+
+        // Kept so Update can scroll while the pointer rests near an edge.
         private Vector2 _pointer;
         private Camera _eventCamera;
-        /// <summary>
-        /// Set only once OnBeginDrag has created the ghost. The other handlers do nothing while it
-        /// is false, so a drag begun outside admin mode or without a panel is ignored until it
-        /// ends.
-        /// </summary>
         private bool _dragging;
 
-        /// <summary>Height of the band at the top and bottom of the list that scrolls it while dragging.</summary>
         private const float EdgeSize = 40f;
-        private const float EdgeScrollSpeed = 1.5f;
+        /// <summary>
+        /// Measured in viewport heights, so 1.5 scrolls one and a half visible pages each second,
+        /// whatever the content length.
+        /// </summary>
+        private const float EdgeScrollSpeed = 1.5f; // viewports per second
 
         public static void Attach(GameObject row, Skills.SkillType type)
         {
@@ -51,7 +39,8 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             }
 
             handler._type = type;
-            // Re-enabling undoes an earlier Detach.
+            // Re-enabled because Detach only disables the handler, and a recycled row may reach
+            // here in that state.
             handler.enabled = true;
         }
 
@@ -67,27 +56,39 @@ namespace SkillsReworked.UI.SkillPanel.Admin
 
         public void OnBeginDrag(PointerEventData eventData)
         {
+            // Drags outside admin mode never set _dragging, so the OnDrag and OnEndDrag calls for
+            // that gesture do nothing.
             if (SkillListLayout.IsAdminMode == false)
             {
                 return;
             }
 
-            RectTransform panel = SkillUiController.RootPanel;
-            if (panel == null)
+            RectTransform root = SkillUiController.RootPanel;
+            if (root == null)
             {
                 return;
             }
 
-            // Parented to the panel so the ghost can follow the pointer anywhere over it.
-            Text label = UiText.Create(panel, AttributeMappingService.GetDisplayName(_type),
-                UiPlacement.Center(new Vector2(220f, 30f), Vector2.zero),
-                UiTextStyle.Body.WithSize(18).WithColor(AdminRowDecorations.ChangedColor).WithAlignment(TextAnchor.UpperLeft));
-            label.raycastTarget = false;
+            _ghost = GUIManager.Instance.CreateText(
+                AttributeMappingService.GetDisplayName(_type),
+                root,
+                new Vector2(0.5f, 0.5f),
+                new Vector2(0.5f, 0.5f),
+                Vector2.zero,
+                GUIManager.Instance.AveriaSerifBold,
+                18,
+                AdminRowDecorations.ChangedColor,
+                true,
+                Color.black,
+                220f,
+                30f,
+                false);
 
-            _ghost = label.gameObject;
+            _ghost.GetComponent<Text>().raycastTarget = false;
             _dragging = true;
-            // Calling OnDrag immediately places the ghost and the tint before the pointer first
-            // moves.
+
+            // Placed straight away, so the ghost does not flash at the panel centre before the
+            // first move event.
             OnDrag(eventData);
         }
 
@@ -102,8 +103,11 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             _eventCamera = eventData.pressEventCamera;
 
             MoveGhost(_eventCamera);
-            // Only the header output is used here. A null header clears any existing tint.
-            SkillListLayout.TryGetDropTarget(eventData.pointerCurrentRaycast.gameObject, out _, out GameObject header);
+
+            GameObject header;
+            // The header is null when the pointer is not over a heading, which clears any current
+            // highlight.
+            SkillListLayout.TryGetDropTarget(eventData.pointerCurrentRaycast.gameObject, out _, out header);
             Highlight(header);
         }
 
@@ -114,11 +118,11 @@ namespace SkillsReworked.UI.SkillPanel.Admin
                 return;
             }
 
-            // A drop outside any target changes nothing in the draft, but the ghost is still
-            // removed.
-            if (SkillListLayout.TryGetDropTarget(eventData.pointerCurrentRaycast.gameObject, out AttributeId? attribute, out _))
+            // Assigns only when dropped on a valid target. A drop anywhere else cancels the move
+            // without touching pending state.
+            if (SkillListLayout.TryGetDropTarget(eventData.pointerCurrentRaycast.gameObject, out AttributeId? target, out _))
             {
-                AdminAssignmentSession.Assign(_type, attribute);
+                AdminAssignmentSession.Assign(_type, target);
                 AdminRowDecorations.Refresh();
                 SkillListLayout.ShowPendingOrder();
             }
@@ -126,73 +130,75 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             EndDrag();
         }
 
-        // Per-frame because the event system stops dispatching Drag events while the pointer
-        // is still, and holding a skill near the edge should keep scrolling the list.
         private void Update()
         {
-            if (!_dragging)
+            if (_dragging == false)
             {
                 return;
             }
 
-            UnityEngine.UI.ScrollRect scroll = SkillUiController.CurrentDialog != null ? SkillUiController.CurrentDialog.skillListScrollRect : null;
+            ScrollRect scroll = SkillUiController.CurrentDialog != null
+                ? SkillUiController.CurrentDialog.skillListScrollRect
+                : null;
+
             if (scroll == null || scroll.viewport == null)
             {
                 return;
             }
 
-            if (RectTransformUtility.ScreenPointToLocalPointInRectangle(scroll.viewport, _pointer, _eventCamera, out Vector2 local) == false)
+            if (RectTransformUtility.ScreenPointToLocalPointInRectangle(
+                    scroll.viewport, _pointer, _eventCamera, out Vector2 local) == false)
             {
                 return;
             }
 
-            Rect viewport = scroll.viewport.rect;
-            // The direction is +1 within EdgeSize of the top and -1 within EdgeSize of the bottom,
-            // otherwise 0. In a ScrollRect, a verticalNormalizedPosition of 1 is the top.
-            float direction = local.y > viewport.yMax - EdgeSize ? 1f : (local.y < viewport.yMin + EdgeSize ? -1f : 0f);
+            Rect rect = scroll.viewport.rect;
+            // The top band scrolls up (positive direction) and the bottom band scrolls down, each
+            // EdgeSize units deep inside the viewport.
+            float direction = local.y > rect.yMax - EdgeSize
+                ? 1f
+                : local.y < rect.yMin + EdgeSize ? -1f : 0f;
+
             if (direction == 0f || scroll.content == null)
             {
                 return;
             }
 
-            // Taking the max with 1 avoids dividing by zero or by a negative height when the
-            // content fits inside the viewport.
-            float scrollable = UnityEngine.Mathf.Max(1f, scroll.content.rect.height - viewport.height);
-            // Converts a speed measured in viewport heights per second into normalized units. For
-            // example, with a 400-unit viewport and 1200 units of content, scrollable is 800 and
-            // the step is 1.5 × 400 / 800 = 0.75 per second, about 600 content units per second.
-            float step = EdgeScrollSpeed * viewport.height / scrollable * Time.unscaledDeltaTime;
-            scroll.verticalNormalizedPosition = UnityEngine.Mathf.Clamp01(scroll.verticalNormalizedPosition + direction * step);
+            // Turns the page rate into a normalized rate. For a 300-unit viewport over 1200 units
+            // of content, scrollable is 900, so the position moves by 0.5 per second. The floor of
+            // 1 avoids dividing by zero when the content fits.
+            float scrollable = Mathf.Max(1f, scroll.content.rect.height - rect.height);
+            // Unscaled time keeps scrolling going while the game's time scale is zero.
+            float delta = EdgeScrollSpeed * rect.height / scrollable * Time.unscaledDeltaTime;
+            scroll.verticalNormalizedPosition = Mathf.Clamp01(scroll.verticalNormalizedPosition + direction * delta);
         }
 
-        private void MoveGhost(Camera camera)
+        private void MoveGhost(Camera eventCamera)
         {
             if (_ghost == null)
             {
                 return;
             }
 
-            RectTransform ghostRect = (RectTransform)_ghost.transform;
-            // The ghost's parent is the panel it was created under in OnBeginDrag.
-            RectTransform panelRect = (RectTransform)ghostRect.parent;
-            if (RectTransformUtility.ScreenPointToLocalPointInRectangle(panelRect, _pointer, camera, out Vector2 local))
+            RectTransform ghost = (RectTransform)_ghost.transform;
+            RectTransform parent = (RectTransform)ghost.parent;
+
+            if (RectTransformUtility.ScreenPointToLocalPointInRectangle(
+                    parent, _pointer, eventCamera, out Vector2 local))
             {
-                // The 20-unit lift keeps the label just above the pointer.
-                ghostRect.anchoredPosition = local + new Vector2(0f, 20f);
+                // Raised by 20 units so the label does not sit under the pointer.
+                ghost.anchoredPosition = local + new Vector2(0f, 20f);
             }
         }
 
         private void Highlight(GameObject header)
         {
-            // Returning early for the same header keeps the tint from being reset on every drag
-            // event.
+            // Returning early avoids clearing and re-tinting the same heading on every drag event.
             if (header == _highlighted)
             {
                 return;
             }
 
-            // The old tint is cleared first, so moving onto something without a glow leaves
-            // nothing highlighted.
             ClearHighlight();
 
             Image glow = Glow(header);
@@ -202,9 +208,9 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             }
 
             _highlighted = header;
-            Color c = AdminRowDecorations.ChangedColor;
-            // The change colour at 35% alpha.
-            glow.color = new Color(c.r, c.g, c.b, 0.35f);
+            Color gold = AdminRowDecorations.ChangedColor;
+            // Same gold as pending changes, at 0.35 alpha so the heading text stays readable.
+            glow.color = new Color(gold.r, gold.g, gold.b, 0.35f);
         }
 
         private void ClearHighlight()
@@ -220,10 +226,8 @@ namespace SkillsReworked.UI.SkillPanel.Admin
 
         private static Image Glow(GameObject header)
         {
-            // Transform.Find with a plain name searches only direct children, so the glow must sit
-            // directly under the header.
-            Transform found = header != null ? header.transform.Find(AdminRowDecorations.DropGlowName) : null;
-            return found != null ? found.GetComponent<Image>() : null;
+            Transform glow = header != null ? header.transform.Find(AdminRowDecorations.DropGlowName) : null;
+            return glow != null ? glow.GetComponent<Image>() : null;
         }
 
         private void EndDrag()
@@ -233,16 +237,16 @@ namespace SkillsReworked.UI.SkillPanel.Admin
 
             if (_ghost != null)
             {
-                UnityEngine.Object.Destroy(_ghost);
+                Destroy(_ghost);
             }
 
+            // Set to null even after Destroy, so later MoveGhost calls stop straight away.
             _ghost = null;
         }
 
         private void OnDisable()
         {
-            // Disabling mid-drag, as Detach does, removes the ghost and the tint so nothing is
-            // left on screen.
+            // A panel close or rebuild mid-drag would otherwise leave a ghost behind.
             EndDrag();
         }
     }
