@@ -29,7 +29,7 @@ namespace SkillsReworked.Patches.Characters
             var boss = __instance.m_boss;
 
             // Everybody stands for no killer when credit cannot be resolved.
-            var killerPeerId = (long)ZNetView.Everybody;
+            var killerPeerId = ZNetView.Everybody;
             float rawXp = 0f;
             // Players, tamed creatures and player-faction characters keep zero XP.
             if (!__instance.IsPlayer()
