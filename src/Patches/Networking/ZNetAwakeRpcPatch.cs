@@ -19,7 +19,7 @@ namespace SkillsReworked.Patches.Networking
             // Senders must pass arguments of exactly these types in this order. Without a routed
             // RPC instance, nothing is registered.
             ZRoutedRpc.instance?.Register<long, float, int, string, bool, Vector3>(
-                "SkillsReworked_RPC_CharacterDied",
+                KillRewardFlow.CharacterDiedRpc,
                 KillRewardFlow.RPC_OnCharacterDied);
         }
     }
