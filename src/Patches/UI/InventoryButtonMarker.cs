@@ -48,7 +48,6 @@ namespace SkillsReworked.Patches.UI
 
             var tex = new Texture2D(TextureSize, TextureSize, TextureFormat.RGBA32, false);
             tex.filterMode = FilterMode.Bilinear;
-            var px = tex;
             // For a 32-pixel texture: centre = 15.5 and radius = 12.5.
             float center = (TextureSize - 1) / 2f;
             float radius = center - 3f;  // the outer 3px are rim
@@ -66,14 +65,14 @@ namespace SkillsReworked.Patches.UI
                     // from 16 on, so the circle edge is smoothed and the texture corners (d ≈
                     // 21.9) are transparent.
                     c.a = Mathf.Clamp01(center - d + 0.5f);
-                    px.SetPixel(x, y, c);
+                    tex.SetPixel(x, y, c);
                 }
             }
             // Apply uploads the pixels set above; without it the sprite would not show them.
-            px.Apply();
+            tex.Apply();
 
             // The rect covers the whole texture and the pivot is its centre.
-            _sprite = Sprite.Create(px, new Rect(0, 0, TextureSize, TextureSize), new Vector2(0.5f, 0.5f));
+            _sprite = Sprite.Create(tex, new Rect(0, 0, TextureSize, TextureSize), new Vector2(0.5f, 0.5f));
             return _sprite;
         }
     }
