@@ -101,9 +101,7 @@ namespace SkillsReworked.Patches.SkillSystem
                     return 0;
                 var x = a.m_info.m_skill;
                 var y = b.m_info.m_skill;
-                var orderA = SortKey(x);
-                var orderB = SortKey(y);
-                var compare = orderA.CompareTo(orderB);
+                var compare = SortKey(x).CompareTo(SortKey(y));
                 // Ties, such as two skills of one attribute or two unassigned skills, fall back to
                 // the SkillType enum value, which gives the same order on every call.
                 return compare != 0 ? compare : x.CompareTo(y);
