@@ -29,7 +29,7 @@ public static class SkillsDialogSetupPatch
         RectTransform panel = null;
         // The list sits in a viewport inside the panel, so the panel is the viewport's parent. Any
         // other hierarchy falls back to the dialog itself.
-        if (__instance.m_listRoot.parent is RectTransform viewport && viewport.parent is RectTransform) panel = viewport.parent as RectTransform;
+        if (__instance.m_listRoot.parent is RectTransform viewport && viewport.parent is RectTransform outerPanel) panel = outerPanel;
         if (panel == null) panel = __instance.transform as RectTransform;
 
         SkillUiController.RootPanel = panel;
