@@ -47,8 +47,8 @@ public static class SkillsDialogSetupPatch
             Vector2 topRight = new(1f, 1f), bottomRight = new(1f, 0f), bottomLeft = new(0f, 0f), topLeft = new(0f, 1f);
 
             // Offsets from the anchor's edges, used only when anchoring to SkillsFrame.
-            float badgeMargin = usingAuthenticBorder ? 24f : 0f;
-            float sideMargin = usingAuthenticBorder ? -48f : 0f;
+            float sideInset = usingAuthenticBorder ? 24f : 0f;
+            float badgesYShift = usingAuthenticBorder ? -48f : 0f;
             // These offsets line up the controls with the SkillsFrame border. Against the plain
             // panel they are zero.
             float buttonsYShift = usingAuthenticBorder ? 83f : 0f;
@@ -62,7 +62,7 @@ public static class SkillsDialogSetupPatch
             badgeRT.anchorMin = topRight;
             badgeRT.anchorMax = topRight;
             badgeRT.pivot = topRight;
-            badgeRT.anchoredPosition = new Vector2(-badgeMargin - 5f, sideMargin + 40f);
+            badgeRT.anchoredPosition = new Vector2(-sideInset - 5f, badgesYShift + 40f);
             badgeRT.sizeDelta = new Vector2(cornerBadgeSize, cornerBadgeSize);
 
             Image badgeImg = pointsBadgeObj.GetComponent<Image>();
@@ -82,7 +82,7 @@ public static class SkillsDialogSetupPatch
             prestigeIconRT.anchorMin = topLeft;
             prestigeIconRT.anchorMax = topLeft;
             prestigeIconRT.pivot = topLeft;
-            prestigeIconRT.anchoredPosition = new Vector2(badgeMargin + 5f, sideMargin + 40f);
+            prestigeIconRT.anchoredPosition = new Vector2(sideInset + 5f, badgesYShift + 40f);
             prestigeIconRT.sizeDelta = new Vector2(cornerBadgeSize, cornerBadgeSize);
 
             Image prestigeIconImg = prestigeIconObj.GetComponent<Image>();
@@ -99,7 +99,7 @@ public static class SkillsDialogSetupPatch
             GameObject prestigeButton = GUIManager.Instance.CreateButton(prestigeBtnLabel, uiAnchor, bottomRight, bottomRight, Vector2.zero, 80, 28f);
             // The pivot at the right edge keeps the button inside the panel. Its y is 30 above
             // Apply, at -55 against -25.
-            PinToEdge(prestigeButton, 1f, new Vector2(-badgeMargin, buttonsYShift - 55f));
+            PinToEdge(prestigeButton, 1f, new Vector2(-sideInset, buttonsYShift - 55f));
             Button prestigeBtn = prestigeButton.GetComponent<Button>();
             prestigeBtn.onClick.AddListener(SkillUiController.OnPrestigeRequested);
             BlinkingTextEffect prestigeBlink = prestigeButton.AddComponent<BlinkingTextEffect>();
@@ -111,14 +111,14 @@ public static class SkillsDialogSetupPatch
             // Rebirth / reset button (bottom left)
             string rebirthBtnLabel = Localization.instance.Localize("$m2_sr_btn_rebirth");
             GameObject rebirthButton = GUIManager.Instance.CreateButton(rebirthBtnLabel, uiAnchor, bottomLeft, bottomLeft, Vector2.zero, 80, 28f);
-            PinToEdge(rebirthButton, 0f, new Vector2(badgeMargin, buttonsYShift - 25f));
+            PinToEdge(rebirthButton, 0f, new Vector2(sideInset, buttonsYShift - 25f));
             Button rebirthBtn = rebirthButton.GetComponent<Button>();
             rebirthBtn.onClick.AddListener(SkillUiController.OnRebirthOrResetClicked);
 
             // Apply button (bottom right)
             string applyBtnLabel = Localization.instance.Localize("$m2_sr_btn_apply");
             GameObject applyButton = GUIManager.Instance.CreateButton(applyBtnLabel, uiAnchor, bottomRight, bottomRight, Vector2.zero, 80, 28f);
-            PinToEdge(applyButton, 1f, new Vector2(-badgeMargin, buttonsYShift - 25f));
+            PinToEdge(applyButton, 1f, new Vector2(-sideInset, buttonsYShift - 25f));
             Button applyBtn = applyButton.GetComponent<Button>();
             applyBtn.onClick.AddListener(SkillUiController.OnApplyRequested);
 
