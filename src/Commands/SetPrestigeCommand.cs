@@ -23,8 +23,7 @@ public class SetPrestigeCommand : ConsoleCommand
 
     public override void Run(string[] args)
     {
-        bool prestige = ModConfig.PrestigeEnabled;
-        if (!prestige)
+        if (!ModConfig.PrestigeEnabled)
         {
             Console.instance.Print("[SkillsReworked] Prestige is disabled in the configuration.");
             return;
