@@ -40,8 +40,7 @@ namespace SkillsReworked.Persistence
 
             // Clamping to MaxPrestigeRank stops ranks that add nothing beyond the point cap; when
             // prestige adds no points the cap is int.MaxValue and no rank limit applies.
-            var cap = AttributePointService.MaxPrestigeRank;
-            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.PrestigeRank", Mathf.Clamp(newRank, 0, cap));
+            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.PrestigeRank", Mathf.Clamp(newRank, 0, AttributePointService.MaxPrestigeRank));
             // The event fires even when the clamped rank equals the stored one.
             OnPrestigeChanged?.Invoke(player);
         }
@@ -53,11 +52,9 @@ namespace SkillsReworked.Persistence
                 return;
             }
 
-            var current = GetPrestigeRank(player);
             // The rank is not checked for overflow before the sum, and a negative amount lowers
             // it; SetPrestigeRank then clamps the result to zero and up.
-            var requested = current + amount;
-            SetPrestigeRank(player, requested);
+            SetPrestigeRank(player, GetPrestigeRank(player) + amount);
         }
     }
 }
