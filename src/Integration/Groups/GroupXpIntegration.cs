@@ -63,8 +63,7 @@ namespace SkillsReworked.Integration.Groups
             var radius = ModConfig.PartyShareRadius;
             if (radius <= 0f) return;
 
-            var factor = ModConfig.PartyShareFactor;
-            factor = Mathf.Clamp01(factor);
+            var factor = Mathf.Clamp01(ModConfig.PartyShareFactor);
             if (factor <= 0f) return;
 
             // Cheap locality check first
