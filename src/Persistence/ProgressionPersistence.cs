@@ -60,7 +60,7 @@ public static class ProgressionPersistence
             }
 
             Skills.Skill attributeSkill = skills.GetSkill(AttributeRegistry.GetSkillType(attribute));
-            attributeSkill.m_level = Mathf.Clamp(PlayerCustomDataStore.GetNonNegativeInt(player, key, 0), 0, 100);
+            attributeSkill.m_level = Mathf.Clamp(PlayerCustomDataStore.GetNonNegativeInt(player, key, 0), 0, AttributeRegistry.MaxLevel);
             // Attribute progress is saved as whole levels only, so any partial accumulator is
             // dropped.
             attributeSkill.m_accumulator = 0f;
