@@ -41,7 +41,7 @@ namespace SkillsReworked.Bootstrap
         /// Filled by RegisterAll; until then every entry holds the default SkillType value.
         /// </summary>
         private static readonly Skills.SkillType[] Types = new Skills.SkillType[All.Length];
-        private const int BuiltInCount = 4;
+        internal const int BuiltInCount = 4;
         private static Sprite _fallbackIcon;
 
         internal static void RegisterAll()

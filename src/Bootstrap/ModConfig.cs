@@ -170,7 +170,7 @@ namespace SkillsReworked.Bootstrap
         {
             // The first four ids use their enum name as the name. Later slots get a numbered
             // label, so id 4 is "Attribute 5".
-            return (int)attribute < 4 ? attribute.ToString() : SlotLabel(attribute);
+            return (int)attribute < AttributeRegistry.BuiltInCount ? attribute.ToString() : SlotLabel(attribute);
         }
 
         /// <summary>
