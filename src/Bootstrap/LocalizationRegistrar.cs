@@ -24,7 +24,7 @@ namespace SkillsReworked.Bootstrap
         {
             // The localization object is taken once and used for all four AddTranslation calls at
             // the end, so every table lands in the same object.
-            CustomLocalization localizationManager = LocalizationManager.Instance.GetLocalization();
+            CustomLocalization localization = LocalizationManager.Instance.GetLocalization();
 
             Dictionary<string, string> english_en = new Dictionary<string, string>
             {
@@ -344,10 +344,10 @@ namespace SkillsReworked.Bootstrap
             // written exactly as the name the localization system uses for that language. The
             // English table is added first. The four calls do not depend on each other's results,
             // but all of them run only after every table has been built without error.
-            localizationManager.AddTranslation("English", english_en);
-            localizationManager.AddTranslation("German",  german_de);
-            localizationManager.AddTranslation("Russian", russian_ru);
-            localizationManager.AddTranslation("Chinese", chinese_cn);
+            localization.AddTranslation("English", english_en);
+            localization.AddTranslation("German",  german_de);
+            localization.AddTranslation("Russian", russian_ru);
+            localization.AddTranslation("Chinese", chinese_cn);
         }
     }
 }
