@@ -141,7 +141,7 @@ namespace SkillsReworked.UI.SkillPanel
             ctrl.Attribute = attribute;
 
             Vector2 anchor = new Vector2(0f, 0.5f);
-            float buttonSz = 24f; float buttonLeft = 165f;
+            float buttonSz = 24f; float minusX = 165f;
             float plusX  = 190f;
             // artificial cog toggle, left of the +/- buttons
             float toggleX = 142f;
@@ -155,7 +155,7 @@ namespace SkillsReworked.UI.SkillPanel
             GameObject plusButton = GUIManager.Instance.CreateButton("+", row, anchor, anchor,
                 new Vector2(plusX, 0f), buttonSz, buttonSz);
             GameObject minusButton = GUIManager.Instance.CreateButton("-", row, anchor, anchor,
-                new Vector2(buttonLeft, 0f), buttonSz, buttonSz);
+                new Vector2(minusX, 0f), buttonSz, buttonSz);
 
             GameObject counterTextObj = CreateCounterInputField(row, anchor);
 
@@ -171,8 +171,6 @@ namespace SkillsReworked.UI.SkillPanel
             AddGamepadHint(ctrl, minusButton, "JoyDPadLeft");
             AddGamepadHint(ctrl, plusButton, "JoyDPadRight");
 
-            // The lambdas below capture this local.
-            SkillRowController ctrl_ = ctrl;
             plusButton.GetComponent<Button>().onClick.AddListener(() =>
             {
                 Player player = SkillUiController.CurrentPlayer ?? Player.m_localPlayer;
@@ -181,26 +179,26 @@ namespace SkillsReworked.UI.SkillPanel
                 // can't allocate if no unspent skills
                 if (SkillUiController.GetCurrentUnspent() <= 0) return;
 
-                Skills.Skill skill = player.GetSkills()?.GetSkill(ctrl_.SkillType);
+                Skills.Skill skill = player.GetSkills()?.GetSkill(ctrl.SkillType);
                 if (skill != null)
                 {
-                    float preview = skill.m_level + SkillUiController.GetAllocated(ctrl_.SkillType) + 1f;
+                    float preview = skill.m_level + SkillUiController.GetAllocated(ctrl.SkillType) + 1f;
                     // Planning stops at level 100; a level 99.5 skill with nothing planned
                     // previews 100.5 and is refused.
                     if (preview > 100f) return;
                 }
 
-                SkillUiController.ChangeAllocated(ctrl_.SkillType, 1);
-                ctrl_.RefreshCounter();
+                SkillUiController.ChangeAllocated(ctrl.SkillType, 1);
+                ctrl.RefreshCounter();
                 SkillUiController.RefreshPointsBadge();
             });
 
             minusButton.GetComponent<Button>().onClick.AddListener(() =>
             {
                 // Planned points never go below zero.
-                if (SkillUiController.GetAllocated(ctrl_.SkillType) <= 0) return;
-                SkillUiController.ChangeAllocated(ctrl_.SkillType, -1);
-                ctrl_.RefreshCounter();
+                if (SkillUiController.GetAllocated(ctrl.SkillType) <= 0) return;
+                SkillUiController.ChangeAllocated(ctrl.SkillType, -1);
+                ctrl.RefreshCounter();
                 SkillUiController.RefreshPointsBadge();
             });
 
@@ -214,7 +212,7 @@ namespace SkillsReworked.UI.SkillPanel
 
                 // A failed parse, such as an empty field, leaves 0, which clears the allocation.
                 int.TryParse(value, out int rawValue);
-                int maxAlloc = SkillUiController.GetMaxAllocatable(ctrl_.SkillType);
+                int maxAlloc = SkillUiController.GetMaxAllocatable(ctrl.SkillType);
                 // Out-of-range typing is clamped; with a cap of 12, typing 50 stores 12.
                 int clamped = Mathf.Clamp(rawValue, 0, maxAlloc);
 
@@ -224,11 +222,11 @@ namespace SkillsReworked.UI.SkillPanel
                 suppressCounterInputEvent = true;
                 try
                 {
-                    SkillUiController.SetAllocated(ctrl_.SkillType, clamped);
-                    ctrl_.RefreshCounter();
+                    SkillUiController.SetAllocated(ctrl.SkillType, clamped);
+                    ctrl.RefreshCounter();
                     // caret is reset by any programmatic SetText, so restore it to the end to
                     // keep typing sequential digits naturally
-                    if (clamped != rawValue) ctrl_.CounterInput.caretPosition = ctrl_.CounterInput.text.Length;
+                    if (clamped != rawValue) ctrl.CounterInput.caretPosition = ctrl.CounterInput.text.Length;
                 }
                 finally
                 {
@@ -244,11 +242,11 @@ namespace SkillsReworked.UI.SkillPanel
             {
                 // Repeats the clamp so the stored value and the field agree once editing ends.
                 int.TryParse(value, out int rawValue);
-                int maxAlloc = SkillUiController.GetMaxAllocatable(ctrl_.SkillType);
+                int maxAlloc = SkillUiController.GetMaxAllocatable(ctrl.SkillType);
                 int clamped = Mathf.Clamp(rawValue, 0, maxAlloc);
 
-                SkillUiController.SetAllocated(ctrl_.SkillType, clamped);
-                ctrl_.RefreshCounter();
+                SkillUiController.SetAllocated(ctrl.SkillType, clamped);
+                ctrl.RefreshCounter();
                 SkillUiController.RefreshPointsBadge();
             });
         }
