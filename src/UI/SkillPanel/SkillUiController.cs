@@ -648,16 +648,16 @@ namespace SkillsReworked.UI.SkillPanel
 				CurrentPlayer.StartEmote("roar");
 
 				// Celebration effects at the player.
-				Vector3 dpsPosition = CurrentPlayer.GetCenterPoint();
-				Vector3 scrPosition = CurrentPlayer.transform.position;
+				Vector3 vfxPosition = CurrentPlayer.GetCenterPoint();
+				Vector3 sfxPosition = CurrentPlayer.transform.position;
 				// Missing prefabs are skipped individually, so either effect can play without the
 				// other.
-				GameObject dps = ZNetScene.instance.GetPrefab("vfx_MeadHasty");
-				GameObject scr = ZNetScene.instance.GetPrefab("sfx_gdking_scream");
-				if (dps != null)
-					ZNetScene.instance.SpawnObject(dpsPosition, Quaternion.identity, dps);
-				if (scr != null)
-					ZNetScene.instance.SpawnObject(scrPosition, Quaternion.identity, scr);
+				GameObject vfxPrefab = ZNetScene.instance.GetPrefab("vfx_MeadHasty");
+				GameObject sfxPrefab = ZNetScene.instance.GetPrefab("sfx_gdking_scream");
+				if (vfxPrefab != null)
+					ZNetScene.instance.SpawnObject(vfxPosition, Quaternion.identity, vfxPrefab);
+				if (sfxPrefab != null)
+					ZNetScene.instance.SpawnObject(sfxPosition, Quaternion.identity, sfxPrefab);
 			}
 		}
 
