@@ -324,7 +324,7 @@ namespace SkillsReworked.UI.SkillPanel
                 int baseLevel = skills.m_skillData.TryGetValue(row.SkillType, out Skills.Skill s)
                     ? Mathf.FloorToInt(s.m_level) : 0;
                 // The preview caps at 100; a level 95 skill with 8 points planned shows 100.
-                int preview = Mathf.Min(baseLevel + allocated, 100);
+                int preview = Mathf.Min(baseLevel + allocated, AttributeRegistry.MaxLevel);
                 row.Style.ShowLevel(baseLevel, preview, skills.GetSkillLevel(row.SkillType));
             }
         }

@@ -89,7 +89,7 @@ namespace SkillsReworked.UI.SkillPanel
             if (player == null) return false;
             Skills.Skill skill = player.GetSkills()?.GetSkill(SkillType);
             // A missing skill counts as not maxed, so its controls stay visible.
-            return skill != null && skill.m_level >= 100f;
+            return skill != null && skill.m_level >= AttributeRegistry.MaxLevel;
         }
 
         /// <summary>Removes the previous build's controls and controllers before each
@@ -185,7 +185,7 @@ namespace SkillsReworked.UI.SkillPanel
                     float preview = skill.m_level + SkillUiController.GetAllocated(ctrl.SkillType) + 1f;
                     // Planning stops at level 100; a level 99.5 skill with nothing planned
                     // previews 100.5 and is refused.
-                    if (preview > 100f) return;
+                    if (preview > AttributeRegistry.MaxLevel) return;
                 }
 
                 SkillUiController.ChangeAllocated(ctrl.SkillType, 1);

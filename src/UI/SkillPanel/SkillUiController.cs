@@ -141,7 +141,7 @@ namespace SkillsReworked.UI.SkillPanel
 			if (skill == null)
 				return 0;
 
-			float maxLevel = 100f;
+			float maxLevel = AttributeRegistry.MaxLevel;
 			// Caps allocation at the level-100 limit. Example: level 37.6 gives floor(62.4) = 62.
 			int levelCap = Mathf.Max(0, Mathf.FloorToInt(maxLevel - skill.m_level));
 			// This skill's own pending points are added back because GetCurrentUnspent has already
