@@ -250,7 +250,7 @@ namespace SkillsReworked.UI.SkillPanel.Admin
             // The label is reset to the minimum size before measuring, so the preferred height
             // reflects this text and not the previous one.
             label.pivot = new Vector2(0.5f, 1f);
-            label.anchoredPosition = new Vector2(0f, -20f);
+            label.anchoredPosition = new Vector2(0f, -TextTop);
             label.sizeDelta = new Vector2(TextWidth, MinTextHeight);
 
             // Never shorter than MinTextHeight. For a 200-unit text the dialog becomes 20 + 200 +
