@@ -46,7 +46,7 @@ namespace SkillsReworked.UI.SkillPanel.Admin
         /// </summary>
         public static bool IsAvailable =>
             ModConfig.AdminEditEnabled && Player.m_debugMode && Console.instance != null
-            && ((Terminal)Console.instance).IsCheatsEnabled();
+            && Console.instance.IsCheatsEnabled();
 
         /// <summary>
         /// Drops unsent changes when the conditions that allowed them stop holding — a
