@@ -141,7 +141,7 @@ namespace SkillsReworked.UI.SkillPanel
 			if (skill == null)
 				return 0;
 
-			float maxLevel = 100f;
+			float maxLevel = AttributeRegistry.MaxLevel;
 			// Caps allocation at the level-100 limit. Example: level 37.6 gives floor(62.4) = 62.
 			int levelCap = Mathf.Max(0, Mathf.FloorToInt(maxLevel - skill.m_level));
 			// This skill's own pending points are added back because GetCurrentUnspent has already
@@ -648,16 +648,16 @@ namespace SkillsReworked.UI.SkillPanel
 				CurrentPlayer.StartEmote("roar");
 
 				// Celebration effects at the player.
-				Vector3 dpsPosition = CurrentPlayer.GetCenterPoint();
-				Vector3 scrPosition = CurrentPlayer.transform.position;
+				Vector3 vfxPosition = CurrentPlayer.GetCenterPoint();
+				Vector3 sfxPosition = CurrentPlayer.transform.position;
 				// Missing prefabs are skipped individually, so either effect can play without the
 				// other.
-				GameObject dps = ZNetScene.instance.GetPrefab("vfx_MeadHasty");
-				GameObject scr = ZNetScene.instance.GetPrefab("sfx_gdking_scream");
-				if (dps != null)
-					ZNetScene.instance.SpawnObject(dpsPosition, Quaternion.identity, dps);
-				if (scr != null)
-					ZNetScene.instance.SpawnObject(scrPosition, Quaternion.identity, scr);
+				GameObject vfxPrefab = ZNetScene.instance.GetPrefab("vfx_MeadHasty");
+				GameObject sfxPrefab = ZNetScene.instance.GetPrefab("sfx_gdking_scream");
+				if (vfxPrefab != null)
+					ZNetScene.instance.SpawnObject(vfxPosition, Quaternion.identity, vfxPrefab);
+				if (sfxPrefab != null)
+					ZNetScene.instance.SpawnObject(sfxPosition, Quaternion.identity, sfxPrefab);
 			}
 		}
 
