@@ -126,7 +126,7 @@ namespace SkillsReworked.Systems.Attributes
         {
             GetMapping();
             // Type 0 can never be assigned, so it doubles as the "no skill" marker in FirstSkill.
-            var any = FirstSkill[(int)attribute] != 0;
+            var any = FirstSkill[(int)attribute] != Skills.SkillType.None;
             skillType = FirstSkill[(int)attribute];
             return any;
         }
@@ -185,8 +185,8 @@ namespace SkillsReworked.Systems.Attributes
         /// </summary>
         private static bool CanBeAssigned(Skills.SkillType skillType)
         {
-            return skillType != (Skills.SkillType)0
-                   && skillType != (Skills.SkillType)999
+            return skillType != Skills.SkillType.None
+                   && skillType != Skills.SkillType.All
                    && skillType != SkillsReworkedPlugin.LevelSkillType
                    && !AttributeRegistry.IsAttribute(skillType);
         }
@@ -214,7 +214,7 @@ namespace SkillsReworked.Systems.Attributes
             Array.Clear(Active, 0, Active.Length);
             for (var i = 0; i < FirstSkill.Length; i++)
             {
-                FirstSkill[i] = (Skills.SkillType)0;
+                FirstSkill[i] = Skills.SkillType.None;
             }
 
             foreach (var attribute in AttributeRegistry.All)
