@@ -67,12 +67,12 @@ public static class AttributeAllocationFlow
             }
 
             Skills.Skill skill = skills.GetSkill(AttributeRegistry.GetSkillType(item.Attribute));
-            int currentLevel = Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, 100);
+            int currentLevel = Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, AttributeRegistry.MaxLevel);
             // Example: with 5 available, a request of 3 for an attribute at 10 spends 3. A
             // following request of 4 for an attribute at 99 is cut to min(4, 2, 1) = 1, so 4
             // points are spent in total.
             int effective = Mathf.Min(item.Points, available);
-            effective = Mathf.Min(effective, 100 - currentLevel);
+            effective = Mathf.Min(effective, AttributeRegistry.MaxLevel - currentLevel);
             if (effective <= 0)
             {
                 continue;

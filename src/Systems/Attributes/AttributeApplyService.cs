@@ -74,7 +74,7 @@ public static class AttributeApplyService
             Skills.Skill skill = skills.GetSkill(AttributeRegistry.GetSkillType(id));
             // An inactive attribute is set to 0, and so are the skills mapped to it.
             int level = AttributeMappingService.IsActive(id)
-                ? Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, 100)
+                ? Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, AttributeRegistry.MaxLevel)
                 : 0;
             skill.m_level = level;
             skill.m_accumulator = 0f;

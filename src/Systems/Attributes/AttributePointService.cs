@@ -15,7 +15,7 @@ namespace SkillsReworked.Systems.Attributes
         /// <summary>
         /// The hard cap on earned points: 100 per active attribute.
         /// </summary>
-        public static int MaxSpendablePoints => AttributeMappingService.ActiveCount * 100;
+        public static int MaxSpendablePoints => AttributeMappingService.ActiveCount * AttributeRegistry.MaxLevel;
 
         /// <summary>
         /// The prestige rank at which the points earned at level 100 reach
@@ -116,7 +116,7 @@ namespace SkillsReworked.Systems.Attributes
             }
 
             return skills.m_skillData.TryGetValue(AttributeRegistry.GetSkillType(attribute), out var skill)
-                ? Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, 100)
+                ? Mathf.Clamp(Mathf.FloorToInt(skill.m_level), 0, AttributeRegistry.MaxLevel)
                 : 0;
         }
     }
