@@ -19,13 +19,13 @@ namespace SkillsReworked.Systems.Attributes
             }
 
             var total = AttributePointService.GetTotalPoints(player);
-            var seen = PlayerCustomDataStore.GetNonNegativeInt(player, "SkillsReworked.SeenAttributePoints");
+            var seen = PlayerCustomDataStore.GetNonNegativeInt(player, PlayerCustomDataKeys.SeenAttributePoints);
 
             // Lowering the stored count to the new total means points regained later are reported
             // as new again.
             if (total < seen) // a reset can shrink the earned total below what was seen
             {
-                PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.SeenAttributePoints", total);
+                PlayerCustomDataStore.SetNonNegativeInt(player, PlayerCustomDataKeys.SeenAttributePoints, total);
                 return false;
             }
 
@@ -43,7 +43,7 @@ namespace SkillsReworked.Systems.Attributes
             // raise the notice again.
             PlayerCustomDataStore.SetNonNegativeInt(
                 player,
-                "SkillsReworked.SeenAttributePoints",
+                PlayerCustomDataKeys.SeenAttributePoints,
                 AttributePointService.GetTotalPoints(player));
         }
     }
