@@ -38,7 +38,7 @@ namespace SkillsReworked.Systems.Attributes
             var changed = newValues.Where(kv => kv.Key.Value != kv.Value).ToList();
 
             // Kept so the session can be brought back if the push fails.
-            var comparison = AdminAssignmentSession.Snapshot();
+            var snapshot = AdminAssignmentSession.Snapshot();
             // The session is discarded even when nothing changed, so a no-op save still clears the
             // pending edits.
             AdminAssignmentSession.Discard();
@@ -57,7 +57,7 @@ namespace SkillsReworked.Systems.Attributes
             if (!JotunnConfigSync.Send())
             {
                 // Nothing went out: the host's own config must not claim otherwise.
-                AdminAssignmentSession.Restore(comparison);
+                AdminAssignmentSession.Restore(snapshot);
                 SkillsReworkedPlugin.ApplyConfigBatch(() =>
                 {
                     foreach (var kv in oldValues) kv.Key.Value = kv.Value;
