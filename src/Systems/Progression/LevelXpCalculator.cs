@@ -184,8 +184,7 @@ public static class LevelXpCalculator
             return 0f;
         }
 
-        float factor = GetLevelBasedXpFactor(player, mob);
-        return xp * factor;
+        return xp * GetLevelBasedXpFactor(player, mob);
     }
 
     public static float ApplyLevelScaling(Player player, Heightmap.Biome biome, float xp)
@@ -195,7 +194,6 @@ public static class LevelXpCalculator
             return 0f;
         }
 
-        float factor = GetLevelBasedXpFactor(player, biome);
-        return xp * factor;
+        return xp * GetLevelBasedXpFactor(player, biome);
     }
 }
