@@ -46,8 +46,7 @@ public static class PrestigeFlow
         int level = LevelSkillService.GetLevel(skills);
         if (level < requiredLevel)
         {
-            string fmt = Localization.instance.Localize("$m2_sr_prestige_need_level");
-            failureMessage = string.Format(fmt, requiredLevel);
+            failureMessage = string.Format(Localization.instance.Localize("$m2_sr_prestige_need_level"), requiredLevel);
             return false;
         }
 
