@@ -232,9 +232,8 @@ public static class MigrationService
         LevelXpHudController.RefreshForLocalPlayer();
         // The new level is pushed to the ZDO directly, without waiting for a level-change event.
         ProgressionZdoSync.Sync(player);
-        string message = string.Format(Localize("$m2_sr_migration_done"),
-            LevelSkillService.GetLevel(player));
-        player.Message(MessageHud.MessageType.Center, message);
+        player.Message(MessageHud.MessageType.Center, string.Format(Localize("$m2_sr_migration_done"),
+            LevelSkillService.GetLevel(player)));
         SkillsReworkedPlugin.Log.LogInfo($"[SkillsReworked] Character migrated to the attribute system at Level {LevelSkillService.GetLevel(player)}.");
     }
 
