@@ -26,8 +26,7 @@ internal static class KillXpCalculator
         // Example: 200 max health with a multiplier of 1 gives 20 + 5 = 25. The flat 5 is not
         // scaled by the multiplier.
         float baseXp = victimMaxHealth * 0.1f;
-        float xp = baseXp * ModConfig.XpMultiplier + 5f;
-        return Mathf.Max(0f, xp);
+        return Mathf.Max(0f, baseXp * ModConfig.XpMultiplier + 5f);
     }
 
     /// <summary>
