@@ -18,17 +18,17 @@ namespace SkillsReworked.Persistence
 
         public static bool IsMigratedToAttributes(Player player)
         {
-            return PlayerCustomDataStore.GetNonNegativeInt(player, "SkillsReworked.AttributesMigrated") > 0;
+            return PlayerCustomDataStore.GetNonNegativeInt(player, PlayerCustomDataKeys.AttributesMigrated) > 0;
         }
 
         public static void MarkMigratedToAttributes(Player player)
         {
-            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.AttributesMigrated", 1);
+            PlayerCustomDataStore.SetNonNegativeInt(player, PlayerCustomDataKeys.AttributesMigrated, 1);
         }
 
         public static int GetPrestigeRank(Player player)
         {
-            return PlayerCustomDataStore.GetNonNegativeInt(player, "SkillsReworked.PrestigeRank");
+            return PlayerCustomDataStore.GetNonNegativeInt(player, PlayerCustomDataKeys.PrestigeRank);
         }
 
         public static void SetPrestigeRank(Player player, int newRank)
@@ -40,7 +40,7 @@ namespace SkillsReworked.Persistence
 
             // Clamping to MaxPrestigeRank stops ranks that add nothing beyond the point cap; when
             // prestige adds no points the cap is int.MaxValue and no rank limit applies.
-            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.PrestigeRank", Mathf.Clamp(newRank, 0, AttributePointService.MaxPrestigeRank));
+            PlayerCustomDataStore.SetNonNegativeInt(player, PlayerCustomDataKeys.PrestigeRank, Mathf.Clamp(newRank, 0, AttributePointService.MaxPrestigeRank));
             // The event fires even when the clamped rank equals the stored one.
             OnPrestigeChanged?.Invoke(player);
         }

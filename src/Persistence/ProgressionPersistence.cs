@@ -37,21 +37,21 @@ public static class ProgressionPersistence
         // and can be stored later.
         _restoredFor = player;
 
-        if (PlayerCustomDataStore.HasKey(player, "SkillsReworked.Level"))
+        if (PlayerCustomDataStore.HasKey(player, PlayerCustomDataKeys.Level))
         {
             Skills.Skill skill = LevelSkillService.GetSkill(skills);
             if (skill != null)
             {
                 // Saved levels are clamped to 0..100 whatever the stored value.
-                skill.m_level = Mathf.Clamp(PlayerCustomDataStore.GetNonNegativeInt(player, "SkillsReworked.Level", 0), 0, 100);
-                skill.m_accumulator = Mathf.Max(0f, PlayerCustomDataStore.GetFloat(player, "SkillsReworked.LevelXp", 0f));
+                skill.m_level = Mathf.Clamp(PlayerCustomDataStore.GetNonNegativeInt(player, PlayerCustomDataKeys.Level, 0), 0, 100);
+                skill.m_accumulator = Mathf.Max(0f, PlayerCustomDataStore.GetFloat(player, PlayerCustomDataKeys.LevelXp, 0f));
             }
         }
 
         // Attributes
         foreach (AttributeId attribute in AttributeRegistry.All)
         {
-            string key = "SkillsReworked.Attribute." + attribute;
+            string key = PlayerCustomDataKeys.AttributePrefix + attribute;
 
             if (!PlayerCustomDataStore.HasKey(player, key))
             {
@@ -85,14 +85,14 @@ public static class ProgressionPersistence
         if (skills.m_skillData.TryGetValue(SkillsReworkedPlugin.LevelSkillType, out Skills.Skill levelSkill))
         {
             // Fractional levels are floored, so 12.7 is saved as 12.
-            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.Level", Mathf.FloorToInt(levelSkill.m_level));
-            PlayerCustomDataStore.SetFloat(player, "SkillsReworked.LevelXp", Mathf.Max(0f, levelSkill.m_accumulator));
+            PlayerCustomDataStore.SetNonNegativeInt(player, PlayerCustomDataKeys.Level, Mathf.FloorToInt(levelSkill.m_level));
+            PlayerCustomDataStore.SetFloat(player, PlayerCustomDataKeys.LevelXp, Mathf.Max(0f, levelSkill.m_accumulator));
         }
 
         // Attributes
         foreach (AttributeId attribute in AttributeRegistry.All)
         {
-            PlayerCustomDataStore.SetNonNegativeInt(player, "SkillsReworked.Attribute." + attribute, AttributePointService.GetAttributeLevel(skills, attribute));
+            PlayerCustomDataStore.SetNonNegativeInt(player, PlayerCustomDataKeys.AttributePrefix + attribute, AttributePointService.GetAttributeLevel(skills, attribute));
         }
     }
 }
